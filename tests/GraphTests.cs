@@ -31,6 +31,9 @@ public class GraphTests
 		Assert.Equal(6, Values(o, "Vector Paths").Length);
 		Assert.Equal("line(10,10,0 10,0,0)", Values(o, "Vector Paths")[3]);
 		Assert.Equal(new[] { "0", "2", "4" }, Values(o, "Vector Ids"));
+		// Visibility links join end points of different streets only.
+		o = Run("component ProcessGeometryComponent\nStreets = line(0,0,0 5,0,0); line(7,0,0 12,0,0)\nVisibility Paths = true\nFilter Radius = 2.5\n");
+		Assert.Equal(new[] { "line(0,0,0 5,0,0)", "line(7,0,0 12,0,0)", "line(5,0,0 7,0,0)" }, Values(o, "Paths"));
 	}
 
 	[Fact]
@@ -44,6 +47,12 @@ public class GraphTests
 		Assert.EndsWith("C: 1.25", Values(o, "Tags")[1]);
 		Assert.Equal(6, Values(o, "Nodes").Length);
 		Assert.Equal(new[] { "3", "2", "2", "3", "2", "2" }, Values(o, "Degrees"));
+		// Node 4, (0,10), lists the streets that meet there.
+		Assert.Equal(new[] { "2", "4" }, Out(o, "Segments").Where(s => s.StartsWith("{4}")).Select(s => s.Substring(s.IndexOf(' ') + 1)));
+		// A second graph from the same geometry takes its own additional costs.
+		string costs = "component BuildSegmentGraphComponent\nBuilder = <ProcessGeometryComponent.Builder>\nLength Coefficient = 1\nAngle Coefficient = 0\nEdge Coefficient = 1\nInverse = true\nAdditional Costs = ";
+		o = Run("component ProcessGeometryComponent\nStreets = line(0,0,0 6,0,0); line(6,0,0 6,4,0)\n" + costs + "1;2;3;4\n" + costs + "10;20;30;40\n");
+		Assert.Equal(new[] { " L: 5.00 A: 0.00° S: 40.00 C: 40.83", " L: 5.00 A: 0.00° S: 60.00 C: 60.83" }, Values(o, "Tags"));
 	}
 
 	[Fact]
@@ -83,9 +92,10 @@ public class GraphTests
 	[Fact]
 	public void DijkstraRoutesFromNearestStreets()
 	{
-		var o = Run(Grid + "component ShortestDijkstraComponent\nBuilder = <BuildSegmentGraphComponent.Builder>\nFrom = pt(0,4,0)\nTo = pt(20,6,0); pt(15,10,0)\n");
+		var o = Run(Grid + "component ShortestDijkstraComponent\nBuilder = <BuildSegmentGraphComponent.Builder>\nFrom = pt(0,4,0); pt(20,3,0)\nTo = pt(20,6,0); pt(15,10,0)\n");
 		Assert.Equal(new[] { "{4;3}[0] line(10,10,0 20,10,0)", "{4;3}[1] line(0,10,0 10,10,0)", "{4;3}[2] line(0,0,0 0,10,0)" }, Out(o, "Routes").Take(3));
-		Assert.Equal(7, Out(o, "Routes").Length);
+		// From and To on the same street (6) give no route of their own; the other pairs keep theirs.
+		Assert.Equal(new[] { "{6;3}[0] line(20,10,0 10,10,0)", "{6;3}[1] line(20,0,0 20,10,0)" }, Out(o, "Routes").Skip(7));
 	}
 
 	[Fact]

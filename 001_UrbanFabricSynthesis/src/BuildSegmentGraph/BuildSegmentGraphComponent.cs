@@ -212,9 +212,7 @@ namespace BuildSegmentGraph
                         // keyed by that node's branch index.
                         degree.Add(curAd, deg);
                         pth = new GH_Path(curAd);
-                        // A node's first segment adds its own ObjectId even when flipped; only
-                        // later segments are swapped for their flipped counterpart.
-                        pRack.Add(seg.ObjectId, pth);
+                        pRack.Add(seg.IsFlipped ? seg.FlippedSegment.ObjectId : seg.ObjectId, pth);
                         curAd++;
                     }
                     else if (nodeH.IndexOf(seg.To) != -1)

@@ -48,10 +48,10 @@ namespace CityGraphLibrary2
         const int BlockSize = 16, ThreadSize = 2, VirtualBlockSize = BlockSize * ThreadSize;
 
         /// <summary>
-        /// Copy constructor. The result arrays, weight lists, obstacles, parameters and graph
-        /// matrices are shared by reference with the source builder. Only the four path lists are
-        /// new lists, and even those hold the same CLine objects, so changing a segment here
-        /// changes it in the source too.
+        /// Copy constructor. The result arrays, origin and destination weights, obstacles,
+        /// parameters and graph matrices are shared by reference with the source builder. The four
+        /// path lists and WeightsOther are new lists; the path lists hold the same CLine objects, so
+        /// changing a segment here changes it in the source too.
         /// </summary>
         public CBuilder(CBuilder builder)
         {
@@ -65,7 +65,9 @@ namespace CityGraphLibrary2
             this.isGG = builder.isGG;
             this.isTag = builder.isTag;
             this.isPath = builder.isPath;
-            lngCf = builder.lngCf; angCf = builder.angCf; adEdgCf = builder.adEdgCf;
+            this.lngCf = builder.lngCf;
+            this.angCf = builder.angCf;
+            this.adEdgCf = builder.adEdgCf;
 
             // The order of this array is fixed and the kernels read it by position: 0 BC, 1 BW, 2
             // CC, 3 CW, 4 GW, 5 GG, 6 Tag, 7 Path, 8 DEG, 9 LN. Keep it in step with Init and the
@@ -85,7 +87,7 @@ namespace CityGraphLibrary2
             ObjectPaths = builder.ObjectPaths;
             WeightsOrigin = builder.WeightsOrigin;
             WeightsDestination = builder.WeightsDestination;
-            WeightsOther = builder.WeightsOther;
+            WeightsOther = new List<double>(builder.WeightsOther);
             Obstacles = builder.Obstacles;
 
             PathsNonVector = new List<CLine>();
@@ -231,6 +233,7 @@ namespace CityGraphLibrary2
                 
                 foreach (int endId in finish)
                 {
+                    if (startId == endId) continue;
                     List<int> listTmp = new List<int>();
                     int vecEndId = PathsNonVector[endId].VectorId;
                     int vecEndIdFlipped = PathsNonVector[endId].FlippedSegment.VectorId;
@@ -365,17 +368,19 @@ namespace CityGraphLibrary2
 
         /// <summary>
         /// Splits each segment longer than length into pieces no longer than it, and collects every
-        /// end point for visibility generation. Segments short enough to keep get their list index
-        /// as object id, while split pieces get none.
+        /// end point for visibility generation. Each segment, its end points and its pieces get
+        /// its list index as object id and line id.
         /// </summary>
         public override void DividePathsByLength(double length)
         {
             for (int i = 0; i < PathsNonVector.Count; i++)
             {
                 var item = PathsNonVector[i];
+                item.AssignObjectId(i);
+                item.From.LineId = i;
+                item.To.LineId = i;
                 if (item.Length <= length)
                 {
-                    item.AssignObjectId(i);                    
                     pathsSegements.Add(item);
                     PathsEndPoints.Add(item.From);
                     PathsEndPoints.Add(item.To);
@@ -389,6 +394,7 @@ namespace CityGraphLibrary2
                     for (int j = 0; j < pointTmp.Length - 1; j++)
                     {
                         pathsSegements.Add(new CLine(pointTmp[j], pointTmp[j + 1], false));
+                        pathsSegements.Last().AssignObjectId(i);
                     }
                 }
             }
@@ -1683,55 +1689,56 @@ namespace CityGraphLibrary2
                         results[key, 11] += localPartial[key][7] * localPartial[key][8];
                     }
 
-                    foreach (var startId in start) {
-                    if (isCC)
+                    foreach (var startId in start)
                     {
-                        if (results[startId, 9] != 0)
+                        if (isCC)
                         {
-                            var nominatorCC = Math.Pow(results[startId, 9], 2.5);
-                            var nominatorCCO = results[startId, 9];
-                            if (results[startId, 10] == 0)
+                            if (results[startId, 9] != 0)
                             {
-                                result_cc[startId] = result_cco[startId] = (float)(results[startId, 9] / 0.01);
+                                var nominatorCC = Math.Pow(results[startId, 9], 2.5);
+                                var nominatorCCO = results[startId, 9];
+                                if (results[startId, 10] == 0)
+                                {
+                                    result_cc[startId] = result_cco[startId] = (float)(results[startId, 9] / 0.01);
+                                }
+                                else
+                                {
+                                    result_cc[startId] = (float)(nominatorCC / results[startId, 10]);
+                                    result_cco[startId] = (float)(nominatorCCO / results[startId, 10]);
+                                }
                             }
                             else
                             {
-                                result_cc[startId] = (float)(nominatorCC / results[startId, 10]);
-                                result_cco[startId] = (float)(nominatorCCO / results[startId, 10]);
+                                result_cc[startId] = result_cco[startId] = Single.PositiveInfinity;
                             }
                         }
-                        else
-                        {
-                            result_cc[startId] = result_cco[startId] = Single.PositiveInfinity;
-                        }
-                    }
 
-                    if (isCW)
-                    {
-                        if (sumOfDestinationWeights != 0)
+                        if (isCW)
                         {
-                            if (results[startId, 11] == 0)
+                            if (sumOfDestinationWeights != 0)
                             {
-                                result_cw[startId] = (float)(sumOfDestinationWeights / 0.01);
+                                if (results[startId, 11] == 0)
+                                {
+                                    result_cw[startId] = (float)(sumOfDestinationWeights / 0.01);
+                                }
+                                else
+                                {
+                                    result_cw[startId] = (float)(sumOfDestinationWeights / results[startId, 11]);
+                                }
                             }
                             else
                             {
-                                result_cw[startId] = (float)(sumOfDestinationWeights / results[startId, 11]);
+                                result_cw[startId] = Single.PositiveInfinity;
                             }
                         }
-                        else
-                        {
-                            result_cw[startId] = Single.PositiveInfinity;
-                        }
-                    }
 
-                    if (isDEG)
-                    {
-                        // Use either first or second index
-                        var pathId = PathsNonVector[startId].VectorId;
-                        var pathIdFlipped = PathsNonVector[startId].FlippedSegment.VectorId;
-                        result_deg[startId] = Graph.AdjacencyMatrix[pathId].Count(a => a != Double.PositiveInfinity) + Graph.AdjacencyMatrix[pathIdFlipped].Count(a => a != Double.PositiveInfinity);
-                    }
+                        if (isDEG)
+                        {
+                            // Use either first or second index
+                            var pathId = PathsNonVector[startId].VectorId;
+                            var pathIdFlipped = PathsNonVector[startId].FlippedSegment.VectorId;
+                            result_deg[startId] = Graph.AdjacencyMatrix[pathId].Count(a => a != Double.PositiveInfinity) + Graph.AdjacencyMatrix[pathIdFlipped].Count(a => a != Double.PositiveInfinity);
+                        }
                     }
                 }
             });
