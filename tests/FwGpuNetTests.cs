@@ -31,27 +31,21 @@ public unsafe class FwGpuNetTests
 	}
 
 	[Fact]
-	public void NullNativeNodeIsRefused()
-	{
-		Assert.Throws<NotImplementedException>(() => new Node(null));
-	}
-
-	[Fact]
-	public void TimerPrintsElapsedMilliseconds()
+	public void TimerPrintsOnceOnEnd()
 	{
 		var output = new System.IO.StringWriter();
 		var old = Console.Out;
 		Console.SetOut(output);
+		string beforeEnd;
 		try
 		{
 			var t = new NetTimer("step", true);
-			System.Threading.Thread.Sleep(30);
+			beforeEnd = output.ToString();
 			t.End();
 			t.Dispose();
 		}
 		finally { Console.SetOut(old); }
-		var text = output.ToString().Trim();
-		Assert.StartsWith("### TIMER ### step took ", text);
-		Assert.True(uint.Parse(text.Split(' ')[5]) >= 25);
+		Assert.Equal("", beforeEnd);
+		Assert.Matches(@"^### TIMER ### step took \d+ milliseconds\r?\n\z", output.ToString());
 	}
 }

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 namespace FW
 {
 	public struct Node { public long Id; }
-	public struct Edge { public long Id; }
+	public struct Edge { }
 	public struct NodeBetweenness { }
 	public struct NodePosition { }
 	internal struct Timer { public long Start; }
