@@ -54,10 +54,24 @@ namespace PriorityQueue
             // Empty Dequeue
             PriorityQueue<int> c = new PriorityQueue<int>();
             // Dequeue on an empty queue throws; the message is printed in place of a value.
-            try { Console.Write( string.Format( "{0}, ", c.Dequeue() ) ); } catch ( InvalidOperationException e ) { Console.Write( e.Message + " " ); }
+            try
+            {
+                Console.Write( string.Format( "{0}, ", c.Dequeue() ) );
+            }
+            catch ( InvalidOperationException e )
+            {
+                Console.Write( e.Message + " " );
+            }
             c.Enqueue( 5 );
             Console.Write( string.Format( "{0}, ", c.Dequeue() ) );
-            try { Console.Write( string.Format( "{0}, ", c.Dequeue() ) ); } catch ( InvalidOperationException e ) { Console.Write( e.Message + " " ); }
+            try
+            {
+                Console.Write( string.Format( "{0}, ", c.Dequeue() ) );
+            }
+            catch ( InvalidOperationException e )
+            {
+                Console.Write( e.Message + " " );
+            }
             Console.WriteLine();
 
             // Removing Total
