@@ -39,21 +39,15 @@ public class BuildingTests
 	}
 
 	// Corner plots front two streets: road setback on both, side setback on the others. Middle plots front one
-	// street: the opposite edge takes the back setback.
+	// street: the opposite edge takes the back setback. The buildings on these areas reach the FAR.
 	[Fact]
-	public void BuildableAreaSetsRoadSideAndBackEdgesApart()
-	{
-		string o = Run("component BuildableAreaComponent", Block, SixPlots, "Road Setback = 5", "Side Setback = 2", "Back Setback = 4");
-		Assert.Contains("{0}[0] polyline(5,5,0 18,5,0 18,18,0 5,18,0 5,5,0)", o);
-		Assert.Contains("{0}[1] polyline(22,5,0 38,5,0 38,16,0 22,16,0 22,5,0)", o);
-		Assert.Contains("{0}[4] polyline(22,24,0 38,24,0 38,35,0 22,35,0 22,24,0)", o);
-	}
-
-	[Fact]
-	public void BuildingsOnBuildableAreasReachTheFar()
+	public void BuildableAreasSetEdgesApartAndBuildingsOnThemReachTheFar()
 	{
 		string o = Run("component BuildableAreaComponent", Block, SixPlots, "Road Setback = 5", "Side Setback = 2", "Back Setback = 4",
 			"component BuildingGenerationComponent", "Areas = <BuildableAreaComponent.Buildable Area>", Block, SixPlots, "Depth = 8", "Length = 12", "FAR = 1.2");
+		Assert.Contains("{0}[0] polyline(5,5,0 18,5,0 18,18,0 5,18,0 5,5,0)", o);
+		Assert.Contains("{0}[1] polyline(22,5,0 38,5,0 38,16,0 22,16,0 22,5,0)", o);
+		Assert.Contains("{0}[4] polyline(22,24,0 38,24,0 38,35,0 22,35,0 22,24,0)", o);
 		Assert.Contains("{1}[0] polyline(36,13,0 24,13,0 24,5,0 36,5,0 36,13,0)", o);
 		Assert.Contains("{5}[0] polyline(55,34.5,0 47,34.5,0 47,22.5,0 55,22.5,0 55,34.5,0)", o);
 		Assert.Contains("Floors (N):\n  {0}[0] 5", o.Replace("\r", ""));
