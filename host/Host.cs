@@ -247,7 +247,8 @@ namespace Host
                 foreach (string m in c.RuntimeMessages(level)) w.WriteLine($"{level}: {m}");
         }
 
-        static string Num(double d) => (Math.Round(d, 6) + 0.0).ToString("R", Inv);
+        // Numbers to 6 decimals, below 1 to 6 significant digits (a p of 1.38e-06 keeps its digits).
+        static string Num(double d) => ((Math.Abs(d) < 1 ? double.Parse(d.ToString("G6", Inv), Inv) : Math.Round(d, 6)) + 0.0).ToString("R", Inv);
         static string Pt(Point3d p) => $"{Num(p.X)},{Num(p.Y)},{Num(p.Z)}";
 
         // Numbers, text, points and curves as coordinates, other objects by type and text.

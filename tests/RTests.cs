@@ -52,7 +52,7 @@ public class RTests
 	public void ScatterFitsTheFormulaAndReportsRErrors()
 	{
 		string o = Run("component RGHScatterComponent|X = 1; 2; 3; 4; 5; 6; 7; 8|Y = 2; 5; 3; 8; 6; 9; 7; 12|T = \"s\"|Draw = true|Path = \"DIR\"");
-		foreach (var s in new[] { "(P):\n  {0}[0] 0.861\n", "(S):\n  {0}[0] 0.857\n", "(R2):\n  {0}[0] 0.741313\n", "(p):\n  {0}[0] 0.006034\n", "lm(formula = y ~ x, data = data)" })
+		foreach (var s in new[] { "(P):\n  {0}[0] 0.861\n", "(S):\n  {0}[0] 0.857\n", "(R2):\n  {0}[0] 0.741313\n", "(p):\n  {0}[0] 0.00603417\n", "lm(formula = y ~ x, data = data)" })
 			Assert.Contains(s, o);
 		IsPdf(Dir + "s.pdf");
 		Assert.Contains("Error: Solution exception:Error in eval(predvars, data, env) : object 'z' not found", Run("component RGHScatterComponent|X = 1; 2; 3|Y = 1; 3; 2|F = \"z\""));
