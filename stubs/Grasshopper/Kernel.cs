@@ -94,6 +94,13 @@ namespace Grasshopper.Kernel
                 if (number) result = new Interval(0, Convert.ToDouble(src, inv));
                 else if (ends?.Length == 2 && double.TryParse(ends[0], NumberStyles.Float, inv, out double a) && double.TryParse(ends[1], NumberStyles.Float, inv, out double b)) result = new Interval(a, b);
             }
+            else if (t == typeof(Color) && src is string text)
+            {
+                // Text as Grasshopper reads a colour: #RRGGBB, #AARRGGBB, r,g,b or a,r,g,b.
+                var v = text.Split(',').Select(x => byte.TryParse(x, NumberStyles.Integer, inv, out byte n) ? n : -1).ToArray();
+                if (text.StartsWith("#") && (text.Length == 7 || text.Length == 9) && uint.TryParse(text.Substring(1), NumberStyles.AllowHexSpecifier, inv, out uint argb)) result = Color.FromArgb((int)(text.Length == 7 ? argb | 0xFF000000 : argb));
+                else if ((v.Length == 3 || v.Length == 4) && v.Min() >= 0) result = Color.FromArgb(v.Length == 4 ? v[0] : 255, v[v.Length - 3], v[v.Length - 2], v[v.Length - 1]);
+            }
             else if (t.IsAssignableFrom(typeof(LineCurve)) && src is Line l) result = new LineCurve(l);
             else if (t.IsAssignableFrom(typeof(PolylineCurve)) && src is Polyline p) result = new PolylineCurve(p);
             return result != null;
