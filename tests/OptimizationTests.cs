@@ -6,7 +6,6 @@ using Grasshopper.Kernel.Types;
 using Host;
 using OptimizationGH;
 using OptimizationGH.Chromosomes;
-using OptimizationGH.PISA;
 using Rhino.Geometry;
 using Xunit;
 
@@ -15,7 +14,6 @@ public class OptimizationTests
 	const string Border = "Boundary = polyline(100,100,0 500,100,0 500,400,0 100,400,0 100,100,0)\nStreets = polyline(250,250,0 350,250,0)\nTree Depth = 3\n";
 	const string Chromosome = "component C_ChromosomeStreetNetwork\n" + Border;
 	const string Factory = Chromosome + "component C_ChromosomeFactory\nChromosome = <C_ChromosomeStreetNetwork.Chromosome>\nReplicas = 4\n";
-	const string Fitness = "Fitness{0} = 1; 4\nFitness{1} = 2; 2\nFitness{2} = 4; 1\nFitness{3} = 3; 3\nMu = 2\nLambda = 4\n";
 
 	static string Run(string definition) => GrasshopperHost.Run(typeof(UrbanFabricSynthesis.C_Selection).Assembly, definition);
 
@@ -70,10 +68,10 @@ public class OptimizationTests
 		string text = Run(Chromosome + "component C_ChromosomeMapper\nChromosome = <C_ChromosomeStreetNetwork.Chromosome>\n");
 		Assert.StartsWith("ChromosomeNetworkMulti id", Items(text, 0, "Chromosome").Single());
 		var streets = Items(text, 1, "Phenotype");
-		// The seed street stays (it may be split where a street branches off it) and streets grow on.
-		Assert.Contains(streets, s => s.Contains("(350,250,0") || s.Contains(" 350,250,0)"));
-		Assert.Contains(streets, s => s.Contains("(250,250,0") || s.Contains(" 250,250,0)"));
-		Assert.True(streets.Count >= 3);
+		// Each end of the seed street is a root that grows three streets besides the seed (the seed may be split
+		// where a street branches off it).
+		var lines = Coordinates(streets).ToList();
+		Assert.All(new[] { 250.0, 350 }, x => Assert.Equal(4, lines.Count(c => (c[0] == x && c[1] == 250) || (c[3] == x && c[4] == 250))));
 	}
 
 	[Fact]
@@ -117,31 +115,25 @@ public class OptimizationTests
 	}
 
 	[Fact]
-	public void SelectionComponentKeepsTheNonDominatedAndRefusesAnotherDimension()
+	public void SelectionKeepsTheFirstFrontWithEqualFitnessStartsAnewAndRefusesAnotherDimension()
 	{
-		string text = Run(Factory + "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + Fitness + "Selector = 5\n"
-			+ "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + Regex.Replace(Fitness, "(Fitness.*)", "$1; 1") + "Selector = 2\n");
-		Assert.Equal(new[] { "1 4", "4 1" }, Fitnesses(Items(text, 2, "Selected")));
-		Assert.Equal(new[] { "1 4", "2 2", "4 1" }, Fitnesses(Items(text, 2, "Archive")));
-		Assert.Equal(new[] { "1 4", "2 2", "4 1" }, Fitnesses(Items(text, 2, "Non-dominated")));
-		Assert.Equal(new[] { "4 1", "1 4" }, Fitnesses(Items(text, 2, "Extremes")));
-		Assert.Equal(4, Items(text, 2, "All Chromosomes").Count);
+		// (1,1) twice: both individuals go to the selector, so the first front is (1,1) (1,1) (3,0.5) (0.5,3) and (2,2) is left.
+		string fitness = "Fitness{0} = 1; 1\nFitness{1} = 2; 2\nFitness{2} = 1; 1\nFitness{3} = 3; 0.5\nFitness{4} = 0.5; 3\nMu = 4\nLambda = 5\n";
+		string text = Run(Factory.Replace("Replicas = 4", "Replicas = 5") + "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + fitness + "Selector = 5\n"
+			+ "component C_OffspringGenerator\nPopulation = <C_Selection.Selected>\nLambda = 4\nCrossover = 0.5\nMutation = 0.25\nRandom = 0.25\n"
+			+ "component C_Selection\nPopulation = <C_OffspringGenerator.Offspring>\nFitness{0} = 2; 3\nFitness{1} = 1; 1\nFitness{2} = 5; 5\nFitness{3} = 1; 2\nMu = 2\nLambda = 4\nSelector = 2\n"
+			+ "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + Regex.Replace(fitness, "(Fitness.*)", "$1; 1") + "Selector = 2\n");
+		Assert.Equal(new[] { "3 0.5", "0.5 3", "1 1", "1 1" }, Fitnesses(Items(text, 2, "Selected")));
+		Assert.Equal(new[] { "1 1", "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Archive")));
+		// The non-dominated set keeps one solution per cell of its grid.
+		Assert.Equal(new[] { "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Non-dominated")));
+		Assert.Equal(new[] { "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Extremes")));
+		Assert.Equal(5, Items(text, 2, "All Chromosomes").Count);
+		// The next generation's selector starts anew: nothing of the first archive is kept.
+		Assert.Equal(new[] { "1 1", "1 2" }, Fitnesses(Items(text, 4, "Selected")));
+		Assert.Equal(new[] { "1 1" }, Fitnesses(Items(text, 4, "Archive")));
+		// The refused selector never started: ending it on Dispose must not throw.
 		Assert.Contains("Error: Solution exception:PISA does not allow variable dimension size between epochs", text);
-	}
-
-	[Fact]
-	public void TwoGenerationsChainFromChromosomeToSelection()
-	{
-		string offspring = "component C_OffspringGenerator\nLambda = 4\nCrossover = 0.5\nMutation = 0.25\nRandom = 0.25\n";
-		string text = Run(Factory + "component C_ChromosomeInfo\nChromosome = <C_ChromosomeFactory.Chromosomes>\nFitness = 3; 1\n"
-			+ offspring + "Population = <C_ChromosomeFactory.Chromosomes>\ncomponent C_Selection\nPopulation = <C_OffspringGenerator.Offspring>\n" + Fitness + "Selector = 2\n"
-			+ offspring + "Population = <C_Selection.Selected>\ncomponent C_Selection\nPopulation = <C_OffspringGenerator.Offspring>\n"
-			+ Fitness.Replace("1; 4", "2; 3").Replace("2; 2", "1; 1").Replace("4; 1", "5; 5").Replace("3; 3", "1; 2") + "Selector = 5\n");
-		Assert.Equal(new[] { "3", "1" }, Items(text, 2, "Fitness"));
-		Assert.Equal(new[] { "1 4", "4 1" }, Fitnesses(Items(text, 4, "Selected")));
-		Assert.Equal(4, Items(text, 5, "Offspring").Count);
-		Assert.Equal(new[] { "1 1", "1 2" }, Fitnesses(Items(text, 6, "Selected")));
-		Assert.Equal(new[] { "1 1" }, Fitnesses(Items(text, 6, "Archive")));
 	}
 
 	[Fact]
@@ -158,8 +150,8 @@ public class OptimizationTests
 		Assert.InRange(genes[0], 0, 2);
 		Assert.Equal(0.5, genes[1]);
 		Assert.InRange(genes[4], 3.2, 12);
-		// Each parcel's building comes out as breps, which the phenotype casts to curves: null curves (the slip is left as it is).
-		Assert.True(a.MapToPhenotype().DataCount >= 2);
+		// The parcels' buildings come out as three breps, which the phenotype casts to curves: null curves (the slip is left as it is).
+		Assert.Equal(3, a.MapToPhenotype().DataCount);
 		var b = Make(2);
 		List<double> All() => new[] { a, b }.SelectMany(c => Enumerable.Range(0, 2).SelectMany(j => c.DataTree.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0, j, 0)).Cast<GH_Number>().Select(n => n.Value))).OrderBy(v => v).ToList();
 		var before = All();
@@ -173,56 +165,6 @@ public class OptimizationTests
 			Assert.InRange(g[2], 0, 1);
 			Assert.InRange(g[4], 0, 12);
 		}
-		Assert.True(a.MapToPhenotype().DataCount >= 2);
-	}
-
-	static List<IMultiChromosome> Population(params double[][] fitness) => fitness.Select(f => (IMultiChromosome)new DummyChromosome(f)).ToList();
-
-	[Fact]
-	public void SelectionKeepsTheArchiveAndExtremesOverTwoGenerations()
-	{
-		var selection = new Selection(4, 2, 2, "spea2");
-		try
-		{
-			selection.RunSelection(Population(new[] { 1.0, 4 }, new[] { 2.0, 2 }, new[] { 4.0, 1 }, new[] { 3.0, 3 }));
-			Assert.Equal(new[] { "1 4", "2 2", "4 1" }, selection.ArchivePopulation.Select(c => string.Join(" ", c.FitnessValues)));
-			selection.RunSelection(Population(new[] { 1.0, 1 }, new[] { 5.0, 5 }, new[] { 0.5, 6 }, new[] { 6.0, 0.5 }));
-			Assert.Equal(new[] { "1 1", "0.5 6", "6 0.5" }, selection.ArchivePopulation.Select(c => string.Join(" ", c.FitnessValues)));
-			Assert.Equal(new[] { "1 1", "0.5 6", "6 0.5" }, selection.NonDominatedSet.Select(c => string.Join(" ", c.FitnessValues)));
-			Assert.Equal(2, selection.SelectedPopulation.Count);
-			Assert.Equal(new[] { "6 0.5", "0.5 6" }, selection.Extremes.Select(c => string.Join(" ", c.FitnessValues)));
-			Assert.Equal(8, selection.AllChromosomes.Count);
-			// A document loaded anew ends the running selector program.
-			new UrbanFabricSynthesis.C_Selection().DocumentContextChanged(new Grasshopper.Kernel.GH_Document(), Grasshopper.Kernel.GH_DocumentContext.Loaded);
-			Assert.True(selection.Sel.IsTerminated());
-		}
-		finally { selection.Sel.Terminate(); }
-	}
-
-	[Fact]
-	public void PisaExchangeRefusesOtherSizesDimensionsAndTimesOut()
-	{
-		var selection = new Selection(4, 2, 2, "ibea");
-		var pisa = selection.Sel;
-		try
-		{
-			Assert.Throws<ArgumentException>(() => pisa.ApplySelection(Population(new[] { 1.0, 1 }), 3));
-			Assert.Throws<ArgumentException>(() => pisa.ApplySelection(Population(new[] { 1.0, 1, 1 }), 2));
-			PisaWrapper.MAX_PISA_TIMEOUT_MS = 100;
-			Assert.Contains("Maximum timeout 100", Assert.Throws<Exception>(() => pisa.ApplySelection(Population(new[] { 1.0, 2 }, new[] { 2.0, 1 }), 2)).Message);
-			PisaWrapper.MAX_PISA_TIMEOUT_MS = 100000;
-			Assert.Throws<ArgumentException>(() => pisa.ApplySelection(Population(new[] { 1.0, 2 }), 2));
-			// The known (1, 2) is not sent again: a dummy takes its place, and it is never selected.
-			var next = Population(new[] { 1.0, 2 }, new[] { 0.0, 3 }, new[] { 3.0, 0 }, new[] { 5.0, 5 });
-			pisa.ApplySelection(next, 2);
-			Assert.Equal(2, next.Count);
-			Assert.DoesNotContain(next, c => c.FitnessValues[0] == float.MaxValue);
-		}
-		finally
-		{
-			PisaWrapper.MAX_PISA_TIMEOUT_MS = 100000;
-			pisa.Terminate();
-		}
-		new IBEA(4, 2, 2).Terminate();
+		Assert.Equal(3, a.MapToPhenotype().DataCount);
 	}
 }

@@ -1,12 +1,11 @@
 using System;
-using System.Linq;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 
 namespace OptimizationGH
 {
-    // Base of the GA chromosomes: identity, age and fitness. Two chromosomes are equal when their
-    // fitness values are, so PisaWrapper finds a stored clone again from the selector's archive.
+    // Base of the GA chromosomes: identity, age and fitness. Two chromosomes are equal when their ids
+    // are (a clone gets a new id; Selection gives the clones it hands out their stored copy's id back).
     [Serializable]
     public abstract class ChromosomeBaseMulti : IMultiChromosome
     {
@@ -31,8 +30,8 @@ namespace OptimizationGH
         public abstract GH_Structure<GH_Curve> MapToPhenotype();
         public void Adapt() { }
 
-        public override bool Equals(object obj) => obj is IMultiChromosome c && c.FitnessValues.SequenceEqual(FitnessValues);
-        public override int GetHashCode() => FitnessValues.Aggregate(17, (h, f) => h * 31 + f.GetHashCode());
+        public override bool Equals(object obj) => obj is IMultiChromosome c && c.ChromoID == ChromoID;
+        public override int GetHashCode() => ChromoID;
         public override string ToString() => $"id {ChromoID}, fitness {string.Join(" ", FitnessValues)}, age {Age}";
     }
 }

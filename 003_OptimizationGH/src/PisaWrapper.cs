@@ -356,8 +356,8 @@ namespace OptimizationGH
         /// </summary>
         public void Clean()
         {
-            // Keeps only chromosomes equal to an archive member; everything else is dropped from
-            // both maps.
+            // Keeps only chromosomes whose clone is an archive member (the clone's RefID is their
+            // ChromoID); everything else is dropped from both maps.
             List<IMultiChromosome> archive = GetArchive();
             List<IMultiChromosome> ToRemove = new List<IMultiChromosome>();
             foreach (IMultiChromosome chromo in chromosomeToIdentifier.Keys)
@@ -366,7 +366,7 @@ namespace OptimizationGH
                 for (int i = 0; i < archive.Count; i++)
                 {
                     IMultiChromosome toTest = archive[i];
-                    if (chromo.Equals(toTest))
+                    if (chromo.ChromoID == toTest.RefID)
                     {
                         toRemove = false;
                     }
@@ -391,7 +391,7 @@ namespace OptimizationGH
                 for (int i = 0; i < archive.Count; i++)
                 {
                     IMultiChromosome toTest = archive[i];
-                    if (chromo.Equals(toTest))
+                    if (chromo.ChromoID == toTest.RefID)
                     {
                         toRemove = false;
                         break;
