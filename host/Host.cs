@@ -1,7 +1,8 @@
 // The start: plays Grasshopper's part for the plug-in. It loads the plug-in assembly and lists its GH_AssemblyInfo and
 // components (--list), or opens a definition (plain text, see README): creates the components it names, sets their
 // inputs, solves them in order and prints every output and runtime message; `click x,y` and `render file.png` go to
-// the component's attributes. GrasshopperHost.Run does the same for tests and returns the printed text.
+// the component's attributes, `again Name` gives an earlier component new inputs. GrasshopperHost.Run does the same
+// for tests and returns the printed text.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -137,6 +138,16 @@ namespace Host
                         current = (GH_Component)Activator.CreateInstance(type);
                         doc.AddObject(current, false);
                         current.DocumentContextChanged(doc, GH_DocumentContext.Loaded);
+                        unsolved = true;
+                    }
+                    else if (line.StartsWith("again "))
+                    {
+                        // An earlier component takes new inputs and solves again, with all that hangs on it.
+                        Solve();
+                        string name = line.Substring(6).Trim();
+                        current = doc.Objects.LastOrDefault(o => o.GetType().Name == name || o.NickName == name) ?? throw new Exception("no earlier component " + name);
+                        set.Clear();
+                        current.ExpireSolution(false);
                         unsolved = true;
                     }
                     else if (current == null) throw new Exception("no component to give this to");

@@ -115,13 +115,14 @@ public class OptimizationTests
 	}
 
 	[Fact]
-	public void SelectionKeepsTheFirstFrontWithEqualFitnessStartsAnewAndRefusesAnotherDimension()
+	public void SelectionKeepsTheFirstFrontWithEqualFitnessContinuesStartsAnewAndRefusesAnotherDimension()
 	{
 		// (1,1) twice: both individuals go to the selector, so the first front is (1,1) (1,1) (3,0.5) (0.5,3) and (2,2) is left.
 		string fitness = "Fitness{0} = 1; 1\nFitness{1} = 2; 2\nFitness{2} = 1; 1\nFitness{3} = 3; 0.5\nFitness{4} = 0.5; 3\nMu = 4\nLambda = 5\n";
 		string text = Run(Factory.Replace("Replicas = 4", "Replicas = 5") + "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + fitness + "Selector = 5\n"
-			+ "component C_OffspringGenerator\nPopulation = <C_Selection.Selected>\nLambda = 4\nCrossover = 0.5\nMutation = 0.25\nRandom = 0.25\n"
-			+ "component C_Selection\nPopulation = <C_OffspringGenerator.Offspring>\nFitness{0} = 2; 3\nFitness{1} = 1; 1\nFitness{2} = 5; 5\nFitness{3} = 1; 2\nMu = 2\nLambda = 4\nSelector = 2\n"
+			+ "component C_OffspringGenerator\nPopulation = <C_Selection.Selected>\nLambda = 5\nCrossover = 0.5\nMutation = 0.25\nRandom = 0.25\n"
+			+ "again C_Selection\nPopulation = <C_OffspringGenerator.Offspring>\nFitness{0} = 0.8; 0.8\nFitness{1} = 0.8; 0.8\nFitness{2} = 5; 5\nFitness{3} = 4; 0.4\nFitness{4} = 2; 2\nContinue = 1\n"
+			+ "component C_Selection\nPopulation = <C_OffspringGenerator.Offspring>\nFitness{0} = 2; 3\nFitness{1} = 1; 1\nFitness{2} = 5; 5\nFitness{3} = 1; 2\nFitness{4} = 5; 5\nMu = 2\nLambda = 5\nSelector = 2\n"
 			+ "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + Regex.Replace(fitness, "(Fitness.*)", "$1; 1") + "Selector = 2\n");
 		Assert.Equal(new[] { "3 0.5", "0.5 3", "1 1", "1 1" }, Fitnesses(Items(text, 2, "Selected")));
 		Assert.Equal(new[] { "1 1", "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Archive")));
@@ -129,9 +130,12 @@ public class OptimizationTests
 		Assert.Equal(new[] { "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Non-dominated")));
 		Assert.Equal(new[] { "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Extremes")));
 		Assert.Equal(5, Items(text, 2, "All Chromosomes").Count);
-		// The next generation's selector starts anew: nothing of the first archive is kept.
-		Assert.Equal(new[] { "1 1", "1 2" }, Fitnesses(Items(text, 4, "Selected")));
-		Assert.Equal(new[] { "1 1" }, Fitnesses(Items(text, 4, "Archive")));
+		// Continued with the children: the archive keeps the first front's survivors and both equal children.
+		Assert.Equal(new[] { "3 0.5", "0.5 3", "0.8 0.8", "0.8 0.8", "4 0.4" }, Fitnesses(Items(text, 4, "Archive")));
+		Assert.Equal(10, Items(text, 4, "All Chromosomes").Count);
+		// A selector started anew keeps nothing of the first archive.
+		Assert.Equal(new[] { "1 1", "1 2" }, Fitnesses(Items(text, 5, "Selected")));
+		Assert.Equal(new[] { "1 1" }, Fitnesses(Items(text, 5, "Archive")));
 		// The refused selector never started: ending it on Dispose must not throw.
 		Assert.Contains("Error: Solution exception:PISA does not allow variable dimension size between epochs", text);
 	}
