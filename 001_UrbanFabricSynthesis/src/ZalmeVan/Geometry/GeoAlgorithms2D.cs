@@ -39,14 +39,6 @@ namespace ZalmeVan.Geometry
             return center + new Vector2d(v.X * Math.Cos(rad) - v.Y * Math.Sin(rad), v.X * Math.Sin(rad) + v.Y * Math.Cos(rad));
         }
 
-        // Polar angle in degrees [0, 360) and length of v.
-        public static void CartesianToPolar(Vector2d v, out float angle, out float length)
-        {
-            double a = RadianToDegree(Math.Atan2(v.Y, v.X));
-            angle = (float)(a < 0 ? a + 360 : a);
-            length = (float)v.Length;
-        }
-
         public static Line2D[] ConnectPoints(bool closed, Vector2d[] points)
         {
             int n = points.Length < 2 ? 0 : closed ? points.Length : points.Length - 1;
