@@ -648,7 +648,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 for (int i = 0; i < _curSTreeNode.Region.Edges.Length; i++)
                 {
                     Line2DRelation rel = Root.Region.Edges[k].getLine2DIntersection(_curSTreeNode.Region.Edges[i]).Relation;
-                    edgeAngle = Math.Abs(_curSTreeNode.Region.Edges[i].Angle - Root.Region.Edges[k].Angle);
+                    edgeAngle = Math.Abs(_curSTreeNode.Region.Edges[i].Angle - Root.Region.Edges[k].Angle) % Math.PI;
                     isQuasiCollinear = false;
 
                     if (edgeAngle > (Math.PI / 2))
@@ -1036,7 +1036,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         public bool CheckQuasiCollinear(Line2D line1, Line2D line2, double epsilon_dist, double epsilon_angle)
         {
             Line2DRelation rel = line1.getLine2DIntersection(line2).Relation;
-            double edgeAngle = Math.Abs(line1.Angle - line2.Angle);
+            double edgeAngle = Math.Abs(line1.Angle - line2.Angle) % Math.PI;
             bool isQuasiCollinear = false;
 
             if (edgeAngle > Math.PI / 2)

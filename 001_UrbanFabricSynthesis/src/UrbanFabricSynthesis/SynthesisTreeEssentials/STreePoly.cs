@@ -512,7 +512,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                         for (int j = 0; j < _intersections.Count; j++)
                         {
                             // Crossings within 0.001 on both axes count as one. A cut through a
-                            // vertex hits both edges that meet there but is recorded once.
+                            // vertex hits both edges that meet there but is recorded once, and the
+                            // second edge is kept whole.
                             if (Math.Abs(_intersections[j].X - _temp.X) < 0.001 && Math.Abs(_intersections[j].Y - _temp.Y) < 0.001)
                             {
                                 _flag = false;
@@ -535,6 +536,10 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                             {
                                 _outEdges.Add(new Line2D(_temp, Edges[i].End));
                             }
+                        }
+                        else
+                        {
+                            _outEdges.Add(Edges[i]);
                         }
                     }
                     else

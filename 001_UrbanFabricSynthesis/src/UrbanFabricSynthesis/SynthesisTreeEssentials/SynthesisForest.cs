@@ -574,17 +574,17 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         /// </summary>
         private void AddInitialSegsAndBorders()
         {
-            // Initial segments go in before the boundary edges, so border edges that cross them
-            // are split at those streets.
-            for (int i = 0; i < initialStreetSegs.Count; i++)
-            {
-                AddGraphElement(initialStreetSegs[i].Start, initialStreetSegs[i].End, null);
-            }
+            // The boundary edges go in before the initial segments, so the segments that cross
+            // them end there and split those border edges.
             for (int i = 0; i < boundary.Edges.Count; i++)
             {
                 // isBorderEdge with a null node only matters for the closing rule below, and none
                 // applies here.
                 AddGraphElement(boundary.Edges[i].Start, boundary.Edges[i].End, null, true);
+            }
+            for (int i = 0; i < initialStreetSegs.Count; i++)
+            {
+                AddGraphElement(initialStreetSegs[i].Start, initialStreetSegs[i].End, null);
             }
         }
 
@@ -676,10 +676,6 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                                 {
                                     discard = true;
                                 }
-                                // The parent moves to the same foot point, so the check below
-                                // tests the street from there.
-                                parentPnt = nearestPoint;
-
                                 {
                                     Line2D edgeParent2NewPnt2 = null;
                                     bool intersectionParent = false;
@@ -695,7 +691,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                                         {
                                             discard = true;
                                         }
-                                        if (intersectionParent) edge2Split = edgeParent2NewPnt2;
+                                        edge2Split = edgeParent2NewPnt2;
+                                        snapping2Edge = intersectionParent;
                                     }
                                 }
 
@@ -821,9 +818,9 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 //set angle to boundary-cross_angle close filament and add new point on boundary
                 if (boundary != null)
                 {
-                    // An end outside the boundary is kept only if the street is collinear with a
-                    // boundary edge. In that case the end is placed on that edge's closest point.
-                    // Either way the node stops growing.
+                    // An end outside the boundary is kept only if the street meets a boundary edge
+                    // beyond the snap distance of its start. In that case the end is placed on that
+                    // crossing. Either way the node stops growing.
                     if (!boundary.ContainsPoint(newPnt))
                     {
                         disregard = true;
@@ -837,7 +834,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                             Vector2d relative;
                             GeoAlgorithms2D.LineIntersection(bEdge.Start, bEdge.End, parentPnt, newPnt, out intersect, out colinear, out segment1Closest, out segment2Closest, out relative);
 
-                            if(colinear)
+                            if(colinear && !ToSnap(parentPnt, segment1Closest))
                             {
                                 //change angle
                                 disregard = false;

@@ -174,22 +174,33 @@ namespace ZalmeVan.Geometry
             return best;
         }
 
-        // Points where line meets the lines inside them, so that they can be split there (not at
-        // line's own Start); hitLines, if given, receives the hit line for each point.
+        // Points where line meets the lines, except at line's own Start or at an end of both: inside
+        // a hit line, where it can be split, or at its end, where line passes through (that end
+        // itself); a line lying along line gives its ends inside line and line's End inside it.
+        // hitLines, if given, receives the hit line for each point.
         public static List<Vector2d> IntersectLines(Line2D line, IEnumerable<Line2D> lines, List<Line2D> hitLines)
         {
             var res = new List<Vector2d>();
             foreach (var l in lines)
             {
                 var isect = Line2D.Intersect(line, l, Line2D.Eps);
-                if (isect.First == Line2DLocation.MidMid || isect.First == Line2DLocation.NE)
+                if (isect.Exists && isect.First != Line2DLocation.NW && isect.First != Line2DLocation.Corner)
                 {
                     res.Add(isect.Shared.Value);
                     hitLines?.Add(l);
                 }
+                else if (isect.Relation == Line2DRelation.OnLine)
+                    foreach (var p in new[] { l.Start, l.End, line.End })
+                        if (Inside(p, p == line.End ? l : line))
+                        {
+                            res.Add(p);
+                            hitLines?.Add(l);
+                        }
             }
             return res;
         }
+
+        static bool Inside(Vector2d p, Line2D s) => DistancePointToSegment(p, s.Start, s.End, out _) == 0 && DistancePoints(p, s.Start) > Line2D.Eps && DistancePoints(p, s.End) > Line2D.Eps;
 
         public static Vector2d? LineIntersection(Vector2d a1, Vector2d a2, Vector2d b1, Vector2d b2, Func<IntersectionType, bool> accept)
         {

@@ -91,9 +91,10 @@ namespace ZalmeVan.Geometry
                 return res;
             }
             double t = Cross(q, d2) / den, u = Cross(q, d1) / den;
-            res.Shared = a.Start + d1 * t;
             int ta = Where(t, eps / l1), ub = Where(u, eps / l2);
             res.Exists = ta >= 0 && ub >= 0;
+            // Where the lines meet, a point counted as an end is that end.
+            res.Shared = !res.Exists || ta == 1 && ub == 1 ? a.Start + d1 * t : ta == 0 ? a.Start : ta == 2 ? a.End : ub == 0 ? b.Start : b.End;
             res.Relation = ta == 1 && ub == 1 ? Line2DRelation.Intersection : Line2DRelation.Divergent;
             if (!res.Exists) res.First = Line2DLocation.None;
             else if (ta == 1 && ub == 1) res.First = Line2DLocation.MidMid;
