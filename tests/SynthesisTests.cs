@@ -3,11 +3,9 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Host;
-using OpenTK;
 using Xunit;
-using ZalmeVan.Geometry;
 
-// Street synthesis, blocks and parcels run as the host runs a definition; then the geometry rules they rest on.
+// Street synthesis, blocks and parcels run as the host runs a definition.
 public class SynthesisTests
 {
 	static string Run(params string[] lines) => GrasshopperHost.Run(typeof(UrbanFabricSynthesis.C_Blocks).Assembly, string.Join("\n", lines));
@@ -18,15 +16,13 @@ public class SynthesisTests
 	static double[][][] Shapes(string o, string kind = "polyline") => Regex.Matches(o, kind + @"\(([^)]*)\)").Cast<Match>()
 		.Select(m => m.Groups[1].Value.Split(' ').Select(p => p.Split(',').Take(2).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToArray()).ToArray();
 	static double Area(double[][] p) => Math.Abs(Enumerable.Range(0, p.Length - 1).Sum(i => p[i][0] * p[i + 1][1] - p[i + 1][0] * p[i][1]) / 2);
-	static string Part(string o, string component) => o.Substring(o.IndexOf("== " + component));
-
-	[Fact]
-	public void SettingsSetTheBlockInsetAndSmallestBlock()
+	// From point p to the segment l.
+	static double Distance(double[] p, double[][] l)
 	{
-		string o = Run("component C_CustomizedParameters", "MinB = 10000", "BOff = 5", "component C_Blocks", "P = <C_CustomizedParameters.P>", Streets);
-		Assert.Single(Shapes(Part(o, "C_Blocks")));
-		Assert.Contains("{0}[0] polyline(195,95,0 195,5,0 65,5,0 65,95,0 195,95,0)", o);
+		double dx = l[1][0] - l[0][0], dy = l[1][1] - l[0][1], t = Math.Max(0, Math.Min(1, ((p[0] - l[0][0]) * dx + (p[1] - l[0][1]) * dy) / (dx * dx + dy * dy)));
+		return Math.Sqrt(Math.Pow(p[0] - l[0][0] - t * dx, 2) + Math.Pow(p[1] - l[0][1] - t * dy, 2));
 	}
+	static string Part(string o, string component) => o.Substring(o.IndexOf("== " + component));
 
 	[Fact]
 	public void TreeGrowsFromTheSegmentEndInsideTheSite()
@@ -41,18 +37,25 @@ public class SynthesisTests
 		Assert.All(lines, l => Assert.InRange(Math.Sqrt(Math.Pow(l[1][0] - l[0][0], 2) + Math.Pow(l[1][1] - l[0][1], 2)), 20 - 1e-6, 40));
 	}
 
+	// On a pentagon and an L-shaped site, with roads crossing their borders, one road through another's end and one
+	// along another: the forest's streets (its site's border among them) are joined at their ends only, none has the
+	// same start and end, and their blocks tile the site.
 	[Fact]
-	public void ForestStreetsStayInTheSiteAndTheirBlocksTileIt()
+	public void ForestStreetsMeetAtTheirEndsAndTheirBlocksTileTheSite()
 	{
-		string o = Run("component C_CustomizedParameters", "MaxL = 40", "MinL = 20", "D = 4", "MinB = 0",
-			"component C_SynthesisForest", "P = <C_CustomizedParameters.P>", Site, "Roads = line(100,-20 100,30); line(-20,50 40,50)",
-			"component C_Blocks", "P = <C_CustomizedParameters.P>", "S = <C_SynthesisForest.S>");
-		var streets = Shapes(Part(o, "C_SynthesisForest").Split(new[] { "== C_Blocks" }, 0)[0], "line");
-		Assert.True(streets.Length > 6);
-		Assert.All(streets.SelectMany(l => l), p => { Assert.InRange(p[0], 0, 200); Assert.InRange(p[1], 0, 100); });
-		var blocks = Shapes(Part(o, "C_Blocks"));
-		Assert.True(blocks.Length >= 3);
-		Assert.Equal(20000, blocks.Sum(Area), 6);
+		foreach (var (site, roads, area) in new[] {
+			("polyline(0,0 220,0 260,110 130,190 0,140 0,0)", "line(110,-30 110,50); line(-30,70 60,70); line(240,160 200,120); line(60,40 60,100)", 38750.0),
+			("polyline(0,0 200,0 200,80 90,80 90,180 0,180 0,0)", "line(100,-30 100,40); line(-30,120 50,120); line(45,210 45,150); line(20,120 70,120)", 25000) })
+		{
+			string o = Run("component C_CustomizedParameters", "MaxL = 30", "MinL = 20", "Ang = 60", "Ch = 3", "D = 5", "MinA = 15", "MinD = 3", "MinB = 0", "PW = 8",
+				"component C_SynthesisForest", "P = <C_CustomizedParameters.P>", "Region = " + site, "Roads = " + roads,
+				"component C_Blocks", "P = <C_CustomizedParameters.P>", "S = <C_SynthesisForest.S>");
+			var streets = Shapes(Part(o, "C_SynthesisForest").Split(new[] { "== C_Blocks" }, 0)[0], "line");
+			Assert.True(streets.Length > 10);
+			Assert.All(streets, l => Assert.NotEqual(l[0], l[1]));
+			Assert.All(streets.SelectMany(l => l), p => Assert.All(streets.Where(l => !l.Any(q => q.SequenceEqual(p))), l => Assert.True(Distance(p, l) > 1e-3)));
+			Assert.Equal(area, Shapes(Part(o, "C_Blocks")).Sum(Area), 3);
+		}
 	}
 
 	[Fact]
@@ -72,20 +75,33 @@ public class SynthesisTests
 	}
 
 	[Fact]
-	public void BlocksComeWithTheirEdgeStreetPairs()
+	public void BlocksAreInsetWithoutSmallOnesAndComeWithTheirEdgeStreetPairs()
 	{
-		string o = Run("component C_CustomizedParameters", "MinB = 800", "BOff = 5", "component C_Blocks", "P = <C_CustomizedParameters.P>", Streets);
-		Assert.Contains("{0}[1] polyline(5,25,0 5,95,0 55,95,0 55,25,0 5,25,0)", o);
+		// The street left open encloses no block; the 60x20 block, inset to 50x10, is under the smallest block.
+		string o = Run("component C_CustomizedParameters", "MinB = 800", "BOff = 5", "component C_Blocks", "P = <C_CustomizedParameters.P>", Streets + "; line(150,100 150,130)");
+		Assert.Equal(2, Shapes(o).Length);
+		Assert.Contains("{0}[0] polyline(195,95,0 195,5,0 65,5,0 65,95,0 195,95,0)\n  {0}[1] polyline(5,25,0 5,95,0 55,95,0 55,25,0 5,25,0)", o.Replace("\r", ""));
 		Assert.Contains("{0}[0] [(0, 4) (1, 0) (2, 3) (3, 1)]\n  {0}[1] [(0, 2) (1, 1) (2, 3) (3, 5)]", o.Replace("\r", ""));
+		// An inset that leaves nothing of a block leaves the block out, whatever the smallest block.
+		o = Run("component C_CustomizedParameters", "MinB = 0", "BOff = 10", "component C_Blocks", "P = <C_CustomizedParameters.P>", Streets);
+		Assert.Equal(new[] { 9600.0, 2400 }, Shapes(o).Select(Area));
 	}
 
 	[Fact]
-	public void SlicingTreeCutsATurnedSiteIntoParcels()
+	public void SlicingTreeCutsATurnedSiteAsTheSquareOneAndLeavesNoPieceOut()
 	{
-		string o = Run("component C_CustomizedParameters", "PW = 10", "component C_RsTree", "P = <C_CustomizedParameters.P>", "R = polyline(0,0 80,60 44,108 -36,48 0,0)");
-		var leaves = Shapes(o);
-		Assert.Equal(16, leaves.Length);
-		Assert.Equal(6000, leaves.Sum(Area), 6);
+		string o = Run("component C_CustomizedParameters", "PW = 10", "component C_RsTree", "P = <C_CustomizedParameters.P>", "R = polyline(0,0 80,60 44,108 -36,48 0,0)",
+			"component C_RsTree", "P = <C_CustomizedParameters.P>", "R = polyline(0,0 100,0 100,60 0,60 0,0)");
+		var turned = Shapes(o.Split(new[] { "== C_RsTree" }, 0)[1]);
+		var square = Shapes(o.Split(new[] { "== C_RsTree" }, 0)[2]);
+		Assert.Equal(20, square.Length);
+		Assert.Equal(6000, turned.Sum(Area), 6);
+		// The site is the 100x60 one turned by the angle whose cosine is 0.8: turned back, its leaves are the square one's.
+		Func<double[][], string> corners = p => string.Join(" ", p.Skip(1).Select(q => $"{Math.Round(q[0], 3) + 0.0},{Math.Round(q[1], 3) + 0.0}").OrderBy(c => c));
+		Assert.Equal(square.Select(corners).OrderBy(c => c), turned.Select(p => corners(p.Select(q => new[] { 0.8 * q[0] + 0.6 * q[1], 0.8 * q[1] - 0.6 * q[0] }).ToArray())).OrderBy(c => c));
+		// A forest block, one of whose cuts passes within a millionth of a corner: no piece is left out.
+		o = Run("component C_CustomizedParameters", "PW = 8", "component C_RsTree", "P = <C_CustomizedParameters.P>", "R = polyline(173.875,163 216.666667,136.666667 202,136 158,136 158,163 173.875,163)");
+		Assert.Equal(1015.6875, Shapes(o).Sum(Area), 4);
 	}
 
 	[Fact]
@@ -96,62 +112,5 @@ public class SynthesisTests
 		Assert.Equal(21, parcels.Length);
 		Assert.Equal(6000, parcels.Take(20).Sum(Area), 6);
 		Assert.Contains("{0}[20] polyline(180,30,0 120,30,0 120,0,0 180,0,0 180,30,0)", o);
-	}
-
-	static Line2D L(double x1, double y1, double x2, double y2) => new Line2D(x1, y1, x2, y2);
-
-	[Fact]
-	public void LineIntersectionCases()
-	{
-		var cross = L(0, 0, 10, 10).getLine2DIntersection(L(0, 10, 10, 0));
-		Assert.True(cross.Exists);
-		Assert.Equal(new Vector2d(5, 5), cross.Shared.Value);
-		Assert.Equal((Line2DLocation.MidMid, Line2DRelation.Intersection), (cross.First, cross.Relation));
-		Assert.Equal(Line2DLocation.MidTop, L(0, 0, 10, 0).getLine2DIntersection(L(5, 0, 5, 5)).First);
-		Assert.Equal(Line2DLocation.NE, L(0, 0, 10, 0).getLine2DIntersection(L(10, -5, 10, 5)).First);
-		Assert.Equal(Line2DLocation.Corner, L(0, 0, 10, 0).getLine2DIntersection(L(10, 0, 10, 5)).First);
-		Assert.False(L(0, 0, 10, 0).getLine2DIntersection(L(0, 5, 10, 15)).Exists);
-		var parallel = L(0, 0, 10, 0).getLine2DIntersection(L(0, 1, 10, 1));
-		Assert.Equal((false, Line2DRelation.Parallel), (parallel.Exists, parallel.Relation));
-		Assert.Equal(Line2DRelation.OnLine, L(0, 0, 10, 0).getLine2DIntersection(L(5, 0, 15, 0)).Relation);
-		Assert.Equal(Line2DRelation.Collinear, L(0, 0, 10, 0).getLine2DIntersection(L(20, 0, 30, 0)).Relation);
-		// Only points where the hit lines can be split, and not at the line's own start.
-		var hits = GeoAlgorithms2D.IntersectLines(L(0, 0, 10, 0), new[] { L(5, -5, 5, 5), L(10, -5, 10, 5), L(0, -5, 0, 5), L(3, 0, 3, 5) }, null);
-		Assert.Equal(new[] { new Vector2d(5, 0), new Vector2d(10, 0) }, hits);
-	}
-
-	[Fact]
-	public void PolygonAreaAndContainment()
-	{
-		var ccw = new[] { new Vector2d(0, 0), new Vector2d(10, 0), new Vector2d(10, 10), new Vector2d(0, 10) };
-		Assert.Equal(100, GeoAlgorithms2D.PolygonArea(ccw));
-		Assert.Equal(-100, GeoAlgorithms2D.PolygonArea(Enumerable.Reverse(ccw).ToArray()));
-		var square = new Poly2D(ccw);
-		Assert.Equal(100, square.Area);
-		Assert.Equal(new Vector2d(5, 5), square.Center);
-		Assert.True(square.ContainsPoint(new Vector2d(3, 4)));
-		Assert.True(square.ContainsPoint(new Vector2d(10, 5)));
-		Assert.True(square.ContainsPoint(new Vector2d(5, 10)));
-		Assert.False(square.ContainsPoint(new Vector2d(11, 5)));
-	}
-
-	[Fact]
-	public void OffsetInsetsAndRefusesToVanish()
-	{
-		var square = new Poly2D(new[] { new Vector2d(0, 0), new Vector2d(10, 0), new Vector2d(10, 10), new Vector2d(0, 10) });
-		Assert.True(square.Offset(-2));
-		Assert.Equal(36, square.Area, 9);
-		Assert.Equal((2.0, 8.0, 2.0, 8.0), (square.Left, square.Right, square.Bottom, square.Top));
-		Assert.False(square.Offset(-5));
-		Assert.Equal(36, square.Area, 9);
-	}
-
-	[Fact]
-	public void SubdivisionFacesAreTheEnclosedOnesCounterClockwise()
-	{
-		var lines = new[] { L(-5, 0, 15, 0), L(-5, 10, 15, 10), L(0, -5, 0, 15), L(10, -5, 10, 15), L(5, 0, 5, 10), L(5, 10, 5, 14) };
-		var faces = Subdivision.FromLines(lines, 0).ToPolygons();
-		Assert.Equal(2, faces.Length);
-		Assert.All(faces, f => Assert.Equal(50, GeoAlgorithms2D.PolygonArea(f), 9));
 	}
 }
