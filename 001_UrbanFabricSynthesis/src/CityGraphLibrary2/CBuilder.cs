@@ -1688,60 +1688,60 @@ namespace CityGraphLibrary2
                         results[key, 10] += localPartial[key][7];
                         results[key, 11] += localPartial[key][7] * localPartial[key][8];
                     }
-
-                    foreach (var startId in start)
-                    {
-                        if (isCC)
-                        {
-                            if (results[startId, 9] != 0)
-                            {
-                                var nominatorCC = Math.Pow(results[startId, 9], 2.5);
-                                var nominatorCCO = results[startId, 9];
-                                if (results[startId, 10] == 0)
-                                {
-                                    result_cc[startId] = result_cco[startId] = (float)(results[startId, 9] / 0.01);
-                                }
-                                else
-                                {
-                                    result_cc[startId] = (float)(nominatorCC / results[startId, 10]);
-                                    result_cco[startId] = (float)(nominatorCCO / results[startId, 10]);
-                                }
-                            }
-                            else
-                            {
-                                result_cc[startId] = result_cco[startId] = Single.PositiveInfinity;
-                            }
-                        }
-
-                        if (isCW)
-                        {
-                            if (sumOfDestinationWeights != 0)
-                            {
-                                if (results[startId, 11] == 0)
-                                {
-                                    result_cw[startId] = (float)(sumOfDestinationWeights / 0.01);
-                                }
-                                else
-                                {
-                                    result_cw[startId] = (float)(sumOfDestinationWeights / results[startId, 11]);
-                                }
-                            }
-                            else
-                            {
-                                result_cw[startId] = Single.PositiveInfinity;
-                            }
-                        }
-
-                        if (isDEG)
-                        {
-                            // Use either first or second index
-                            var pathId = PathsNonVector[startId].VectorId;
-                            var pathIdFlipped = PathsNonVector[startId].FlippedSegment.VectorId;
-                            result_deg[startId] = Graph.AdjacencyMatrix[pathId].Count(a => a != Double.PositiveInfinity) + Graph.AdjacencyMatrix[pathIdFlipped].Count(a => a != Double.PositiveInfinity);
-                        }
-                    }
                 }
             });
+
+            foreach (var startId in start)
+            {
+                if (isCC)
+                {
+                    if (results[startId, 9] != 0)
+                    {
+                        var nominatorCC = Math.Pow(results[startId, 9], 2.5);
+                        var nominatorCCO = results[startId, 9];
+                        if (results[startId, 10] == 0)
+                        {
+                            result_cc[startId] = result_cco[startId] = (float)(results[startId, 9] / 0.01);
+                        }
+                        else
+                        {
+                            result_cc[startId] = (float)(nominatorCC / results[startId, 10]);
+                            result_cco[startId] = (float)(nominatorCCO / results[startId, 10]);
+                        }
+                    }
+                    else
+                    {
+                        result_cc[startId] = result_cco[startId] = Single.PositiveInfinity;
+                    }
+                }
+
+                if (isCW)
+                {
+                    if (sumOfDestinationWeights != 0)
+                    {
+                        if (results[startId, 11] == 0)
+                        {
+                            result_cw[startId] = (float)(sumOfDestinationWeights / 0.01);
+                        }
+                        else
+                        {
+                            result_cw[startId] = (float)(sumOfDestinationWeights / results[startId, 11]);
+                        }
+                    }
+                    else
+                    {
+                        result_cw[startId] = Single.PositiveInfinity;
+                    }
+                }
+
+                if (isDEG)
+                {
+                    // Use either first or second index
+                    var pathId = PathsNonVector[startId].VectorId;
+                    var pathIdFlipped = PathsNonVector[startId].FlippedSegment.VectorId;
+                    result_deg[startId] = Graph.AdjacencyMatrix[pathId].Count(a => a != Double.PositiveInfinity) + Graph.AdjacencyMatrix[pathIdFlipped].Count(a => a != Double.PositiveInfinity);
+                }
+            }
         }
 
         /// <summary>
