@@ -12,6 +12,7 @@ namespace Grasshopper.Kernel.Data
     {
         public int[] Indices { get; }
         public GH_Path(params int[] indices) { Indices = (int[])indices.Clone(); }
+        public int this[int index] => Indices[index];
 
         public int CompareTo(GH_Path other)
         {

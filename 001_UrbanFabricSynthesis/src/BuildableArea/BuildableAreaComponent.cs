@@ -484,11 +484,11 @@ namespace BuildableArea
             for (int i = 0; i < _plots.PathCount; i++)
             {
                 Polyline polyBlock = new Polyline();
-                _blocks.get_DataItem(i).Value.TryGetPolyline(out polyBlock);
+                _blocks.get_DataItem(_plots.Paths[i][0]).Value.TryGetPolyline(out polyBlock);
 
                 for (int j = 0; j < _plots.get_Branch(i).Count; j++)
                 {
-                    GH_Path path = new GH_Path(i);
+                    GH_Path path = _plots.Paths[i];
                     GH_Path indexPath = new GH_Path(tempPathCount);
 
                     double road = _roadBuffer.PathExists(path) && _roadBuffer.get_Branch(path).Count >= j ? _roadBuffer.get_DataItem(path, j).Value : 5;
@@ -648,7 +648,7 @@ namespace BuildableArea
                                     }
                                 }
 
-                                if (indexes.Count == 0 || ((count / indexes.Count) >= 1 / indexes.Count) && ((countLeft / indexes.Count) < (1 / indexes.Count)) && ((countRight / indexes.Count) < (1 / indexes.Count)))
+                                if (indexes.Count == 0 || (((double)count / indexes.Count) >= 1.0 / indexes.Count) && (((double)countLeft / indexes.Count) < (1.0 / indexes.Count)) && (((double)countRight / indexes.Count) < (1.0 / indexes.Count)))
                                 {
                                     double dist = _backSetback.get_DataItem(path, j).Value;
                                     if (dist != 0)
@@ -662,7 +662,7 @@ namespace BuildableArea
                                     }
                                     typeArray[k] = "b";
                                 }
-                                else if ((countLeft / indexes.Count) >= (1 / indexes.Count))
+                                else if (((double)countLeft / indexes.Count) >= (1.0 / indexes.Count))
                                 {
                                     double dist = _sideSetback.get_DataItem(path, j).Value;
                                     if (dist != 0)
@@ -676,7 +676,7 @@ namespace BuildableArea
                                     }
                                     typeArray[k] = "l";
                                 }
-                                else if ((countRight / indexes.Count) >= (1 / indexes.Count))
+                                else if (((double)countRight / indexes.Count) >= (1.0 / indexes.Count))
                                 {
                                     double dist = _sideSetback.get_DataItem(path, j).Value;
                                     if (dist != 0)
