@@ -17,8 +17,8 @@ namespace BuildingGeneration
             {
                 // A null curve raises an exception here, which the catch below turns into a
                 // result.
-                b1.Value.TryGetPolyline(out poly1);
-                b2.Value.TryGetPolyline(out poly2);
+                if (!b1.Value.TryGetPolyline(out poly1) || !b2.Value.TryGetPolyline(out poly2))
+                    return false;
             }
             catch
             {
