@@ -100,6 +100,7 @@ namespace CityGraphLibrary2
                     // The search works on a copy of the adjacency weights, so AdjacencyMatrix
                     // keeps the raw edge costs for SimpleDijkstra.
                     CostDistanceMatrix[i][j] = AdjacencyMatrix[i][j];
+                    NextMatrix[i][j] = Double.IsPositiveInfinity(AdjacencyMatrix[i][j]) ? -1 : i;
 
                     if (CostMatrix[i][j] != null)
                     {
@@ -174,9 +175,9 @@ namespace CityGraphLibrary2
                         // them at infinity.
                         lenghtdata[i, j] = 0;
                     }
-                    // On the GPU path the diagonal uses -1 as "no predecessor", which is the value
-                    // findSimplePath treats as an empty path.
-                    next[i, j] = i != j ? i : -1;
+                    // On the GPU path the diagonal and pairs without an edge use -1 as "no
+                    // predecessor", which is the value findSimplePath treats as an empty path.
+                    next[i, j] = i != j && !Double.IsPositiveInfinity(data[i, j]) ? i : -1;
                 }
             }
             for (int k = 0; k < dim; ++k)
@@ -319,6 +320,8 @@ namespace CityGraphLibrary2
             List<int> path = new List<int>();
 
             path.Add(b);
+            if (a == b)
+                return path;
             int u = next_for_a[b];
 
             // Loops forever or fails if b cannot be reached from a, because the parent chain then
