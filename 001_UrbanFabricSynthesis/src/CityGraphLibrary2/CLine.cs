@@ -310,19 +310,27 @@ namespace CityGraphLibrary2
 
             var denominator = (this.To.X - this.From.X) * (line.To.Y - line.From.Y) - (this.To.Y - this.From.Y) * (line.To.X - line.From.X);
 
-            // Parallel lines: for collinear ones an endpoint is returned when its X falls in the
-            // other's X range, which assumes From.X is not greater than To.X.
+            // Parallel lines: for collinear ones an endpoint is returned when it falls in the
+            // other's X and Y range.
             if (denominator == 0)
             {
                 if (s == 0)
                 {
-                    if (this.From.X >= line.From.X && this.From.X <= line.To.X)
+                    if (InRange(this.From.X, line.From.X, line.To.X) && InRange(this.From.Y, line.From.Y, line.To.Y))
                     {
                         return this.From;
                     }
-                    else if (line.From.X >= this.From.X && line.From.X <= this.To.X)
+                    else if (InRange(line.From.X, this.From.X, this.To.X) && InRange(line.From.Y, this.From.Y, this.To.Y))
                     {
                         return line.From;
+                    }
+                    else if (InRange(this.To.X, line.From.X, line.To.X) && InRange(this.To.Y, line.From.Y, line.To.Y))
+                    {
+                        return this.To;
+                    }
+                    else if (InRange(line.To.X, this.From.X, this.To.X) && InRange(line.To.Y, this.From.Y, this.To.Y))
+                    {
+                        return line.To;
                     }
                     else
                     {
@@ -414,6 +422,11 @@ namespace CityGraphLibrary2
         public static bool operator !=(CLine a, CLine b)
         {
             return !(a == b);
+        }
+
+        private static bool InRange(double v, double a, double b)
+        {
+            return v >= Math.Min(a, b) && v <= Math.Max(a, b);
         }
 
         private CPoint ClosestPointToSegment(CPoint P, CPoint A, CPoint B)
