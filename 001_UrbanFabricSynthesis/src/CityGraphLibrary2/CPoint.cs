@@ -81,16 +81,15 @@ namespace CityGraphLibrary2
 
         public bool Equals(CPoint p)
         {
-            // Requires reference equality first, so this overload is true only for the same
-            // instance and differs from Equals(object).
-            return base.Equals(p) && (X == p.X) && (Y == p.Y) && (Z == p.Z);
+            // Compares coordinates, matching Equals(object) and the == operator.
+            return ((object)p != null) && (X == p.X) && (Y == p.Y) && (Z == p.Z);
         }
 
         public override int GetHashCode()
         {
-            // The hash mixes the reference hash, so equal coordinates on different instances
-            // usually hash differently.
-            return base.GetHashCode() ^ (int)X ^ (int)Y;
+            // The hash uses only coordinates, so equal points on different instances
+            // hash the same.
+            return (int)X ^ (int)Y;
         }
 
         /// <summary>
