@@ -355,6 +355,9 @@ namespace CityGraphLibrary2
             costDistanceMatrix = Gpu.CopyToHost(d);
             nextMatrix = Gpu.CopyToHost(p);
             metricDistanceMatrix = Gpu.CopyToHost(m);
+            Gpu.Free(d);
+            Gpu.Free(p);
+            Gpu.Free(m);
         }
     }
 
