@@ -548,8 +548,8 @@ namespace CityGraphLibrary3
             for ( int i = 0; i < start; i++ )
             {
                 int from = startInd[i];
-                // The destination loop here starts at index i.
-                Parallel.For( i, finish, opt, j =>
+                // The destination loop here covers every destination index.
+                Parallel.For( 0, finish, opt, j =>
                  {
                      int to = finishInd[j];
                      double currentLength = 0;
