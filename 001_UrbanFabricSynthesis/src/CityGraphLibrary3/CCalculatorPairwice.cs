@@ -30,7 +30,7 @@ namespace CityGraphLibrary3
 
             // Blocks are sized so that 16 threads, each taking two items, cover 32 pairs; for
             // example 100 paths give (99 / 32) + 1 = 4 blocks.
-            var blockCount      = (numSteps - 1) / 32 + 1;
+            var blockCount      = (System.Math.Max(numSteps, System.Math.Max(startInd.Count(), finishInd.Count())) - 1) / 32 + 1;
             // The 2D launch gives each 16x16 block a 32x32 tile, as the 2D kernels take two rows
             // and two columns per thread.
             var lp              = new LaunchParam(new dim3(blockCount, blockCount), new dim3(16, 16));
@@ -53,7 +53,7 @@ namespace CityGraphLibrary3
             {
                 var result = gpu.Allocate(result_bc);
 
-                gpu.Launch(CalculateBC, lp, builder.Graph.CostDistanceMatrix, builder.Graph.NextMatrix, result, startInd, finishInd, startInd.Count(), finishInd.Count());
+                gpu.Launch(CalculateBC, lp1d, builder.Graph.CostDistanceMatrix, builder.Graph.NextMatrix, result, startInd, finishInd, startInd.Count(), finishInd.Count());
 
                 result_bc = Gpu.CopyToHost(result);
                 Gpu.Free(result);
@@ -89,9 +89,8 @@ namespace CityGraphLibrary3
                     });
                 }
 
-                // This has a pairs-by-pairs shape, yet the kernels index it with vertex ids; ids
-                // must stay below the pair counts for these writes to fit.
-                float[,] weights = gpu.Allocate(new float[startInd.Count(), finishInd.Count()]);
+                // This has a node-by-node shape, as the kernels index it with vertex ids.
+                float[,] weights = gpu.Allocate(new float[builder.PathsNonVector.Count, builder.PathsNonVector.Count]);
 
                 // Must run before BW and BN, which read weights; weight = origin * destination /
                 // decay.
@@ -115,7 +114,7 @@ namespace CityGraphLibrary3
                 {
                     var result  = gpu.Allocate(result_bw);
 
-                    gpu.Launch(CalculateBW, lp, weights, builder.Graph.NextMatrix, result, startInd, finishInd, startInd.Count(), finishInd.Count());
+                    gpu.Launch(CalculateBW, lp1d, weights, builder.Graph.NextMatrix, result, startInd, finishInd, startInd.Count(), finishInd.Count());
 
                     result_bw = Gpu.CopyToHost(result);
                     Gpu.Free(result);
@@ -125,7 +124,7 @@ namespace CityGraphLibrary3
                     var result  = gpu.Allocate(result_bn);
                     var lengths = builder.PathsNonVector.Select(s => (float)s.Length).ToArray();
 
-                    gpu.Launch(CalculateBN, lp, weights, lengths, builder.Graph.CostDistanceMatrix, builder.Graph.NextMatrix, result, startInd, finishInd, startInd.Count(), finishInd.Count());
+                    gpu.Launch(CalculateBN, lp1d, weights, lengths, builder.Graph.CostDistanceMatrix, builder.Graph.NextMatrix, result, startInd, finishInd, startInd.Count(), finishInd.Count());
 
                     result_bn = Gpu.CopyToHost(result);
                     Gpu.Free(result);
@@ -134,7 +133,7 @@ namespace CityGraphLibrary3
                 Gpu.Free(weights);
             }
 
-            if (isCC)
+            if (isCC || isCW)
             {
                 // Holds per-vertex summed costs, zero-initialised so that the atomic adds in step
                 // 1 start from zero.
@@ -182,6 +181,9 @@ namespace CityGraphLibrary3
             var dFinishes = finishInd.Length;
 
             var locking = new Object();
+
+            float[] sumCC       = new float[builder.PathsNonVector.Count];
+            float[] sumCW       = new float[builder.PathsNonVector.Count];
 
             // Full node-by-node matrices keyed by vertex id, so memory grows with the square of
             // the path count.
@@ -313,7 +315,7 @@ namespace CityGraphLibrary3
                         lock (locking)
                         {
                             // cc, cw and gw are locals of this iteration, so each holds a single
-                            // pair's value, and the final write replaces any earlier value for the
+                            // pair's value, and the writes below add it to the total for the
                             // same start.
                             cc += current;
                         }
@@ -335,12 +337,15 @@ namespace CityGraphLibrary3
                         }
                     }
 
-                    if (isCC)
-                        result_cc[start] = cc == 0 ? float.PositiveInfinity : 1 / cc;
-                    if (isCW)
-                        result_cw[start] = cw == 0 ? float.PositiveInfinity : 1 / cw;
-                    if (isGW)
-                        result_gw[start] = (float)gw;
+                    lock (locking)
+                    {
+                        if (isCC)
+                            result_cc[start] = (sumCC[start] += cc) == 0 ? float.PositiveInfinity : 1 / sumCC[start];
+                        if (isCW)
+                            result_cw[start] = (sumCW[start] += cw) == 0 ? float.PositiveInfinity : 1 / sumCW[start];
+                        if (isGW)
+                            result_gw[start] += (float)gw;
+                    }
                 }
             });
 
@@ -354,7 +359,7 @@ namespace CityGraphLibrary3
             var gpu = Gpu.Default;
             var numSteps = builder.PathsNonVector.Count();
 
-            var blockCount  = (numSteps - 1) / 32 + 1;
+            var blockCount  = (System.Math.Max(numSteps, System.Math.Max(startInd.Count(), finishInd.Count())) - 1) / 32 + 1;
             var lp          = new LaunchParam(new dim3(blockCount, blockCount), new dim3(16, 16));
             var lp1d        = new LaunchParam(new dim3(blockCount), new dim3(16));
 
@@ -388,7 +393,7 @@ namespace CityGraphLibrary3
                 var cost = builder.Graph.CostDistanceMatrix;
                 var next = builder.Graph.NextMatrix;
 
-                gpu.Launch(CalculateRadiusBC, lp, cost, next, nextd, result, startInd, finishInd, startInd.Count(), finishInd.Count());
+                gpu.Launch(CalculateRadiusBC, lp1d, cost, next, nextd, result, startInd, finishInd, startInd.Count(), finishInd.Count());
 
                 result_bc   = Gpu.CopyToHost(result);
 
@@ -420,7 +425,7 @@ namespace CityGraphLibrary3
                     });
                 }
 
-                weights = gpu.Allocate(new float[startInd.Count(), finishInd.Count()]);
+                weights = gpu.Allocate(new float[builder.PathsNonVector.Count, builder.PathsNonVector.Count]);
 
                 gpu.Launch(CalculateODWeights, lp, weights, formulaDist, startInd, finishInd, startInd.Count(), finishInd.Count(), dd, od);
 
@@ -442,7 +447,7 @@ namespace CityGraphLibrary3
                     var result  = gpu.Allocate(result_bw);
                     var next    = builder.Graph.NextMatrix;
 
-                    gpu.Launch(CalculateRadiusBW, lp, weights, next, nextd, result, startInd, finishInd, startInd.Count(), finishInd.Count());
+                    gpu.Launch(CalculateRadiusBW, lp1d, weights, next, nextd, result, startInd, finishInd, startInd.Count(), finishInd.Count());
 
                     result_bw = Gpu.CopyToHost(result);
                     Gpu.Free(result);
@@ -453,7 +458,7 @@ namespace CityGraphLibrary3
                     var dist    = builder.Graph.CostDistanceMatrix;
                     var next    = builder.Graph.NextMatrix;
 
-                    gpu.Launch(CalculateRadiusBN, lp, weights, lengths, dist, next, nextd, result, startInd, finishInd, startInd.Count(), finishInd.Count());
+                    gpu.Launch(CalculateRadiusBN, lp1d, weights, lengths, dist, next, nextd, result, startInd, finishInd, startInd.Count(), finishInd.Count());
 
                     result_bn = Gpu.CopyToHost(result);
                     Gpu.Free(result);
@@ -540,6 +545,10 @@ namespace CityGraphLibrary3
             // The CPU counterpart of CalculateRadiusPass, flagging only [start, finish] and not
             // the reverse.
             bool[,] notPassedRadius = new bool[builder.PathsNonVector.Count, builder.PathsNonVector.Count];
+            float[] sumCC       = new float[builder.PathsNonVector.Count];
+            int[] countCC       = new int[builder.PathsNonVector.Count];
+            float[] sumCW       = new float[builder.PathsNonVector.Count];
+            int[] countCW       = new int[builder.PathsNonVector.Count];
             Parallel.For(0, dFinishes, opt, i =>
             {
                 int start   = startInd[i];
@@ -578,16 +587,8 @@ namespace CityGraphLibrary3
                 float   cc          = 0;
                 float   cw          = 0;
                 double  gw          = 0;
-                // Fixed at 1 because each iteration handles exactly one pair, which makes
-                // Pow(sumPass, 2.5) equal to 1.
-                int     sumPass     = 1;
 
                 int finish          = finishInd[i];
-                float w             = 0;
-                // Read before finish is walked, since this is the destination weight used in the
-                // numerator of the CW formula.
-                if(isCW)
-                    w             = (float)WeightsDestination[finish];
 
                 if (start == finish)
                     return;
@@ -696,13 +697,30 @@ namespace CityGraphLibrary3
                     }
 
                     if (isCC)
-                        result_cc[start] = cc == 0 ? float.PositiveInfinity : (float)System.Math.Pow(sumPass, 2.5) / cc;
-                    // The weighted form raises the destination weight to 2.5 here, while the GPU
-                    // step 2 raises the pair count instead.
+                    {
+                        lock (locking)
+                        {
+                            sumCC[start] += cc;
+                            countCC[start]++;
+                            result_cc[start] = sumCC[start] == 0 ? float.PositiveInfinity : (float)System.Math.Pow(countCC[start], 2.5) / sumCC[start];
+                        }
+                    }
+                    // The weighted form raises the origin's pair count to 2.5, as the GPU step 2
+                    // does.
                     if (isCW)
-                        result_cw[start] = cw == 0 ? float.PositiveInfinity : (float)System.Math.Pow(w, 2.5) / cw;
+                    {
+                        lock (locking)
+                        {
+                            sumCW[start] += cw;
+                            countCW[start]++;
+                            result_cw[start] = sumCW[start] == 0 ? float.PositiveInfinity : (float)System.Math.Pow(countCW[start], 2.5) / sumCW[start];
+                        }
+                    }
                     if (isGW)
-                        result_gw[start] = (float)gw;
+                        lock (locking)
+                        {
+                            result_gw[start] += (float)gw;
+                        }
                 }
             });
 
