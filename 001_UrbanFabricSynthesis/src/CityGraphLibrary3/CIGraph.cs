@@ -38,10 +38,10 @@ namespace CityGraphLibrary3
             var n = Dimension;
             NextMatrix = new short[n, n];
             // Next holds the predecessor of j on the route from i. It is seeded with i for every
-            // pair, whether or not an edge exists, and with -1 on the diagonal.
+            // pair that has an edge, and with -1 on the diagonal and for pairs with no edge.
             for (short i = 0; i < n; ++i)
             for (short j = 0; j < n; ++j)
-                NextMatrix[i, j] = (i != j) ? i : (short) -1;
+                NextMatrix[i, j] = (i != j && !float.IsPositiveInfinity(CostDistanceMatrix[i, j])) ? i : (short) -1;
 
             // The k loop must stay sequential, since each round reads the results of round k-1.
             // Rows i within one round run in parallel. Row k and column k do not change in round k
@@ -86,7 +86,7 @@ namespace CityGraphLibrary3
             NextMatrix = new short[n, n];
             for (short i = 0; i < n; ++i)
             for (short j = 0; j < n; ++j)
-                NextMatrix[i, j] = (i != j) ? i : (short)-1;
+                NextMatrix[i, j] = (i != j && !float.IsPositiveInfinity(CostDistanceMatrix[i, j])) ? i : (short)-1;
 
             AngleDistanceMatrix = new float[n, n];
             MetricDistanceMatrix = new float[n, n];
@@ -221,7 +221,7 @@ namespace CityGraphLibrary3
             NextMatrix = new short[n, n];
             for (short i = 0; i < n; ++i)
             for (short j = 0; j < n; ++j)
-                NextMatrix[i, j] = (i != j) ? i : (short) -1;
+                NextMatrix[i, j] = (i != j && !float.IsPositiveInfinity(CostDistanceMatrix[i, j])) ? i : (short) -1;
 
             var fwwranged = new FloydWarshallMultiStageExplicit(VirtualBlockSize, ThreadSize);
             fwwranged.Run(gpu, ref CostDistanceMatrix, ref NextMatrix);
@@ -236,7 +236,7 @@ namespace CityGraphLibrary3
             NextMatrix = new short[n, n];
             for (short i = 0; i < n; ++i)
                 for (short j = 0; j < n; ++j)
-                    NextMatrix[i, j] = (i != j) ? i : (short)-1;
+                    NextMatrix[i, j] = (i != j && !float.IsPositiveInfinity(CostDistanceMatrix[i, j])) ? i : (short)-1;
 
             AngleDistanceMatrix = new float[n, n];
             MetricDistanceMatrix = new float[n, n];
