@@ -81,12 +81,12 @@ namespace CityGraphLibrary3
             }
 
             // Return true if the fields match:
-            return (base.Equals(p) && X == p.X && Y == p.Y && Z==p.Z ); ;
+            return (X == p.X && Y == p.Y && Z==p.Z ); ;
         }
         
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ (int)X ^ (int)Y;            
+            return (int)X ^ (int)Y;            
         }
 
 
