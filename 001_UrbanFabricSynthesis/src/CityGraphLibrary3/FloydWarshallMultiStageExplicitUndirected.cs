@@ -92,11 +92,11 @@ namespace CityGraphLibrary3
                         d_shared[ty, tx] = through;
                         HowDoYouGet = p_shared[k, tx];
                     }
-                    // Predecessors are published only after all distance reads for this k are
-                    // done. Then step k+1 sees one consistent tile.
-                    Alea.DeviceFunction.SyncThreads();
-                    p_shared[ty, tx] = HowDoYouGet;
                 }
+                // Predecessors are published only after all distance reads for this k are
+                // done. Then step k+1 sees one consistent tile.
+                Alea.DeviceFunction.SyncThreads();
+                p_shared[ty, tx] = HowDoYouGet;
                 k += 1;
             }
             // write it back to global
@@ -197,9 +197,9 @@ namespace CityGraphLibrary3
                             d_shared_self[ty, tx] = through;
                             HowDoYouGet = p_shared_self[k, tx];
                         }
-                        Alea.DeviceFunction.SyncThreads();
-                        p_shared_self[ty, tx] = HowDoYouGet;
                     }
+                    Alea.DeviceFunction.SyncThreads();
+                    p_shared_self[ty, tx] = HowDoYouGet;
                     k += 1;
                 }
             }
@@ -213,8 +213,17 @@ namespace CityGraphLibrary3
                     through = d_shared_self[ty, k] + d_shared_diag[k, tx];
                     Alea.DeviceFunction.SyncThreads();
 
-                    // Unlike the row branch, the column branch does not check the adjacency list.
-                    if (through < d_shared_self[ty, tx])
+                    // Like the row branch, the column branch checks the adjacency list.
+                    bool SignOff = false;
+                    for (int i = 0; i < adj.GetLength(0); ++i)
+                    {
+                        if ((adj[i, 0] == x + k && adj[i, 1] == y + k) || (adj[i, 0] == y + k && adj[i, 1] == x + k))
+                        {
+                            SignOff = true;
+                            break;
+                        }
+                    }
+                    if (!SignOff && through < d_shared_self[ty, tx])
                     {
                         d_shared_self[ty, tx] = through;
                         p_shared_self[ty, tx] = p_shared_diag[k, tx];
@@ -302,9 +311,8 @@ namespace CityGraphLibrary3
                             bool SignOff = false;
                             for (int l = 0; l < adj.GetLength(0); ++l)
                             {
-                                // This check uses the fixed j rather than k, so its result is the
-                                // same for every pivot in the loop.
-                                if ((adj[l, 0] == x + j && adj[l, 1] == y + j) || (adj[l, 0] == y + j && adj[l, 1] == x + j))
+                                // This check uses the cell and the pivot k, as the other phases do.
+                                if ((adj[l, 0] == x + i + k && adj[l, 1] == y + j + k) || (adj[l, 0] == y + j + k && adj[l, 1] == x + i + k))
                                 {
                                     SignOff = true;
                                     break;
