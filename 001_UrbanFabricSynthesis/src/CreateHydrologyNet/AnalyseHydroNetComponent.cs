@@ -223,8 +223,9 @@ namespace CreateHydrologyNet
 						resultsNodeValues.Append(new GH_Number((double)val), new GH_Path(n));
 					}
 
-					// The builder is created with default capacity and filled by the native call.
-					StringBuilder id = new StringBuilder();
+					// The builder is created with room for the longest node ID (31 characters) plus
+					// the terminator and filled by the native call.
+					StringBuilder id = new StringBuilder(32);
 					UnsafeNativeMethods.ENgetnodeid(n + 1, id);
 					resultsNodeNames.Add(id.ToString());
 					NodeType type;
