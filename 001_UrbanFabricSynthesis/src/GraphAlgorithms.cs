@@ -172,8 +172,10 @@ public static class GraphAlgorithms
     /// <returns>Array of the shortest path between the start vertex and each other vertex of the network.</returns>
     public static float[] FullDijkstra(List<Tuple<int, float>>[] graph, Vector2d[] nodes, int start)
     {
-        // use the compiler's initialisation to 0 for floats
+        // nodes that are never reached keep a distance of infinity
         var distance = new float[nodes.Length];
+        for (var i = 0; i < distance.Length; i++)
+            distance[i] = float.PositiveInfinity;
 
         // dictionary of the nodes in the queue, maintaining a reference to the queue's internal item, which allows us to change the priority
         var queued = new Dictionary<int, PriorityQueue<Tuple<int, float>>.Item>();
@@ -227,8 +229,7 @@ public static class GraphAlgorithms
             }
         }
 
-        // Nodes never reached keep 0 rather than infinity, so 0 off the diagonal means
-        // unreachable, unlike in FloydWarshall.
+        // Nodes never reached keep infinity, as in FloydWarshall.
         return distance;
     }
 }
