@@ -162,7 +162,7 @@ namespace RGH_Heatmap
                 // send variables to R
                 CharacterVector gn = REngineExtension.CreateCharacterVector(rEngine, xN);
                 rEngine.SetSymbol("xn", gn);
-            }else{ rEngine.Evaluate("xn = c(seq(dim.data.frame(xd)[1]))");}
+            }else{ rEngine.Evaluate(twoData ? "xn = c(seq(dim.data.frame(xd)[2]))" : "xn = c(seq(dim.data.frame(xd)[1]))");}
 
             //Evaluate and send data back--------------------------------------------------------------------------------------
 
@@ -200,7 +200,7 @@ namespace RGH_Heatmap
                 // send variables to R
                 CharacterVector ys = REngineExtension.CreateCharacterVector(rEngine, yN);
                 rEngine.SetSymbol("yn", ys);
-            }else if(twoData){rEngine.Evaluate("yn = c(seq(dim.data.frame(yd)[1]))");
+            }else if(twoData){rEngine.Evaluate("yn = c(seq(dim.data.frame(yd)[2]))");
             }else{ rEngine.Evaluate("yn = c(seq(dim.data.frame(xd)[2]))");}
 
             // Install needed libraries
