@@ -281,11 +281,11 @@ namespace RGH_Hist
             
 
             // The first call, with plot=F, only computes the bins. The result is drawn only when
-            // the KDE toggle repeats the call with plotting enabled.
+            // the KDE toggle or a file path repeats the call with plotting enabled.
             engine.Evaluate(
                 "hplt <- hist(xN, plot=F, freq=T, breaks = brk, col =bCol,ylim=limY, xaxs=\"i\",yaxs=\"i\", xlim = limX, cex.axis = 0.85, las =1, xlab = nTitle,  main = mTitle)"
                 );
-            if (KDE) {
+            if (KDE || save) {
                 engine.Evaluate(
                      "hplt <- hist(xN, freq=T, breaks = brk, col =bCol,ylim=limY, xaxs=\"i\",yaxs=\"i\", xlim = limX, cex.axis = 0.85, las =1,  xlab = nTitle,  main = mTitle)"
                     );
@@ -298,6 +298,7 @@ namespace RGH_Hist
             // skewness and kurtosis come from the moments package. It is installed from source
             // only when require fails.
             engine.Evaluate("if(!require(\"moments\")) install.packages(\"https://cran.r-project.org/src/contrib/moments_0.14.tar.gz\", repos = NULL, method = \"libcurl\")");
+            engine.Evaluate("library(\"moments\")");
             engine.Evaluate("skw <- skewness(xN)");
             engine.Evaluate("kts <-  kurtosis(xN)");
 
