@@ -49,6 +49,7 @@ namespace UrbanFabricSynthesis
             this._border = boundary;
             this._outerBorder = outerBound;
             this.InitNetwork = iniNet;
+            _fitnessValues = new double[dimension];
             _nodeEdgeMap = new Dictionary<InstructionNodeAbsolute, UndirectedEdge<Vector2d>>();
             _blockInstNodesMap = new Dictionary<Poly2D, List<InstructionNodeAbsolute>>();
             _blocks = new List<Poly2D>();
@@ -72,7 +73,7 @@ namespace UrbanFabricSynthesis
         {
             // This replaces the static Rnd that every instance shares.
             if (seed == -1)
-                Rnd = new Random((int)DateTime.Now.Ticks);
+                Rnd = new Random(Rnd.Next());
             else
                 Rnd = new Random(seed);
 
@@ -103,6 +104,7 @@ namespace UrbanFabricSynthesis
             _nodeEdgeMap = source._nodeEdgeMap;
             _blockInstNodesMap = source._blockInstNodesMap;
             Blocks = source.Blocks;
+            Parcels = source.Parcels;
 
             _ID = _lastID++;
         }
@@ -147,7 +149,10 @@ namespace UrbanFabricSynthesis
             Nodes = streetPatternExtension.Nodes;
             // If growth never produces nodes, this recursion does not end.
             if (Nodes == null)
-                Generate(_pars._seed);
+            {
+                Initialize();
+                return;
+            }
 
             Network = streetPatternExtension.QGraph;
             NodeEdgeMap = streetPatternExtension.NodeEdgeMap;
@@ -435,22 +440,22 @@ namespace UrbanFabricSynthesis
                 double rnd2 = Rnd.NextDouble();
                 if (rnd2 < (0.2))
                 {
-                    // Rnd.Next(2) - 1 is either -1 or 0, so this step can only lower the value or
-                    // leave it unchanged.
-                    _pars._minLength = _pars._minLength + (Rnd.Next(2) - 1);
+                    // Rnd.Next(3) - 1 is -1, 0 or 1, so this step can lower, raise or keep the
+                    // value.
+                    _pars._minLength = _pars._minLength + (Rnd.Next(3) - 1);
                 }
                 else if (rnd2 < (0.4))
                 {
-                    _pars._maxLength = _pars._maxLength + (Rnd.Next(2) - 1);
+                    _pars._maxLength = _pars._maxLength + (Rnd.Next(3) - 1);
                 }
                 else if (rnd2 < (0.6))
                 {
-                    _pars._angleRange = _pars._angleRange + (Rnd.Next(2) - 1);
+                    _pars._angleRange = _pars._angleRange + (Rnd.Next(3) - 1);
                 }
                 else if (rnd2 < (0.8))
                 {
-                    // The step is -0.1 or 0. The value is then clamped to the range [0, 1].
-                    NrArmsProbab = NrArmsProbab + ((Rnd.Next(2) - 1) / 10.0);
+                    // The step is -0.1, 0 or 0.1. The value is then clamped to the range [0, 1].
+                    NrArmsProbab = NrArmsProbab + ((Rnd.Next(3) - 1) / 10.0);
                     if (NrArmsProbab > 1)
                     {
                         NrArmsProbab = 1;
@@ -462,13 +467,16 @@ namespace UrbanFabricSynthesis
                 }
                 else if (rnd2 < (0.9))
                 {
-                    // The step is only -1 or 0, so the upper clamp at 5 never triggers. Nothing
-                    // stops the value from dropping below 2. Once it is 1 or less,
-                    // Rnd.Next(_nChildren - 1) throws.
-                    _pars._nChildren = _pars._nChildren + (Rnd.Next(2) - 1);
+                    // The step is -1, 0 or 1, and the value is kept within [2, 5] so that
+                    // Rnd.Next(_nChildren - 1) stays valid.
+                    _pars._nChildren = _pars._nChildren + (Rnd.Next(3) - 1);
                     if (_pars._nChildren > 5)
                     {
                         _pars._nChildren = 5;
+                    }
+                    if (_pars._nChildren < 2)
+                    {
+                        _pars._nChildren = 2;
                     }
                 }
                 else
@@ -514,7 +522,7 @@ namespace UrbanFabricSynthesis
         {
             // This is a direct cast, so a pair of another type throws here instead of producing
             // null.
-            var pair2 = ((ChromosomeNetworkMulti)pair);
+            var pair2 = ((ChromosomeNetworkMultiExtended)pair);
 
             //quit if there is no pair
             if (pair2 == null)
@@ -549,7 +557,7 @@ namespace UrbanFabricSynthesis
 
             List<InstructionNodeAbsolute> nodesB = pair2.Nodes.FindAll(delegate (InstructionNodeAbsolute InstructionNodeAbsolute)
             {
-                return InstructionNodeAbsolute.ParentIndex < pair2.TreeDepth;
+                return InstructionNodeAbsolute.ParentIndex < pair2.Parameters._treeDepth;
             });
             if (nodesB.Count < 4)
             {
