@@ -303,21 +303,20 @@ namespace UrbanFabricSynthesis
                 double pos1 = Rnd.NextDouble();
                 if (pos1 < 0.2)
                 {
-                    // Next(2) - 1 gives -1 or 0, so these tweaks can only lower a value or leave
-                    // it unchanged.
-                    Parameters._minLength += (Rnd.Next(2) - 1);
+                    // Next(3) - 1 gives -1, 0 or 1, so these tweaks lower, raise or keep a value.
+                    Parameters._minLength += (Rnd.Next(3) - 1);
                 }
                 else if (pos1 < 0.4)
                 {
-                    Parameters._maxLength += (Rnd.Next(2) - 1);
+                    Parameters._maxLength += (Rnd.Next(3) - 1);
                 }
                 else if (pos1 < 0.6)
                 {
-                    Parameters._angleRange += (Rnd.Next(2) - 1);
+                    Parameters._angleRange += (Rnd.Next(3) - 1);
                 }
                 else if (pos1 < 0.8)
                 {
-                    this.Prob2AddChild += (Rnd.Next(2) - 1) / 10.0;
+                    this.Prob2AddChild += (Rnd.Next(3) - 1) / 10.0;
                     if (this.Prob2AddChild > 1) this.Prob2AddChild = 1;
                     if (this.Prob2AddChild < 0)
                     {
@@ -328,16 +327,17 @@ namespace UrbanFabricSynthesis
                 }
                 else if (pos1 < 0.9)
                 {
-                    Parameters._nChildren += (Rnd.Next(2) - 1);
-                    // This caps _nChildren at 4.
+                    Parameters._nChildren += (Rnd.Next(3) - 1);
+                    // This keeps _nChildren between 1 and 4.
                     if (Parameters._nChildren + 1 > 5)
                     {
                         Parameters._nChildren = 4;
                     }
+                    if (Parameters._nChildren < 1) Parameters._nChildren = 1;
                 }
                 else
                 {
-                    Parameters._treeDepth += (Rnd.Next(2) - 1);
+                    Parameters._treeDepth += (Rnd.Next(3) - 1);
                     if (Parameters._treeDepth > 15) Parameters._treeDepth = 15;
                     if (Parameters._treeDepth < 1) Parameters._treeDepth = 1;
                 }
@@ -410,6 +410,7 @@ namespace UrbanFabricSynthesis
                         int idx1 = Rnd.Next(ChildrenNodes1.Count - 3) + 3;
                         var node1 = ChildrenNodes1[idx1];
                         var parIdx1 = node1.Parent.Idx;
+                        var nodeParent1 = node1.Parent;
 
                         // Remove the Nodes that going to be swapped, and hold them temprarily in the Dictionary;
                         Dictionary<SynthesisTreeNode, TaggedUndirectedEdge<Vector2d, double>> rmPairs = new Dictionary<SynthesisTreeNode, TaggedUndirectedEdge<Vector2d, double>>();
@@ -448,10 +449,10 @@ namespace UrbanFabricSynthesis
                         foreach (var cur in rmPairs1)
                         {
                             cur.Key.Idx += highestThisIdx;
-                            // Every grafted node, not only the branch root, is reparented to the
-                            // node with the highest index, so the internal parent links of the
-                            // subtree are replaced.
-                            cur.Key.Parent = matchedNodeForFirst;
+                            // Only the roots of the grafted subtree are reparented to the node
+                            // with the highest index, so the internal parent links of the
+                            // subtree are kept.
+                            if (!rmPairs1.ContainsKey(cur.Key.Parent)) cur.Key.Parent = matchedNodeForFirst;
                             this._nodeEdgeMap.Add(cur.Key, cur.Value);
                         }
 
@@ -462,10 +463,10 @@ namespace UrbanFabricSynthesis
                         foreach (var cur in rmPairs)
                         {
                             cur.Key.Idx += highestThatIdx;
-                            cur.Key.Parent = matchedNodeForSecond;
+                            if (!rmPairs.ContainsKey(cur.Key.Parent)) cur.Key.Parent = matchedNodeForSecond;
                             curPair.NodeEdgeMap.Add(cur.Key, cur.Value);
                         }
-                        node.Parent = node1.Parent;
+                        node.Parent = nodeParent1;
                     }
                 }
             }
