@@ -69,7 +69,7 @@ namespace UrbanFabricSynthesis {
       List<XElement> inputs = meta.Element("inputs").Elements("input").ToList();
 
       //define the component's inputs by reading the XML file
-      pManager.AddCurveParameter((string)inputs[0].Attribute("name"), (string)inputs[0].Attribute("nickname"), (string)inputs[0].Attribute("description"), GH_ParamAccess.tree);
+      pManager.AddCurveParameter((string)inputs[0].Attribute("name"), (string)inputs[0].Attribute("nickname"), (string)inputs[0].Attribute("description"), GH_ParamAccess.list);
       pManager[0].Optional = true;
 
       pManager.AddNumberParameter((string)inputs[1].Attribute("name"), (string)inputs[1].Attribute("nickname"), (string)inputs[1].Attribute("description"), GH_ParamAccess.item, 5);
