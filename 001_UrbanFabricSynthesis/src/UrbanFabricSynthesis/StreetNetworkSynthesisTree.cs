@@ -371,9 +371,9 @@ namespace UrbanFabricSynthesis
                         return;
                     }
                     rows = vectors.Count - 1;
-                    cols = vectors[0].Count - 1;
-                    // The grid is indexed [column, row] and is sized from the first kept row.
-                    // Later rows need at least that many points.
+                    cols = vectors.Min(v => v.Count) - 1;
+                    // The grid is indexed [column, row] and is sized from the shortest kept row,
+                    // so every kept row has at least that many points.
                     _topoPoints = new OpenTK.Vector3d[cols, rows];
                     for (int j = 0; j < rows; j++)
                     {
