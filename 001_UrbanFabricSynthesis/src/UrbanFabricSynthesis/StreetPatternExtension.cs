@@ -384,6 +384,18 @@ namespace UrbanFabricSynthesis
                     {
                         toSplitEdge = edge_CrossedWith_parentNew;
                     }
+                    // The street under the snapped start point is split there, so the start
+                    // vertex joins it.
+                    if (curGraph.AddVertex(parentPt))
+                    {
+                        var oldEdge = curEdgeList.FirstOrDefault(x => x.Source == nearestSeg.Start && x.Target == nearestSeg.End);
+                        if (oldEdge != null)
+                        {
+                            curGraph.RemoveEdge(oldEdge);
+                            curGraph.AddEdge(new UndirectedEdge<Vector2d>(nearestSeg.Start, parentPt));
+                            curGraph.AddEdge(new UndirectedEdge<Vector2d>(nearestSeg.End, parentPt));
+                        }
+                    }
                 }
                 // The vertex is added after any snap, so the snapped point, not the raw one,
                 // becomes the vertex.
