@@ -167,7 +167,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             var minterm = 0.001;
             // Each end of the line is pushed outward by minterm along the line. This lets edges
             // that meet the line exactly at its endpoints still count as crossings.
-            var sign = line.Start.X < line.End.X ? 1 : -1;
+            var sign = deltax != 0 ? (line.Start.X < line.End.X ? 1 : -1) : (line.Start.Y < line.End.Y ? 1 : -1);
             var startX = line.Start.X - sign * minterm;
             var endX = line.End.X + sign * minterm;
             double startY, endY;
@@ -227,6 +227,10 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                             {
                                 subsecs.Add(subsec.Clone());
                             }
+                        }
+                        else
+                        {
+                            subsecs.Add(Edges[i]);
                         }
 
                     }
