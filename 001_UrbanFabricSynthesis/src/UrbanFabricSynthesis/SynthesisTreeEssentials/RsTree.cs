@@ -105,8 +105,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
 
         /// <summary>
         /// Pairs each street node with the first block edge nearly collinear to its segment (within
-        /// 10 degrees and distance 1). Two street nodes matching one edge would make the Add throw
-        /// on the duplicate key.
+        /// 10 degrees and distance 1) that is not already paired with another street node.
         /// </summary>
         void SetSynNodeEdgeMap(bool synNodeRsNodePairExist)
         {
@@ -120,7 +119,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             {
                 foreach (var bEdge in _blockSynNodes.Key.Edges)
                 {
-                    if (CheckQuasiCollinear(synNode.StreetSegment, bEdge, 10, 1))
+                    if (CheckQuasiCollinear(synNode.StreetSegment, bEdge, 10, 1) && !_synNodeEdgeMap.ContainsKey(bEdge))
                     {
                         _synNodeEdgeMap.Add(bEdge, synNode);
                         break;
@@ -195,7 +194,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         /// <summary>
         /// Rebuilds the tree shape from the recorded nodes alone, as an implicit array heap:
         /// ordered by level, then by longer street segment first, and node i gets children 2i+1 and
-        /// 2i+2. An empty map makes the indexing of the first element throw.
+        /// 2i+2. An empty map leaves the given root as the only leaf.
         /// </summary>
         public bool GrowFromNodes(RsTreeNode parents)
         {
@@ -219,6 +218,13 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 rsNodesSorted[i].LeftChild = rsNodesSorted[2 * i + 1];
                 if (2 * i + 2 >= rsNodesSorted.Count) { break; }
                 rsNodesSorted[i].RightChild = rsNodesSorted[2 * i + 2];
+            }
+
+            if (rsNodesSorted.Count == 0)
+            {
+                RsTreeNodes.Add(parents);
+                RsTreeLeaves.Add(parents);
+                return false;
             }
 
             // The first sorted node becomes the root and is given the full block region, since
@@ -251,7 +257,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                             dQItem.RightChild.Region = subdivisions[1].RotatePolygonsBack(subdivisions[1].RotatedAngle);
                             dQItem.RightChild.Level = dQItem.Level + 1;
                             _rsTreeNodesQ.Enqueue(dQItem.RightChild);
-                        } else { RsTreeLeaves.Add(dQItem); }
+                        } else if (dQItem.LeftChild != null) { RsTreeLeaves.Add(dQItem); }
                     }
                     else
                     {
@@ -427,12 +433,12 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         }
 
         /// <summary>
-        /// Same cut as CreateSubdivisions, but the operator comes from the recorded node and the
-        /// region is used as stored, without the extra rotation step.
+        /// Same cut as CreateSubdivisions, but the operator comes from the recorded node instead
+        /// of being determined again.
         /// </summary>
         public bool CreateSubdivisionsFromNodes(RsTreeNode node, out Polygon[] subdivisions)
         {
-            Polygon baseRegion = node.Region;
+            Polygon baseRegion = node.Region.RotatePolygonWithAngle(node.Region.RotatedAngle);
             subdivisions = new Polygon[2];
             char operationalIndex = node.SlicingOperator;
             //2. Calculate Slicing direction (from the angles)
