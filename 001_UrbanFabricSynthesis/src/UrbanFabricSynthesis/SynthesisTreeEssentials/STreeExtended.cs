@@ -389,6 +389,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         /// </summary>
         public bool GrowFromNodes(STreePoly blockBoundary)
         {
+            Leaves = new List<STreeNode>();
             List<STreeNode> nList = new List<STreeNode>();
             foreach (var v in InsNodeStNodes)
             {
@@ -435,8 +436,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         }
 
         /// <summary>
-        /// A failed cut, or a missing child, turns the node into a leaf after rotating it back.
-        /// With two pieces and no children, the same node is added to Leaves twice.
+        /// A failed cut turns the node into a leaf after rotating it back; a piece without a
+        /// recorded child becomes a leaf of its own.
         /// </summary>
         STreeNode CreateSTreeFromNodes(STreeNode curNode)
         {
@@ -452,8 +453,9 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 }
                 else
                 {
-                    curNode.rotateBack(this.rotationEpsilon);
-                    Leaves.Add(curNode);
+                    STreeNode leaf = new STreeNode(subRegions[0]);
+                    leaf.angle = curNode.Region.rotatedAngle;
+                    CreateSTreeFromNodes(leaf);
                 }
 
                 if (subRegions.Length > 1)
@@ -467,8 +469,9 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                     }
                     else
                     {
-                        curNode.rotateBack(this.rotationEpsilon);
-                        Leaves.Add(curNode);
+                        STreeNode leaf = new STreeNode(subRegions[1]);
+                        leaf.angle = curNode.Region.rotatedAngle;
+                        CreateSTreeFromNodes(leaf);
                     }
                 }
             }
@@ -744,14 +747,12 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 _curSTreeNode.Region.Bounds.BottomRight.Y);
 
             STreePoly[] subRegions;
-            // A degenerate split line makes this call recurse with the same node. Only the
-            // exception it eventually throws ends that recursion, and the catch then returns the
-            // region itself, which marks the node as a leaf.
+            // A degenerate split line returns the region itself, which marks the node as a leaf.
             if (double.IsNaN(split.Length) || split.Length == 0)
             {
                 try
                 {
-                    subRegions = CreateSubdivision(_curSTreeNode);
+                    subRegions = new STreePoly[] { _curSTreeNode.Region };
                 }
                 catch
                 {
@@ -787,9 +788,12 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 // The node is linked to the instruction node of the first block edge that lies
                 // nearly on the activated root edge (distance 1.0, angle 10.0). If that edge index
                 // has no instruction node, no link is made.
+                Line2D unrotatedRootEdge = RotateLineBack(Root.Region.rotatedAngle,
+                    new Line2D(_activatedRootEdge.Start.X, _activatedRootEdge.Start.Y, _activatedRootEdge.End.X, _activatedRootEdge.End.Y),
+                    this.rotationEpsilon);
                 foreach (Line2D edge in pair.Key.Edges)
                 {
-                    if (CheckQuasiCollinear(edge, _activatedRootEdge, 1.0, 10.0))
+                    if (CheckQuasiCollinear(edge, unrotatedRootEdge, 1.0, 10.0))
                     {
                         if (!BlockEdgeIdxInsNodePair.Value.ContainsKey(edgeIdx))
                         {
@@ -840,7 +844,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             {
                 try
                 {
-                    subRegions = CreateSubdivision2(_curSTreeNode);
+                    subRegions = new STreePoly[] { _curSTreeNode.Region };
                 }
                 catch
                 {
