@@ -32,6 +32,12 @@ namespace ClipperLib
             return ppg.Count > 0;
         }
 
+        public void Clear()
+        {
+            subjects.Clear();
+            clips.Clear();
+        }
+
         public bool Execute(ClipType clipType, List<List<IntPoint>> solution)
             => Run(clipType, solution, FillRule.EvenOdd);
 

@@ -254,6 +254,12 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 if (intersection.Shared.HasValue)
                 {
                     _pivot = (Vector2d)intersection.Shared;
+                    if (index < intersections.Length)
+                    {
+                        intersections[index] = _pivot;
+                        index++;
+                    }
+                    polygonVectors.Add(_pivot);
                 }
                 else
                 {
@@ -645,6 +651,10 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                                 _outEdges.Add(new Line2D(_temp, Edges[i].End));
                             }
                         }
+                        else
+                        {
+                            _outEdges.Add(Edges[i]);
+                        }
                     }
                     else
                     {
@@ -947,8 +957,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             _clipper.AddPaths(_paths, PolyType.ptSubject, true);
 
             _clipPathArray = _clip.FromPolygonToListIntPoint();
-            // _paths still holds the subject path, so the clip set receives both the subject and
-            // the clip path.
+            // _paths is emptied first, so the clip set receives only the clip path.
+            _paths.Clear();
             _paths.Add(_clipPathArray);
             _clipper.AddPaths(_paths, PolyType.ptClip, true);
 
@@ -962,11 +972,17 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             {
                 Console.WriteLine("intersection");
             }
+            _clipper.Clear();
             _paths.Clear();
             _paths.Add(_clipPathArray);
-            // _solution[0] requires the XOR step to return at least one path. Otherwise indexing
-            // throws.
-            _paths.Add(_solution[0]);
+            _clipper.AddPaths(_paths, PolyType.ptSubject, true);
+            _paths.Clear();
+            // _solution[0] is only used when the XOR step returned at least one path.
+            if (_solution.Count > 0)
+            {
+                _paths.Add(_solution[0]);
+            }
+            _clipper.AddPaths(_paths, PolyType.ptClip, true);
 
             _clipper.Execute(ClipType.ctDifference, _clipToSolution);
 
