@@ -21,15 +21,22 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             {
                 return 0;
             }
-            // Never returns 1 for two distinct edges with equal tags in both argument orders; each
-            // order yields -1, so ties have no consistent order.
+            // Distinct edges with equal tags are ordered by their lower end point, then their
+            // higher one, so ties order consistently and never compare equal.
             if (edge2.Tag > edge1.Tag)
             {
                 return 1;
             }
-            else
+            else if (edge2.Tag < edge1.Tag)
             {
                 return -1;
+            }
+            else
+            {
+                IComparer<Vector2d> vc = new VertexComparer();
+                bool lower1 = vc.Compare(edge1.Source, edge1.Target) < 0, lower2 = vc.Compare(edge2.Source, edge2.Target) < 0;
+                int low = vc.Compare(lower1 ? edge1.Source : edge1.Target, lower2 ? edge2.Source : edge2.Target);
+                return low != 0 ? low : vc.Compare(lower1 ? edge1.Target : edge1.Source, lower2 ? edge2.Target : edge2.Source);
             }
         }
     }
@@ -305,36 +312,34 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                 {
                     deleted.Add(isect.Item1);
                     // Both crossing segments are cut to end at the intersection; the remainders
-                    // become new nodes below.
+                    // become new nodes.
+                    SynthesisTreeNode streetA = new SynthesisTreeNode(current, new Line2D((Vector2d)isect.Item2, current.StreetSegment.End));
+                    SynthesisTreeNode streetB = new SynthesisTreeNode(isect.Item1, new Line2D((Vector2d)isect.Item2, isect.Item1.StreetSegment.End));
                     current.StreetSegment.End = (Vector2d)isect.Item2;
                     isect.Item1.StreetSegment.End = (Vector2d)isect.Item2;
 
                     synNodesRefined.Add(isect.Item1);
-                    SynthesisTreeNode streetA = new SynthesisTreeNode(current, new Line2D((Vector2d)isect.Item2, isect.Item1.StreetSegment.Start));
-                    SynthesisTreeNode streetB = new SynthesisTreeNode(isect.Item1, new Line2D((Vector2d)isect.Item2, current.StreetSegment.Start));
+                    synNodesRefined.Add(current);
                     // A remainder shorter than snap distance would be a degenerate street, so it
                     // is dropped.
                     if (this.ToSnap(streetA.StreetSegment.Start, streetA.StreetSegment.End) == false)
                     {
                         streetA.Parent = current;
                         streetA.Children = new List<SynthesisTreeNode>();
-                        current.Children = new List<SynthesisTreeNode>();
-                        current.Children.Add(streetA);
                         // Peek throws if the stack is empty; it guards pruning of current's
                         // subtree when its child is next to pop.
                         if (synNodesStack.Peek().Parent == current) { DeleteChildrenRecursively(current, ref deleted); }
+                        current.Children = new List<SynthesisTreeNode>();
+                        current.Children.Add(streetA);
                         synNodesStack.Push(streetA);
-                        synNodesRefined.Add(current);
-                        synNodesRefined.Add(streetA);
                     }
                     if (this.ToSnap(streetB.StreetSegment.Start, streetB.StreetSegment.End) == false)
                     {
-                        synNodesRefined.Add(streetB);
                         streetB.Parent = isect.Item1;
                         streetB.Children = new List<SynthesisTreeNode>();
+                        if (synNodesStack.Peek().Parent == isect.Item1) { DeleteChildrenRecursively(isect.Item1, ref deleted); }
                         isect.Item1.Children = new List<SynthesisTreeNode>();
                         isect.Item1.Children.Add(streetB);
-                        if (synNodesStack.Peek().Parent == isect.Item1) { DeleteChildrenRecursively(isect.Item1, ref deleted); }
                         synNodesStack.Push(streetB);
                         
                     }
