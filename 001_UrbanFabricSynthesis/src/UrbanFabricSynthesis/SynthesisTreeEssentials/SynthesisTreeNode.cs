@@ -207,14 +207,14 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             this.pars = source.pars;
             this._index=source.Idx;
             this._length=source.Length;
-            // The relative angle is copied into the absolute field, so the copy's relative angle
-            // stays 0.
-            this._angleAbsoluteDeg=source.AngleRelativeDeg;
+            // Both the relative and the absolute angle are copied from the source.
+            this._angleAbsoluteDeg=source._angleAbsoluteDeg;
+            this._angleRelativeDeg=source.AngleRelativeDeg;
             this._nChildren=source.NChildren;
             this.Parent=source.Parent;
             this._level=source.Level;
             this.Children=new List<SynthesisTreeNode>();
-            foreach (var item in source.Children)
+            foreach (var item in source.Children ?? new List<SynthesisTreeNode>())
             {
                 this.Children.Add(item);
             }
