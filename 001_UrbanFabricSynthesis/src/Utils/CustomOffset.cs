@@ -124,8 +124,8 @@ namespace Utils
                     // break down into segment curves
                     List<Curve> Segments = new List<Curve>();
 
-                    // Each outline is flattened to straight segments; DepthLOL[r] needs at least
-                    // as many entries as room r has segments, or the indexer throws.
+                    // Each outline is flattened to straight segments; edges without an entry in
+                    // DepthLOL[r] are kept in place.
                     CurveSegments(Segments, R, true);
 
                     // offset segments
@@ -135,14 +135,15 @@ namespace Utils
                     {
                         // A depth of zero keeps the edge where it is and avoids an offset call
                         // that would give back a copy of the edge anyway.
-                        if (DepthLOL[r][s] != 0)
+                        double depth = (r < DepthLOL.Count && s < DepthLOL[r].Count) ? DepthLOL[r][s] : 0;
+                        if (depth != 0)
                         {
                             // The offset plane is the world XY plane through the origin, so
                             // outlines are treated as flat in XY. The depth is negated so that a
                             // positive depth moves the edge to the side the code treats as inward;
                             // which side that is depends on the outline's winding. Only the chord
                             // of the first offset result is kept.
-                            Curve[] cs = Segments[s].Offset(new Rhino.Geometry.Plane(new Point3d(1, 0, 0), new Point3d(0, 1, 0), new Point3d(0, 0, 0)), DepthLOL[r][s] * -1, 0.01, CurveOffsetCornerStyle.Sharp);
+                            Curve[] cs = Segments[s].Offset(new Rhino.Geometry.Plane(new Point3d(1, 0, 0), new Point3d(0, 1, 0), new Point3d(0, 0, 0)), depth * -1, 0.01, CurveOffsetCornerStyle.Sharp);
 
                             Lines.Add(new Line(cs[0].PointAtStart, cs[0].PointAtEnd));
                         }
