@@ -404,7 +404,8 @@ namespace Utils
 
             foreach (Curve c in geo)
             {
-                c.TryGetPolyline(out var polyline);
+                if (!c.TryGetPolyline(out var polyline))
+                    continue;
                 // Each entry from CurveSegments is expected to be a single segment, so only the
                 // first segment of its polyline is kept.
                 lines.Add(polyline.GetSegments()[0]);
