@@ -106,11 +106,11 @@ namespace Rhino.Geometry
 
 namespace Rhino
 {
-    static class RhinoMath
+    public static class RhinoMath
     {
         internal const double UnsetValue = -1.23432101234321E+308;
         internal const double ZeroTolerance = 2.3283064365386963E-10;
-        internal const double SqrtEpsilon = 1.490116119385E-08;
+        public const double SqrtEpsilon = 1.490116119385E-08;
         internal static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
     }
 }

@@ -87,6 +87,7 @@ namespace Utils
 
             List<Curve> curves = new List<Curve>();
             List<Rhino.Geometry.Line> lines = new List<Rhino.Geometry.Line>();
+            List<int> lineSource = new List<int>();
             List<Tektosyne.Geometry.LineD> Dlines = new List<LineD>();
             var interSectionLines = new Dictionary<PointD, LineD>();
             Dictionary<LineD, double> linesOrder = new Dictionary<LineD, double>();
@@ -117,8 +118,10 @@ namespace Utils
             }
 
 
+            int crvIndex = -1;
             foreach (var crv in curves)
             {
+                crvIndex++;
                 if (crv != null)
                 {
                     if (crv.IsValid)
@@ -127,6 +130,7 @@ namespace Utils
                         {
                             var lineCrv = (LineCurve)crv;
                             lines.Add(lineCrv.Line);
+                            lineSource.Add(crvIndex);
 
                             // Z is dropped, so the subdivision is built from the lines' projection
                             // onto the XY plane.
@@ -178,17 +182,17 @@ namespace Utils
                             var refSeg = lines[i2];
                             var crvSeg = PL.SegmentAt(i1);
 
-                            // Midpoints are compared with exact equality, so an edge matches a
-                            // line in either direction: (0,0)-(2,0) and (2,0,0)-(0,0,0) both give
-                            // (1,0,0). Face vertices have Z = 0, so a line with nonzero Z or any
-                            // rounding difference never matches.
-                            if (crvSeg.PointAt(0.5) == refSeg.PointAt(0.5))
+                            // An edge matches a line, in either direction, when both its ends lie
+                            // on the line's projection onto the XY plane, so pieces of a line
+                            // split at crossings also match.
+                            var flatSeg = new Rhino.Geometry.Line(refSeg.FromX, refSeg.FromY, 0, refSeg.ToX, refSeg.ToY, 0);
+                            if (flatSeg.DistanceTo(crvSeg.From, true) <= Rhino.RhinoMath.SqrtEpsilon && flatSeg.DistanceTo(crvSeg.To, true) <= Rhino.RhinoMath.SqrtEpsilon)
                             {
-                                // attributes[i2] is indexed by position among accepted lines, not
-                                // among the raw curve input. Every matching edge appends, so a
-                                // face gets one value per matched edge.
-                                outData.Add(attributes[i2]);
-                                outDataTree.Add(attributes[i2], pth);
+                                // lineSource[i2] gives the line's position in the raw curve input.
+                                // Every matching edge appends, so a face gets one value per
+                                // matched edge.
+                                outData.Add(attributes[lineSource[i2]]);
+                                outDataTree.Add(attributes[lineSource[i2]], pth);
                             }
 
                         }
