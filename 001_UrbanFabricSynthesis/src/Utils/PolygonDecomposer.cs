@@ -85,7 +85,7 @@ namespace Utils
             InP.RemoveAt(InP.Count() - 1);
 
             // call decomp method
-            if (InP.Count > 3)
+            if (InP.Count >= 3)
             {
                 // Returns convex pieces as vertex lists; their winding follows the decomposer.
                 List<FarseerPhysics.Common.Vertices> loV = YogeshBayazitDecomposer.ConvexPartition(InP);
