@@ -7,6 +7,7 @@ using System.Xml.XPath;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.IO;
+using System.Globalization;
 using SharedResources;
 
 namespace WriteHydroNet
@@ -431,7 +432,7 @@ Implementation by Jane Doe - Example University - Example Department.
             {
             int currentID = reservoirRestricted[i];
             // Reservoir head is taken from the node's Z coordinate.
-            reservoirText += String.Format("{0,-6}\t{1,-20}\t{2,-8}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(), " ");
+            reservoirText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-8}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(CultureInfo.InvariantCulture), " ");
             }
 
             string tankText = String.Format("{0,-6}\t{1,-20}\t{2,-12}\t{3,-12}\t{4,-12}\t{5,-12}\n", ";ID","Elevation","InitLevel","MinLevel","MaxLevel","Diameter");
@@ -447,7 +448,7 @@ Implementation by Jane Doe - Example University - Example Department.
                 // volumes 50 to 100 and a height of 5, the minimum level is 2.5. The initial and
                 // maximum levels are both the full height.
                 double MinLevel = currentHeight * (tankVolume[i].Min / tankVolume[i].Max);
-                tankText += String.Format("{0,-6}\t{1,-20}\t{2,-12}\t{3,-12}\t{4,-12}\t{5,-12}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(), currentHeight, MinLevel, currentHeight, currentDiameter);
+                tankText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-12}\t{3,-12}\t{4,-12}\t{5,-12}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(CultureInfo.InvariantCulture), currentHeight, MinLevel, currentHeight, currentDiameter);
             }
 
             string junctionText = String.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\n", ";ID", "Elev", "Demand", "Pattern");
@@ -455,13 +456,13 @@ Implementation by Jane Doe - Example University - Example Department.
             for (int i = 0; i < junctions.Count; ++i)
             {
                 int currentID = junctions[i];
-                junctionText += String.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(), "0", " ");
+                junctionText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(CultureInfo.InvariantCulture), "0", " ");
             }
 
             for (int i = 0; i < consumerLocationIDs.Count; ++i)
             {
                 int currentID = consumerLocationIDs[i];
-                junctionText += String.Format("{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(), consumerDemand[i], " ");
+                junctionText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-20}\t{3,-20}\t;\n", currentID, uniqueNodes[currentID].Z.ToString(CultureInfo.InvariantCulture), consumerDemand[i], " ");
             }
 
             string pipeText = String.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t{4,-12}\t{5,-12}\t{6,-12}\t{7,-10}\n", ";ID", "Node1", "Node2", "Length", "Diameter","Roughness","MinorLoss","Status");
@@ -473,7 +474,7 @@ Implementation by Jane Doe - Example University - Example Department.
                 {
                     // The diameter input is multiplied by 1000 when written. For example, the
                     // default 0.2 becomes 200 in the file.
-                    pipeText += String.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t{4,-12}\t{5,-12}\t{6,-12}\t{7,-10}\t;\n", i, pipes[i].Item1, pipes[i].Item2, pipeCoords[i].Length, pipeDiameters[i] * 1000, pipeRoughness[i],"0","Open");
+                    pipeText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t{4,-12}\t{5,-12}\t{6,-12}\t{7,-10}\t;\n", i, pipes[i].Item1, pipes[i].Item2, pipeCoords[i].Length, pipeDiameters[i] * 1000, pipeRoughness[i],"0","Open");
                 }
             }
 
@@ -484,14 +485,14 @@ Implementation by Jane Doe - Example University - Example Department.
                 // no pump and also drops no pipe.
                 if (pumpPipeIDs[i] >= 0 && pumpPipeIDs[i] < pipeCoords.Count)
                 {
-                    pumpText += String.Format("{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t;\n", pumpPipeIDs[i], pipes[pumpPipeIDs[i]].Item1, pipes[pumpPipeIDs[i]].Item2, "POWER " + pumpHeads[i]);
+                    pumpText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-6}\t{2,-6}\t{3,-20}\t;\n", pumpPipeIDs[i], pipes[pumpPipeIDs[i]].Item1, pipes[pumpPipeIDs[i]].Item2, "POWER " + pumpHeads[i].ToString(CultureInfo.InvariantCulture));
                 }
             }
 
             string coordText = String.Format("{0,-6}\t{1,-20}\t{2,-20}\n", ";Node", "X-Coord", "Y-Coord");
             for (int i = 0; i < uniqueNodes.Count; ++i)
             {
-                coordText += String.Format("{0,-6}\t{1,-20}\t{2,-20}\t;\n", i, uniqueNodes[i].X.ToString(), uniqueNodes[i].Y.ToString());
+                coordText += String.Format(CultureInfo.InvariantCulture, "{0,-6}\t{1,-20}\t{2,-20}\t;\n", i, uniqueNodes[i].X.ToString(CultureInfo.InvariantCulture), uniqueNodes[i].Y.ToString(CultureInfo.InvariantCulture));
             }
 
             // Placeholders 0 to 5 in the template receive the junctions, reservoirs, tanks, pipes,
