@@ -318,9 +318,8 @@ namespace ZalmeVan.Optimization
         /// <summary>Mutates this street pattern.<br /> An angle, a length or a number of childs are changed.</summary>
         public void Mutate()
         {
-            // Filters on ParentIndex against TreeDepth, comparing a parent index with a depth
-            // value.
-            var tempList = Nodes.FindAll(instructionNode => instructionNode.ParentIndex <= TreeDepth);
+            // Filters on each node's generation against TreeDepth.
+            var tempList = Nodes.FindAll(instructionNode => GetGeneration(instructionNode) <= TreeDepth);
 
             // Mutates about 5% of the filtered nodes, rounded up: 41 nodes give 3 mutations. A
             // single factor drawn once decides which property every mutation in this call changes.
@@ -361,7 +360,7 @@ namespace ZalmeVan.Optimization
             {
                 // find all nodes in the tree that are not the three start ones 
                 // and do not exceed the number of maximal generation
-                var internalListNot1 = Nodes.FindAll(instructionNode => instructionNode.ParentIndex < TreeDepth);
+                var internalListNot1 = Nodes.FindAll(instructionNode => GetGeneration(instructionNode) < TreeDepth);
 
                 // at least one crossover have to be performed
                 if (internalListNot1.Count < 4)
@@ -383,7 +382,7 @@ namespace ZalmeVan.Optimization
 
                 // find all internal nodes not 1 of instructionTree2
                 var internalListNot2 = p.Nodes.FindAll(
-                    instructionNode => instructionNode.ParentIndex < p.TreeDepth);
+                    instructionNode => p.GetGeneration(instructionNode) < p.TreeDepth);
 
                 // at least one crossover have to be performed
                 if (internalListNot2.Count < 4)
@@ -441,6 +440,20 @@ namespace ZalmeVan.Optimization
                 // The same reattachment is done for the branch moved into the partner tree.
                 randomNode1.ParentIndex = parIdx2;
             }
+        }
+
+        /// <summary>Counts the parent links from the node up to its root.</summary>
+        private int GetGeneration(InstructionNode node)
+        {
+            var generation = 0;
+            var current = node;
+            while (current != null && current.ParentIndex >= 0 && generation <= Nodes.Count)
+            {
+                var parIdx = current.ParentIndex;
+                current = Nodes.Find(instructionNode => instructionNode.Index == parIdx);
+                generation++;
+            }
+            return generation;
         }
 
         /// <summary>
