@@ -2,6 +2,7 @@ using ZalmeVan.Optimization.Chromosomes;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -67,7 +68,7 @@ namespace ZalmeVan.Optimization
 
         public static void TerminateAll()
         {
-            if (sActiveInstance != null && !sActiveInstance.isTerminated())
+            if (sActiveInstance != null)
             {
                 sActiveInstance.Terminate();
             }
@@ -121,10 +122,13 @@ namespace ZalmeVan.Optimization
         {
             // Writes status 6 to ask the selector to stop, then kills the process if it has not
             // exited within the timeout.
-            File.WriteAllText(STATUS_FILE, "6");
-            if (!ExternalProcess.WaitForExit(MAX_PISA_TIMEOUT_MS))
+            if (!isPISAterminated)
             {
-                ExternalProcess.Kill();
+                File.WriteAllText(STATUS_FILE, "6");
+                if (!ExternalProcess.WaitForExit(MAX_PISA_TIMEOUT_MS))
+                {
+                    ExternalProcess.Kill();
+                }
             }
 
             isPISAterminated = true;
@@ -218,6 +222,10 @@ namespace ZalmeVan.Optimization
                     hasPisaFinished = int.Parse(File.ReadAllText(STATUS_FILE)) == 2;
                 }
                 catch (System.IO.IOException)
+                {
+                    hasPisaFinished = false;
+                }
+                catch (FormatException)
                 {
                     hasPisaFinished = false;
                 }
@@ -428,9 +436,9 @@ namespace ZalmeVan.Optimization
                 stringBuilder.Append(chromo.Item1); 
                 foreach (double fitness in chromo.Item2.FitnessValues)
                 {
-                    // Formatting uses the current culture, so the decimal separator follows the
-                    // machine locale.
-                    stringBuilder.AppendFormat(" {0}", fitness);
+                    // Formatting uses the invariant culture, so the decimal separator does not
+                    // depend on the machine locale.
+                    stringBuilder.AppendFormat(CultureInfo.InvariantCulture, " {0}", fitness);
                 }
                 stringBuilder.AppendLine();
             }
