@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace ZalmeVan.Optimization.SelectionAlgorithms.PISA
 {
@@ -19,7 +20,7 @@ namespace ZalmeVan.Optimization.SelectionAlgorithms.PISA
         {
             // All epsilon values go on one line separated by spaces, for example "0.2 0.2" for two
             // objectives.
-            parameters.Add("epsilon", string.Join(" ", epsilon));
+            parameters.Add("epsilon", string.Join(" ", epsilon.Select(e => e.ToString(CultureInfo.InvariantCulture))));
             parameters.Add("seed", seed.ToString());
             parameters.Add("tournament", tournament.ToString());
             parameters.Add("outgen", outgen.ToString());
