@@ -72,9 +72,12 @@ namespace ZalmeVan.Optimization
                     for (int j = 0; j < results[i].Count(); j++)
                     {
                         results[i][j] -= average;
-                        // If all values in a column are equal, stdDev is 0 and the division
-                        // produces NaN.
-                        results[i][j] /= stdDev;
+                        // If all values in a column are equal, stdDev is 0 and the centred
+                        // values are left undivided.
+                        if (stdDev != 0d)
+                        {
+                            results[i][j] /= stdDev;
+                        }
                     }
 
                     Tools.CutMinValue(results[i], Tools.GetMin(results[i]));
