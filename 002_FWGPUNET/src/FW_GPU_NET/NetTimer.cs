@@ -82,10 +82,12 @@ namespace FW_GPU_NET
 					Module1.finish(p);
 					Module1.delete(p);
 				}
+				m_pTimer = null;
 			}
 
 			if (m_name != null)
 				FW_GPU_NET.Module1.free(m_name);
+			m_name = null;
 
 		}
 
