@@ -29,6 +29,8 @@ namespace FW_GPU_NET
 
 		void privateDispose()
 		{
+			if (disposed)
+				return;
 			System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
 			disposed = true;
 		}
