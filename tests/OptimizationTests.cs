@@ -154,8 +154,8 @@ public class OptimizationTests
 		Assert.InRange(genes[0], 0, 2);
 		Assert.Equal(0.5, genes[1]);
 		Assert.InRange(genes[4], 3.2, 12);
-		// The parcels' buildings come out as three breps, which the phenotype casts to curves: null curves (the slip is left as it is).
-		Assert.Equal(3, a.MapToPhenotype().DataCount);
+		// The parcels' buildings come out as two breps, which the phenotype casts to curves: null curves (the slip is left as it is).
+		Assert.Equal(2, a.MapToPhenotype().DataCount);
 		var b = Make(2);
 		List<double> All() => new[] { a, b }.SelectMany(c => Enumerable.Range(0, 2).SelectMany(j => c.DataTree.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0, j, 0)).Cast<GH_Number>().Select(n => n.Value))).OrderBy(v => v).ToList();
 		var before = All();
@@ -169,6 +169,6 @@ public class OptimizationTests
 			Assert.InRange(g[2], 0, 1);
 			Assert.InRange(g[4], 0, 12);
 		}
-		Assert.Equal(3, a.MapToPhenotype().DataCount);
+		Assert.Equal(2, a.MapToPhenotype().DataCount);
 	}
 }

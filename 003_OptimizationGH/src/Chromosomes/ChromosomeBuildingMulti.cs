@@ -79,10 +79,10 @@ namespace OptimizationGH.Chromosomes
         /// <param name="seed"></param>
         public ChromosomeBuildingMulti(ChromosomeBuildingMulti source, int seed = -1)
         {
-            // Seed -1 means a time-based seed; any other value gives a repeatable sequence.
+            // Seed -1 draws the seed from the shared generator; any other value gives a repeatable sequence.
             if (seed == -1)
             {
-                Rnd = new System.Random((int)DateTime.Now.Ticks);
+                Rnd = new System.Random(Rnd.Next());
             }
             else
             {
@@ -166,7 +166,7 @@ namespace OptimizationGH.Chromosomes
             // This reseeds the shared generator used by InitialiseDataTree and
             // SetBuildingParameters below.
             if (seed == -1)
-                Rnd = new System.Random((int)DateTime.Now.Ticks);
+                Rnd = new System.Random(Rnd.Next());
             else
                 Rnd = new System.Random(seed);
 
@@ -491,7 +491,7 @@ namespace OptimizationGH.Chromosomes
             // If no parcel edge is parallel to any block edge, the default pair gives 0 here, and
             // the branch below then takes the first parcel edge.
             double val = min.DefaultIfEmpty().Aggregate((l, r) => l.Value < r.Value ? l : r).Value;
-            if (val == 0)
+            if (min.Count == 0)
             {
                 streetsegments.Add(pSegments[0]);
             }
