@@ -45,7 +45,7 @@ namespace Rhino.Geometry
         internal static Vector3d Zero => new Vector3d(0, 0, 0);
         internal static Vector3d XAxis => new Vector3d(1, 0, 0);
         internal static Vector3d YAxis => new Vector3d(0, 1, 0);
-        internal static Vector3d ZAxis => new Vector3d(0, 0, 1);
+        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         internal double Length => Math.Sqrt(this * this);
         internal bool IsTiny(double tol = 1e-12) => Math.Abs(X) <= tol && Math.Abs(Y) <= tol && Math.Abs(Z) <= tol;
         public bool Unitize()

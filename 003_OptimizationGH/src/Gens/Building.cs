@@ -121,7 +121,7 @@ namespace OptimizationGH.Gens
             StreetSegment = myBuilding.StreetSegment;
             LongestSegment = myBuilding.LongestSegment;
             AdjacentSegments = myBuilding.AdjacentSegments;
-            // Parameters are deep-copied, but the bound objects, outline curves and segment list
+            // Parameters are deep-copied and rebound, but the outline curves and segment list
             // are shared with the source building.
             BuildingParams = new List<GH_Number>();
             foreach (var number in myBuilding.BuildingParams)
@@ -136,12 +136,12 @@ namespace OptimizationGH.Gens
             MaxWidth = myBuilding.MaxWidth;
             MinHeight = myBuilding.MinHeight;
             MaxHeight = myBuilding.MaxHeight;
-            Type = myBuilding.Type;
+            Type = BuildingParams[0];
             Position = myBuilding.Position;
-            PositionRel = myBuilding.PositionRel;
-            WidthRel = myBuilding.WidthRel;
-            DepthRel = myBuilding.DepthRel;
-            Height = myBuilding.Height;
+            PositionRel = BuildingParams[1];
+            WidthRel = BuildingParams[2];
+            DepthRel = BuildingParams[3];
+            Height = ReferenceEquals(myBuilding.Height, myBuilding.BuildingParams[4]) ? BuildingParams[4] : myBuilding.Height;
 
         }
 
@@ -672,6 +672,10 @@ namespace OptimizationGH.Gens
                                 crvReturn = spl;
                             }
                         }
+                        if (crvReturn == null)
+                        {
+                            crvReturn = crv;
+                        }
                     }
                 }
             }
@@ -819,7 +823,9 @@ namespace OptimizationGH.Gens
                 ptsl.Add(pp);
             }
             PolylineCurve polyCrv = new PolylineCurve(ptsl);
-            Plane orpl = new Plane(original.ElementAt(0), original.ElementAt(1), original.ElementAt(2));
+            Plane orpl = original.Count > 2
+                ? new Plane(original.ElementAt(0), original.ElementAt(1), original.ElementAt(2))
+                : new Plane(original.ElementAt(0), Vector3d.ZAxis);
 
             var crvs = polyCrv.Offset(orpl, dis, tol, CurveOffsetCornerStyle.Sharp);
             Curve ocurve = null;
@@ -882,6 +888,10 @@ namespace OptimizationGH.Gens
             }
             else
             {
+                if (segs.Count == 1)
+                {
+                    polyline.Add(segs[0].From);
+                }
                 polyline.Add(segs[segs.Count - 1].To);
             }
 
