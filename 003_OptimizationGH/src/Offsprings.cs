@@ -239,7 +239,7 @@ namespace OptimizationGH
 		/// <param name="newPopulationSize"></param>
 		public void Resize(int newPopulationSize)
         {
-            Resize(newPopulationSize);
+            _size = newPopulationSize;
 		}
 	}
 }
