@@ -23,7 +23,7 @@ namespace OptimizationGH.PISA
         public EPSMOEA(int lambda, int mu, int dimension, IEnumerable<double> epsilon, int seed, int tournament, int outgen)
             : base(lambda, mu, dimension)
         {
-            parameters.Add("epsilon", String.Join(" ", epsilon));
+            parameters.Add("epsilon", String.Join(" ", epsilon.Select(e => e.ToString(System.Globalization.CultureInfo.InvariantCulture))));
             parameters.Add("seed", seed.ToString());
             parameters.Add("tournament", tournament.ToString());
             parameters.Add("outgen", outgen.ToString());
