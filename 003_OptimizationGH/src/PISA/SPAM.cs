@@ -20,8 +20,8 @@ namespace OptimizationGH.PISA
             : base(lambda, mu, dimension)
         {
             parameters.Add("seed", seed.ToString());
-            // Formatted with the current culture, so 1.2 may be written as "1,2".
-            parameters.Add("bound", bound.ToString());
+            // Formatted with the invariant culture, so 1.2 is written as "1.2".
+            parameters.Add("bound", bound.ToString(System.Globalization.CultureInfo.InvariantCulture));
             parameters.Add("prefreltype", prefreltype.ToString());
         }
 
