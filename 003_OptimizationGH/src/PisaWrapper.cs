@@ -2,6 +2,7 @@ using OptimizationGH.PISA;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -248,6 +249,8 @@ namespace OptimizationGH
                     // A read can collide with the selector writing the file; that poll is simply
                     // retried.
                     isResponseFetched = false; //error since PISA might write currently, so we should retry
+                }catch(FormatException){
+                    isResponseFetched = false; //file may be empty or partly written, so we should retry
                 }
                 System.Threading.Thread.Sleep(100);
                 currentWaitingTime += 100;
@@ -455,9 +458,8 @@ namespace OptimizationGH
                 content.Append(chromodata.Item1);
                 foreach (double fitness in chromodata.Item2.FitnessValues)
                 {
-                    // Uses the current culture, so a culture with a comma decimal separator writes
-                    // commas.
-                    content.AppendFormat(" {0}", fitness);
+                    // Uses the invariant culture, so the decimal separator is always a point.
+                    content.AppendFormat(CultureInfo.InvariantCulture, " {0}", fitness);
                 }
                 content.AppendLine();
             }
