@@ -126,8 +126,8 @@ public class OptimizationTests
 			+ "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\n" + Regex.Replace(fitness, "(Fitness.*)", "$1; 1") + "Selector = 2\n");
 		Assert.Equal(new[] { "3 0.5", "0.5 3", "1 1", "1 1" }, Fitnesses(Items(text, 2, "Selected")));
 		Assert.Equal(new[] { "1 1", "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Archive")));
-		// The non-dominated set keeps one solution per cell of its grid.
-		Assert.Equal(new[] { "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Non-dominated")));
+		// With no size the non-dominated set is not thinned: both equal solutions stay.
+		Assert.Equal(new[] { "1 1", "1 1", "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Non-dominated")));
 		Assert.Equal(new[] { "3 0.5", "0.5 3" }, Fitnesses(Items(text, 2, "Extremes")));
 		Assert.Equal(5, Items(text, 2, "All Chromosomes").Count);
 		// Continued with the children: the archive keeps the first front's survivors and both equal children.

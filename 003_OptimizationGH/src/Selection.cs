@@ -196,8 +196,7 @@ namespace OptimizationGH
             NonDominatedSelection nonDominatedSelection = new NonDominatedSelection();
 
             // With no size given, the set is reduced to non-dominated solutions.
-            // RemoveMostDenseSolutions then removes nothing, because Count can never be greater
-            // than -1.
+            // RemoveMostDenseSolutions is then skipped, so no non-dominated solution is removed.
             nonDominatedSelection.ApplySelection(_nonDominated);
 
 			MaintainID(_nonDominated);

@@ -35,14 +35,18 @@ namespace OptimizationGH
 
             int level = 0;
             List<IMultiChromosome> selected = new List<IMultiChromosome>();
-            while (selected.Count < size)
+            while (selected.Count < size && sortedFitness.Any(o => level < o.Count))
             {
                 foreach (SortedDictionary<double, IMultiChromosome> objective in sortedFitness)
                 {
                     List<IMultiChromosome> values = objective.Values.ToList();
 
-                    // ElementAt throws once the level passes the number of distinct values, and
-                    // the same chromosome can be picked more than once.
+                    // Objectives with no value at this level, and chromosomes already picked, are
+                    // skipped.
+                    if (level >= objective.Count || selected.Contains(objective.ElementAt(level).Value))
+                    {
+                        continue;
+                    }
                     selected.Add(objective.ElementAt(level).Value);
 
                     if (selected.Count >= size)
@@ -121,7 +125,8 @@ namespace OptimizationGH
             }
 
             // If duplicates were not enough, crowded grid cells are thinned next.
-            RemoveMostDenseSolutions(nonDomSet, size);
+            if (size != -1)
+                RemoveMostDenseSolutions(nonDomSet, size);
 
             chromosomes.Clear();
             chromosomes.AddRange(nonDomSet);
