@@ -1086,7 +1086,7 @@ namespace OptimizationGH
                                     foreach (var existingLine in Graph.ToLines())
                                     {
                                         var curIntersect = testLine.Intersect(existingLine);
-                                        if (curIntersect.Exists && curIntersect.First == LineLocation.Start)
+                                        if (curIntersect.Exists && curIntersect.First != LineLocation.Start)
                                         {
                                             intersectPoints.Add(curIntersect.Shared.Value);
                                         }
@@ -1183,6 +1183,7 @@ namespace OptimizationGH
                 }
             }
 
+            if (keyChance.Sum() == 0) { return connectionCorrect; }
             double[] normKeyChance = keyChance.ToArray();
             // Scales the weights so they sum to 1, for the roulette draw below.
             Tektosyne.MathUtility.Normalize(normKeyChance);
@@ -1203,8 +1204,7 @@ namespace OptimizationGH
             double deltaAngle = 0;
             double dirToAngle = 0;
 
-            // activeNode stays null if every weight was zero, and this then throws
-            // NullReferenceException.
+            // activeNode is set here, because at least one weight is positive.
             var nodeAct = activeNode.Point;
             if(Graph.GetNeighbors(nodeAct).Count >= ControlParameters.MaxChilds)
             {
@@ -1284,11 +1284,11 @@ namespace OptimizationGH
                 // _rotSymmetryR and _rotSymmetryL branches only a random part of it is used.
                 if (_rotSymmetryR)
                 {
-                    dirToAngle = (Math.PI / 180) * (dirToAngle + ChromosomeNetworkMulti.Rnd.Next(node));
+                    dirToAngle = (Math.PI / 180) * (dirToAngle + Math.Sign(node) * ChromosomeNetworkMulti.Rnd.Next(Math.Abs(node)));
                 }
                 else if (_rotSymmetryL)
                 {
-                    dirToAngle = (Math.PI / 180) * (node - ChromosomeNetworkMulti.Rnd.Next(node));
+                    dirToAngle = (Math.PI / 180) * (node - Math.Sign(node) * ChromosomeNetworkMulti.Rnd.Next(Math.Abs(node)));
 
                 }
                 else
@@ -1331,9 +1331,9 @@ namespace OptimizationGH
                     }
                 }
 
-                // The slope check here runs only when custom functions exist. In AddGraphElement
-                // it runs only when they do not.
-                if (_topoPoints != null && _cusomFunctions != null && _cusomFunctions.Count > 0)
+                // The slope check here runs whenever terrain data exists. In AddGraphElement
+                // it runs only when custom functions do not.
+                if (_topoPoints != null)
                     {
                         if (ControlParameters.MaxSlope < int.MaxValue)
                         {
@@ -1364,8 +1364,8 @@ namespace OptimizationGH
                         foreach (var line in Graph.ToLines())
                         {
                             var curIntersect = testLine.Intersect(line);
-                            // Keeps only intersections located at the start of the existing line.
-                            if (curIntersect.Exists && curIntersect.First == LineLocation.Start)
+                            // Keeps intersections on the existing line, except at the new line's origin.
+                            if (curIntersect.Exists && curIntersect.First != LineLocation.Start)
                             {
                                 intersectPoints.Add(curIntersect.Shared.Value);
                             }
@@ -2112,7 +2112,7 @@ namespace OptimizationGH
                     foreach (var firstVert in sortPoints)
                     {
                         var neighbs = Graph.GetNeighbors(firstVert).ToList();
-                        connectingPoints.AddRange(neighbs);
+                        connectingPoints.AddRange(neighbs.Where(n => !sortPoints.Contains(n)));
                         foreach (var secVert in neighbs)
                         {
                             var removingEdge = Graph.FindEdge(firstVert, secVert);
