@@ -701,6 +701,10 @@ namespace OptimizationGH
                 if(newPt == new Vector2d(-1.1111, -1.1111))
                 {
                     splitOn = false;
+                    if (curInstructNode != null)
+                    {
+                        curInstructNode.Closed = true;
+                    }
                     return;
                 }
             }
@@ -869,7 +873,7 @@ namespace OptimizationGH
             }
 
             // check road switching
-            if (_topoPoints != null && _cusomFunctions.Count == 0 && !isBorderEdge && ControlParameters.MaxSlope < int.MaxValue)
+            if (_topoPoints != null && (_cusomFunctions == null || _cusomFunctions.Count == 0) && !isBorderEdge && ControlParameters.MaxSlope < int.MaxValue)
             {
                 double heightDifference = ComputeHeightDifference(parentPt, newPt);
                 double distance = GeoAlgorithms2D.DistancePoints(parentPt, newPt);
@@ -1402,6 +1406,10 @@ namespace OptimizationGH
                     break;
                 }
             }
+            if (action == null)
+            {
+                return false;
+            }
 
             double angle = 0.0f;
             double split_angle = 0.0f;
@@ -1530,7 +1538,7 @@ namespace OptimizationGH
                 }
 
                 // check slope constraint
-                if(_topoPoints != null && _cusomFunctions.Count > 0 && ControlParameters.MaxSlope < int.MaxValue)
+                if(_topoPoints != null && (_cusomFunctions == null || _cusomFunctions.Count == 0) && ControlParameters.MaxSlope < int.MaxValue)
                 {
                     double heightDifference = ComputeHeightDifference(selectedNode.ToVector2D(), curPt.ToVector2D());
                     double distance = GeoAlgorithms2D.DistancePoints(selectedNode.ToVector2D(), curPt.ToVector2D());
