@@ -411,7 +411,7 @@ namespace CityGraphLibrary2
 
         public bool Equals(CLine p)
         {
-            return base.Equals(p) && ObjectId == p.ObjectId && VectorId == p.VectorId && From == p.From && To == p.To && Center == p.Center && Length == p.Length;
+            return ((object)p != null) && ObjectId == p.ObjectId && VectorId == p.VectorId && From == p.From && To == p.To && Center == p.Center && Length == p.Length;
         }
 
         public override int GetHashCode()
