@@ -48,4 +48,15 @@ public unsafe class FwGpuNetTests
 		Assert.Equal("", beforeEnd);
 		Assert.Matches(@"^### TIMER ### step took \d+ milliseconds\r?\n\z", output.ToString());
 	}
+
+	[Fact]
+	public void TimerAndHGlobalFreeOnceWhenDisposedTwice()
+	{
+		var t = new NetTimer("step", false);
+		t.Dispose();
+		t.Dispose();
+		var h = new ScopedHGlobal(Marshal.StringToHGlobalAnsi("step"));
+		h.Dispose();
+		h.Dispose();
+	}
 }
