@@ -250,14 +250,24 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                             dQItem.LeftChild.Region = subdivisions[0].RotatePolygonsBack(subdivisions[0].RotatedAngle);
                             dQItem.LeftChild.Level = dQItem.Level + 1;
                             _rsTreeNodesQ.Enqueue(dQItem.LeftChild);
-                        } else { RsTreeLeaves.Add(dQItem); }
+                        } else
+                        {
+                            RsTreeNode leaf = new RsTreeNode(dQItem.Index * 2 + 1, dQItem.Level + 1, dQItem);
+                            leaf.Region = subdivisions[0].RotatePolygonsBack(subdivisions[0].RotatedAngle);
+                            RsTreeLeaves.Add(leaf);
+                        }
                         if (dQItem.RightChild != null)
                         {
                             dQItem.RightChild.Index = dQItem.Index * 2 + 2;
                             dQItem.RightChild.Region = subdivisions[1].RotatePolygonsBack(subdivisions[1].RotatedAngle);
                             dQItem.RightChild.Level = dQItem.Level + 1;
                             _rsTreeNodesQ.Enqueue(dQItem.RightChild);
-                        } else if (dQItem.LeftChild != null) { RsTreeLeaves.Add(dQItem); }
+                        } else
+                        {
+                            RsTreeNode leaf = new RsTreeNode(dQItem.Index * 2 + 2, dQItem.Level + 1, dQItem);
+                            leaf.Region = subdivisions[1].RotatePolygonsBack(subdivisions[1].RotatedAngle);
+                            RsTreeLeaves.Add(leaf);
+                        }
                     }
                     else
                     {
