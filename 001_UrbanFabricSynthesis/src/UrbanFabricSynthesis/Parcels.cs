@@ -81,7 +81,7 @@ namespace UrbanFabricSynthesis
 
             // All inputs are optional, so the component still solves when an input is left
             // unconnected; missing numbers fall back to the defaults given here.
-            pManager.AddCurveParameter((string)inputs[0].Attribute("name"), (string)inputs[0].Attribute("nickname"), (string)inputs[0].Attribute("description"), GH_ParamAccess.tree);
+            pManager.AddCurveParameter((string)inputs[0].Attribute("name"), (string)inputs[0].Attribute("nickname"), (string)inputs[0].Attribute("description"), GH_ParamAccess.list);
             pManager[0].Optional = true;
 
             pManager.AddNumberParameter((string)inputs[1].Attribute("name"), (string)inputs[1].Attribute("nickname"), (string)inputs[1].Attribute("description"), GH_ParamAccess.item, 1);
@@ -93,7 +93,7 @@ namespace UrbanFabricSynthesis
             pManager.AddNumberParameter((string)inputs[3].Attribute("name"), (string)inputs[3].Attribute("nickname"), (string)inputs[3].Attribute("description"), GH_ParamAccess.item, 50);
             pManager[3].Optional = true;
 
-            pManager.AddCurveParameter((string)inputs[4].Attribute("name"), (string)inputs[4].Attribute("nickname"), (string)inputs[4].Attribute("description"), GH_ParamAccess.tree);
+            pManager.AddCurveParameter((string)inputs[4].Attribute("name"), (string)inputs[4].Attribute("nickname"), (string)inputs[4].Attribute("description"), GH_ParamAccess.list);
             pManager[4].Optional = true;
         }
 
