@@ -538,6 +538,18 @@ namespace OptimizationGH
                     {
                         toSplitEdge = secondToSplitEdge;
                     }
+                    // The street under the snapped start point is split there, so the start
+                    // vertex joins it.
+                    if (curGraph.AddVertex(parentPt))
+                    {
+                        var oldEdge = localEdges.FirstOrDefault(x => x.Source == curToSplitEdge.Start && x.Target == curToSplitEdge.End);
+                        if (oldEdge != null)
+                        {
+                            curGraph.RemoveEdge(oldEdge);
+                            curGraph.AddEdge(new QuickGraph.UndirectedEdge<Vector2d>(curToSplitEdge.Start, parentPt));
+                            curGraph.AddEdge(new QuickGraph.UndirectedEdge<Vector2d>(curToSplitEdge.End, parentPt));
+                        }
+                    }
                 }
                 curGraph.AddVertex(parentPt);
             }
