@@ -679,6 +679,18 @@ namespace OptimizationGH
                     {
                         toSplitEdge = crossEdge;
                     }
+                    // The street under the snapped start point is split there, so the start
+                    // vertex joins it.
+                    if (curGraph.AddVertex(parentPt))
+                    {
+                        var oldEdge = allUEdges.FirstOrDefault(x => x.Source == testOnEdge.Start && x.Target == testOnEdge.End);
+                        if (oldEdge != null)
+                        {
+                            curGraph.RemoveEdge(oldEdge);
+                            curGraph.AddEdge(new UndirectedEdge<Vector2d>(testOnEdge.Start, parentPt));
+                            curGraph.AddEdge(new UndirectedEdge<Vector2d>(testOnEdge.End, parentPt));
+                        }
+                    }
 
                 }
                 // The parent is added even when no edge is added later, so a rejected segment can
