@@ -179,7 +179,7 @@ namespace UrbanFabricSynthesis
         {
             if (seed == -1)
             {
-                Rnd = new Random((int)DateTime.Now.Ticks);
+                Rnd = new Random(Rnd.Next());
             }
             else
             {
