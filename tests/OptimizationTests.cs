@@ -63,6 +63,17 @@ public class OptimizationTests
 	}
 
 	[Fact]
+	public void StreetNetworkTakesATopographyWhoseRowsTheBorderCutsShorter()
+	{
+		// The border's top falls from y 400 to 250, so the rows further right keep fewer points inside it than the first.
+		string def = "component StreetNetworkSynthesisTree\nBoundary = polyline(100,100,0 500,100,0 500,250,0 100,400,0 100,100,0)\nStreets = polyline(250,250,0 350,250,0)\nTree Depth = 3\nSeed = 5\n";
+		string topo = string.Concat(Enumerable.Range(0, 9).Select(i => $"Topography{{{i}}} = " + string.Join("; ", Enumerable.Range(0, 7).Select(j => $"pt({100 + 50 * i},{100 + 50 * j},{25 * i})")) + "\n"));
+		string text = Run(def + topo);
+		Assert.DoesNotContain("Error", text);
+		Assert.Equal(Items(Run(def), 0, "Street Network"), Items(text, 0, "Street Network"));
+	}
+
+	[Fact]
 	public void ChromosomeStreetNetworkGrowsFromTheSeedStreet()
 	{
 		string text = Run(Chromosome + "component C_ChromosomeMapper\nChromosome = <C_ChromosomeStreetNetwork.Chromosome>\n");
