@@ -152,6 +152,20 @@ public class OptimizationTests
 	}
 
 	[Fact]
+	public void SelectionUnderACommaCultureKeepsTheFirstFront()
+	{
+		// (0.5,3) and (3,0.5) must reach the selector as such, not as (5,3) and (3,5), which (1,1) dominates.
+		var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+		System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			string text = Run(Factory + "component C_Selection\nPopulation = <C_ChromosomeFactory.Chromosomes>\nFitness{0} = 1; 1\nFitness{1} = 0.5; 3\nFitness{2} = 3; 0.5\nFitness{3} = 2; 2\nMu = 2\nLambda = 4\nSelector = 5\n");
+			Assert.Equal(3, Items(text, 2, "Archive").Count);
+		}
+		finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+	}
+
+	[Fact]
 	public void BuildingChromosomeGeneratesMutatesCrossesAndMaps()
 	{
 		GH_Curve Rect(double x0, double x1) => new GH_Curve(new PolylineCurve(new[] { new Point3d(x0, 0, 0), new Point3d(x1, 0, 0), new Point3d(x1, 40, 0), new Point3d(x0, 40, 0), new Point3d(x0, 0, 0) }));
