@@ -566,6 +566,7 @@ namespace OptimizationGH
                     if (newPt.X == -1.1111 && newPt.Y == -1.1111)
                     {
                         acceptNewElement = false;
+                        if (curInstructNode != null) { curInstructNode.Closed = true; }
                         return;
                     }
                 }
