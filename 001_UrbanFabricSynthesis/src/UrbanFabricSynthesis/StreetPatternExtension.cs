@@ -411,10 +411,11 @@ namespace UrbanFabricSynthesis
                 }
 
                 // Custom functions signal rejection by returning the point (-1.1111, -1.1111). The
-                // segment is then dropped without closing the instruction node.
+                // segment is then dropped and the instruction node closed.
                 if (newPt.X == -1.1111 && newPt.Y == -1.1111)
                 {
                     flag = false;
+                    if (curInstructNode != null) { curInstructNode.Closed = true; }
                     return;
                 }
             }
