@@ -56,6 +56,16 @@ public class BuildingTests
 		Assert.Contains("{0}[5] 480", o);
 	}
 
+	// A plot only in the second block, its street edge in two pieces: it pairs with that block, and the edge
+	// opposite its street takes the back setback.
+	[Fact]
+	public void BuildableAreaOfAPlotInTheSecondBlockTakesTheBackSetbackOppositeItsStreet()
+	{
+		string o = Run("component BuildableAreaComponent", "Blocks = " + Rect(0, 0, 60, 40) + "; " + Rect(100, 0, 160, 40),
+			"Plots = polyline(120,0,0 130,0,0 140,0,0 140,20,0 120,20,0 120,0,0)", "Road Setback = 5", "Side Setback = 2", "Back Setback = 4");
+		Assert.Contains("{1}[0] polyline(122,5,0 130,5,0 130,5,0 138,5,0 138,16,0 122,16,0 122,5,0)", o);
+	}
+
 	// Type 0 a default building on the longest street edge, 1 a row across the plot, 2 a perimeter block.
 	[Theory]
 	[InlineData(0, "polyline(8,26,0 0,26,0 0,14,0 8,14,0 8,26,0)", 16, 1536)]
