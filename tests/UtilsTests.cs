@@ -62,4 +62,11 @@ public class UtilsTests
 		Assert.Contains("{0}[6] line(8,8,0 6,6,0)", o);
 		Assert.Contains("{0}[10] line(3,6,0 6,6,0)", o);
 	}
+
+	[Fact]
+	public void CustomOffsetWithoutDepthsKeepsTheOutline()
+	{
+		string o = Run("component CustomOffset|Outlines = polyline(0,0,0 10,0,0 10,10,0 0,10,0 0,0,0)");
+		Assert.Contains("{0}[0] polyline(10,0,0 10,10,0 0,10,0 0,0,0 10,0,0)", o);
+	}
 }
