@@ -28,6 +28,16 @@ public class BuildingTests
 		Assert.Contains("{0}[1] polyline(0,20,0 0,0,0 10,10,0 10,20,0 0,20,0)", o);
 	}
 
+	// Values follow the raw input order although the polyline is skipped, and lines split at crossings keep theirs.
+	[Fact]
+	public void PolygonValuesFollowTheInputOrderAndReachSplitLines()
+	{
+		string o = Run("component PolygonComponent",
+			"Lines = polyline(0,0,0 1,0,0); line(0,0,0 10,0,0); line(10,0,0 10,10,0); line(10,10,0 0,10,0); line(0,10,0 0,0,0); line(5,0,0 5,10,0)",
+			"Values = 9; 1; 2; 3; 4; 5");
+		Assert.Contains("{0}[0] 1\n  {0}[1] 5\n  {0}[2] 3\n  {0}[3] 4\n  {1}[0] 1\n  {1}[1] 2\n  {1}[2] 3\n  {1}[3] 5\n", o.Replace("\r", ""));
+	}
+
 	[Fact]
 	public void GridKeepsTheCellsTheStreetsTouchAndWantsStreets()
 	{
