@@ -39,6 +39,13 @@ public class BuildingTests
 	}
 
 	[Fact]
+	public void DecomposerKeepsATriangle()
+	{
+		string o = Run("component PolygonDecomposer", "Points = pt(0,0,0); pt(10,0,0); pt(0,10,0); pt(0,0,0)");
+		Assert.Contains("{0}[0] polyline(0,0,0 10,0,0 0,10,0 0,0,0)", o);
+	}
+
+	[Fact]
 	public void GridKeepsTheCellsTheStreetsTouchAndWantsStreets()
 	{
 		string o = Run("component AnalysisGridComponent", "Streets = line(0,0,0 30,0,0); line(0,0,0 0,30,0)", "Grid Size = 10", "Start Point = pt(5,5,0)",
