@@ -53,6 +53,22 @@ Reservoirs = pt(0,0,30)
 	}
 
 	[Fact]
+	public void WriteKeepsDecimalPointsUnderACommaCulture()
+	{
+		var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+		System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			string dir = Folder();
+			Run(dir, Write);
+			string inp = File.ReadAllText(Path.Combine(dir, "hydroanalysis1.inp"));
+			Assert.Matches(@"\n3\s+10\s+4\s+2\s+4\s+5\.6418958", inp);
+			Assert.Matches(@"\n0\s+0\s+1\s+53\.85164\d*\s+150\s+140\s", inp);
+		}
+		finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+	}
+
+	[Fact]
 	public void ReadGivesLinesNodesAndSolids()
 	{
 		string text = Run(Folder(), "component ReadHydroNetComponent\nFile = \"DIR/net.inp\"");
