@@ -40,6 +40,14 @@ public class RTests
 	}
 
 	[Fact]
+	public void HistDrawsIntoThePdfWithoutDraw()
+	{
+		Run("component RGHHistComponent|D = 1; 2; 2; 3|T = \"hp\"|Path = \"DIR\"");
+		Assert.Contains("/Count 1 ", File.ReadAllText(Dir + "hp.pdf"));
+		IsPdf(Dir + "hp.pdf");
+	}
+
+	[Fact]
 	public void BoxGivesStatisticsPerCategoryOrOneGroup()
 	{
 		string o = Run("component RGHBoxComponent|Cat = a; a; a; a; a; b; b; b; b; b; b|V = 120; 150; 90; 200; 170; 300; 260; 340; 280; 310; 900|T = \"b\"|Run = true|Path = \"DIR\"");
