@@ -163,9 +163,9 @@ namespace RGH_Box
                 rEngine.Evaluate("bPlot <- boxplot(yN, plot = F, col =bCol, outline=F, xlab = xTitle, ylab = yTitle, cex.names = 0.85, cex.axis = 0.85,las =2,  main = mainTitle)");
             }
 
-            // The plot is only drawn when the run switch is on, and it overwrites bPlot with the
-            // same statistics.
-            if (runScript) {
+            // The plot is only drawn when the run switch is on or a path is given, and it
+            // overwrites bPlot with the same statistics.
+            if (runScript || savePlot) {
                 if(xN.Count > 0){
                     rEngine.Evaluate("bPlot <- boxplot(yN ~ xN, col =bCol, outline=F, xlab = xTitle, ylab = yTitle, cex.names = 0.85, cex.axis = 0.85,las =2,  main = mainTitle)");
                 }else if(xN.Count == 0){
