@@ -117,6 +117,7 @@ namespace RGH_Scatter
             if (pdfLnkStr.Length > 0)
             {
                 writePDF = true;
+                drawPLot = true;
             }
 
             foreach (System.Drawing.Color item in rplotPointsGH)
