@@ -226,9 +226,9 @@ namespace RGH_Plot
 
 
             if (toPdf) { engine.Evaluate("pdf(file = paste(fPath, mTitle, \".pdf\", sep = \"\"), width = 10, height = 6)"); }
-            // Nothing is drawn and no summary is output unless the save toggle is true. The PDF
-            // device can still open and close empty.
-            if (save)
+            // Nothing is drawn and no summary is output unless the save toggle is true or a path
+            // is given.
+            if (save || toPdf)
             {
                 // Branches are walked from last to first. The first pass, the last branch, creates
                 // the empty frame with fixed limits that every later line draws into.
