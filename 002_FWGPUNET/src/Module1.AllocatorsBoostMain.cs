@@ -9,8 +9,9 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Builds an element in place through gas. If gas throws before done is set, the finally passes
-	/// the slot to the two-argument delete. On success, or when _Ptr is null, that call is skipped.
+	/// Builds an element in place through BetweennessVectorCopyConstruct. If
+	/// BetweennessVectorCopyConstruct throws before done is set, the finally passes the slot to the
+	/// two-argument delete. On success, or when _Ptr is null, that call is skipped.
 	/// </summary>
 	internal static unsafe void Construct(std.vo* _Al, std.ei* _Ptr, std.ei* _V0)
 	{
@@ -22,7 +23,7 @@ internal unsafe partial class Module1
 			// A null slot constructs nothing but still counts as success.
 			if (_Ptr != null)
 			{
-				gas(_Ptr, _V0);
+				BetweennessVectorCopyConstruct(_Ptr, _V0);
 			}
 			done = true;
 		}
@@ -41,8 +42,8 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Follows the same pattern as Construct for std.ei: gas copies _V0 into the slot, and a throw
-	/// leads to the two-argument delete.
+	/// Follows the same pattern as Construct for std.ei: BetweennessVectorCopyConstruct copies _V0
+	/// into the slot, and a throw leads to the two-argument delete.
 	/// </summary>
 	internal static unsafe void ConstructMoved(std.vo* _Al, std.ei* _Ptr, std.ei* _V0)
 	{
@@ -52,7 +53,7 @@ internal unsafe partial class Module1
 		{
 			if (_Ptr != null)
 			{
-				gas(_Ptr, _V0);
+				BetweennessVectorCopyConstruct(_Ptr, _V0);
 			}
 			done = true;
 		}
@@ -160,7 +161,7 @@ internal unsafe partial class Module1
 
 	/// <summary>
 	/// std.ei is tagged nonscalar, unlike the pointer and number types, because its elements are
-	/// torn down through gbs.
+	/// torn down through BetweennessVectorDestroy.
 	/// </summary>
 	internal static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(std.ei* A_0, std.ei* A_1)
 	{
@@ -169,13 +170,13 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// The nonscalar tag sends hri down the element-by-element path, with the same category
-	/// PointerCategory gives for std.ei.
+	/// The nonscalar tag sends CopyBackwardByCategory down the element-by-element path, with the
+	/// same category PointerCategory gives for std.ei.
 	/// </summary>
 	internal static unsafe std.ei* CopyBackward(std.ei* _First, std.ei* _Last, std.ei* _Dest, std.vq* _Al)
 	{
 		std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-		return hri(_First, _Last, _Dest, _Al, 0L, category);
+		return CopyBackwardByCategory(_First, _Last, _Dest, _Al, 0L, category);
 	}
 
 	internal static unsafe void DestroyElement(std.vy* _Al, std.ko* _Ptr)
@@ -352,7 +353,8 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Constructs through gas with the same null check and cleanup on throw as Construct.
+	/// Constructs through BetweennessVectorCopyConstruct with the same null check and cleanup on
+	/// throw as Construct.
 	/// </summary>
 	internal static unsafe void AllocatorConstruct(std.vo* _Al, std.ei* _Ptr, std.ei* _Val)
 	{
@@ -362,7 +364,7 @@ internal unsafe partial class Module1
 		{
 			if (_Ptr != null)
 			{
-				gas(_Ptr, _Val);
+				BetweennessVectorCopyConstruct(_Ptr, _Val);
 			}
 			done = true;
 		}
@@ -608,7 +610,7 @@ internal unsafe partial class Module1
 		{
 			if (_Ptr != null)
 			{
-				gas(_Ptr, _V0);
+				BetweennessVectorCopyConstruct(_Ptr, _V0);
 			}
 			done = true;
 		}
@@ -669,7 +671,7 @@ internal unsafe partial class Module1
 	/// </summary>
 	internal static unsafe void DestroyEntry(std.vq* _Al, std.ei* _Ptr)
 	{
-		gbs(_Ptr);
+		BetweennessVectorDestroy(_Ptr);
 	}
 
 	internal static unsafe std.ei* NullPointer(std.ei* A_0)
@@ -791,7 +793,7 @@ internal unsafe partial class Module1
 
 	internal static unsafe void DestroyEntry(std.vo* _Al, std.ei* _Ptr)
 	{
-		gbs(_Ptr);
+		BetweennessVectorDestroy(_Ptr);
 	}
 
 	internal static unsafe std.vj* Forward(std.vj* _Arg)
@@ -816,7 +818,7 @@ internal unsafe partial class Module1
 
 	internal static unsafe void AllocatorDestroy(std.vo* _Al, std.ei* _Ptr)
 	{
-		gbs(_Ptr);
+		BetweennessVectorDestroy(_Ptr);
 	}
 
 	internal static unsafe std.ei* Unchecked(std.ei* _Arg)
@@ -825,13 +827,13 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Always runs the element teardown through gbs. It frees the memory only when bit 0 of flags
-	/// is set, and returns this_ either way, so the returned pointer must not be dereferenced when
-	/// that bit was set.
+	/// Always runs the element teardown through BetweennessVectorDestroy. It frees the memory only
+	/// when bit 0 of flags is set, and returns this_ either way, so the returned pointer must not
+	/// be dereferenced when that bit was set.
 	/// </summary>
 	internal static unsafe void* DeletingDestructor(std.ei* this_, uint flags)
 	{
-		gbs(this_);
+		BetweennessVectorDestroy(this_);
 		if ((flags & 1u) != 0u)
 		{
 			delete((void*)this_);
@@ -893,7 +895,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void DestroyException(std.invalid_argument* a)
 	{
-		jdo((std.exception*)a);
+		ExceptionDestroy((std.exception*)a);
 	}
 
 	internal static unsafe boost.boolean_archetype* Assign(boost.boolean_archetype* this_, boost.boolean_archetype* other)
@@ -922,21 +924,21 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// The first word holds the counter pointer. Zero means no counter is shared, so htz is called
-	/// only when it is nonzero.
+	/// The first word holds the counter pointer. Zero means no counter is shared, so ReleaseCounter
+	/// is called only when it is nonzero.
 	/// </summary>
 	internal unsafe static void ReleaseSharedCount(boost.detail.shared_count* this_)
 	{
 		ulong num = (ulong)(*(long*)this_);
 		if (num != 0uL)
 		{
-			htz(num);
+			ReleaseCounter(num);
 		}
 	}
 
 	internal unsafe static void DestroyException(boost.bad_weak_ptr* a)
 	{
-		jdo((std.exception*)a);
+		ExceptionDestroy((std.exception*)a);
 	}
 
 	internal static boost.two_bit_color_type white_color()
@@ -956,12 +958,12 @@ internal unsafe partial class Module1
 
 	internal unsafe static void DestroyException(boost.bad_graph* a)
 	{
-		jdo((std.exception*)a);
+		ExceptionDestroy((std.exception*)a);
 	}
 
 	internal unsafe static void DestroyException(boost.negative_edge* a)
 	{
-		jdo((std.exception*)a);
+		ExceptionDestroy((std.exception*)a);
 	}
 
 	/// <summary>
@@ -1288,10 +1290,10 @@ internal unsafe partial class Module1
 		{
 			// The count limit keeps the doubling to bytes from overflowing 64 bits; any count up
 			// to 9223372036854775807 times 2 still fits in a ulong. On a count over the limit or a
-			// null result from @new, jdp is called and null is returned.
+			// null result from @new, ThrowBadAlloc is called and null is returned.
 			if (_Count > 9223372036854775807uL || (block = @new(_Count * 2uL)) == null)
 			{
-				jdp();
+				ThrowBadAlloc();
 				return null;
 			}
 		}
@@ -1333,7 +1335,7 @@ internal unsafe partial class Module1
 			// the multiplication by 2 or the byte size could wrap.
 			if (_Count > 9223372036854775807uL || (block = @new(_Count * 2uL)) == null)
 			{
-				jdp();
+				ThrowBadAlloc();
 				return null;
 			}
 		}
@@ -1480,7 +1482,7 @@ internal unsafe partial class Module1
 			// to @new is in bytes.
 			if (_Count > 9223372036854775807uL || (block = @new(_Count * 2uL)) == null)
 			{
-				jdp();
+				ThrowBadAlloc();
 				return null;
 			}
 		}

@@ -62,14 +62,14 @@ internal partial class Module1
 
     internal unsafe static void LogicErrorDestroy(std.logic_error* self)
     {
-        // Only the base exception part is torn down, through jdo; the derived type adds nothing
-        // further to release.
-        jdo(((std.exception*)self));
+        // Only the base exception part is torn down, through ExceptionDestroy; the derived type
+        // adds nothing further to release.
+        ExceptionDestroy(((std.exception*)self));
     }
 
     internal unsafe static void RuntimeErrorDestroy(std.runtime_error* self)
     {
-        jdo(((std.exception*)self));
+        ExceptionDestroy(((std.exception*)self));
     }
 
     internal unsafe static ATL.CAtlException* AtlExceptionConstruct(ATL.CAtlException* self, int hr)
@@ -171,12 +171,12 @@ internal partial class Module1
 
     internal unsafe static void SystemErrorDestroy(std.system_error* self)
     {
-        jdo(((std.exception*)self));
+        ExceptionDestroy(((std.exception*)self));
     }
 
     internal unsafe static void IosFailureDestroy(std.ios_base.failure* self)
     {
-        jdo(((std.exception*)self));
+        ExceptionDestroy(((std.exception*)self));
     }
 
     internal unsafe static std._Ignore* IgnoreConstruct(std._Ignore* self)
@@ -270,7 +270,7 @@ internal partial class Module1
 
     internal unsafe static std.bu* SetIteratorAdvance(std.bu* self)
     {
-        gdi((std.jt*)(void*)self);
+        TreeIteratorIncrement((std.jt*)(void*)self);
         return self;
     }
 
@@ -349,7 +349,7 @@ internal partial class Module1
 
     internal unsafe static std.bv* SetIteratorAdvance(std.bv* self)
     {
-        gdi((std.jt*)(void*)self);
+        TreeIteratorIncrement((std.jt*)(void*)self);
         return self;
     }
 
@@ -382,8 +382,8 @@ internal partial class Module1
     /// <summary>
     /// A count above 2305843009213693951, which is (2^64 - 1) / 8, is rejected before multiplying,
     /// so _Count * 8 never wraps: that limit times 8 is 18446744073709551608. A rejected or failed
-    /// allocation leaves _Ptr null and goes to jdp(). A zero count returns null without calling
-    /// jdp().
+    /// allocation leaves _Ptr null and goes to ThrowBadAlloc(). A zero count returns null without
+    /// calling ThrowBadAlloc().
     /// </summary>
     internal unsafe static FW.NodeBetweenness** BetweennessAllocate(std.kb* allocator, ulong _Count)
     {
@@ -395,7 +395,7 @@ internal partial class Module1
 
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -476,7 +476,7 @@ internal partial class Module1
 
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -521,7 +521,8 @@ internal partial class Module1
 
     /// <summary>
     /// Elements are one byte each, so _Count is the byte size and cannot overflow. There is no cap,
-    /// unlike the pointer and node allocators. A zero count returns null without calling jdp().
+    /// unlike the pointer and node allocators. A zero count returns null without calling
+    /// ThrowBadAlloc().
     /// </summary>
     internal unsafe static sbyte* CharAllocate(std.hm* _Al, ulong _Count)
     {
@@ -531,7 +532,7 @@ internal partial class Module1
             _Ptr = @new(_Count);
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -562,7 +563,7 @@ internal partial class Module1
             _Ptr = @new(_Count);
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -578,7 +579,7 @@ internal partial class Module1
     /// <summary>
     /// Each tree node takes 48 bytes. The cap 384307168202282325 is the largest count whose product
     /// fits in 64 bits: times 48 it gives 18446744073709551600. Larger counts leave _Ptr null and
-    /// reach jdp(). A zero count returns null with no allocation.
+    /// reach ThrowBadAlloc(). A zero count returns null with no allocation.
     /// </summary>
     internal unsafe static std.ia* NodeAllocate(std.ly* _Al, ulong _Count)
     {
@@ -590,7 +591,7 @@ internal partial class Module1
 
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -613,7 +614,7 @@ internal partial class Module1
 
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -696,7 +697,7 @@ internal partial class Module1
 
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -730,7 +731,7 @@ internal partial class Module1
             _Ptr = @new(_Count);
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -748,7 +749,7 @@ internal partial class Module1
 
             if (_Ptr == null)
             {
-                jdp();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -786,7 +787,7 @@ internal partial class Module1
                                                                   std.kb* _Al)
     {
         global::std._Nonscalar_ptr_iterator_tag _Itag = default(global::std._Nonscalar_ptr_iterator_tag);
-        return ggl(_First, _Last, _Dest, _Al, _Itag);
+        return UninitializedMoveByCategory(_First, _Last, _Dest, _Al, _Itag);
     }
 
     internal unsafe static global::std._Scalar_ptr_iterator_tag PointerCategory(FW.NodeBetweenness** first, FW.NodeBetweenness** last)
@@ -879,13 +880,13 @@ internal partial class Module1
 
     internal unsafe static std.bu* SetIteratorRetreat(std.bu* self)
     {
-        gge(((std.jt*)self));
+        TreeIteratorDecrement(((std.jt*)self));
         return self;
     }
 
     internal unsafe static std.bv* SetIteratorRetreat(std.bv* self)
     {
-        gge(((std.jt*)self));
+        TreeIteratorDecrement(((std.jt*)self));
         return self;
     }
 
@@ -1078,7 +1079,7 @@ internal partial class Module1
         try
         {
             if (memory != null)
-                impl = ghp(memory, true);
+                impl = TimerImplConstruct(memory, true);
             else
                 impl = null;
 
@@ -1102,7 +1103,7 @@ internal partial class Module1
         try
         {
             if (memory != null)
-                impl = ghp(memory, name_, print_erg);
+                impl = TimerImplConstruct(memory, name_, print_erg);
             else
                 impl = null;
 
@@ -1119,15 +1120,15 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The impl is torn down by ghr and then freed. The pointer is zeroed afterwards, so a second
-    /// call finds null and does nothing.
+    /// The impl is torn down by TimerImplDestroy and then freed. The pointer is zeroed afterwards,
+    /// so a second call finds null and does nothing.
     /// </summary>
     internal unsafe static void TimerDestroy(Timer* self)
     {
         TimerImpl* impl = *(TimerImpl**)self;
         if (impl != null)
         {
-            ghr(impl);
+            TimerImplDestroy(impl);
             delete(impl);
         }
         *(long*)self = 0L;
@@ -1140,7 +1141,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void* DeletingDestroy(TimerImpl* self, uint flags)
     {
-        ghr(self);
+        TimerImplDestroy(self);
         if ((flags & 1u) != 0)
         {
             delete(self);
@@ -1150,17 +1151,17 @@ internal partial class Module1
 
     internal unsafe static void TimerStart(Timer* self)
     {
-        ghs(*(TimerImpl**)self);
+        TimerImplStart(*(TimerImpl**)self);
     }
 
     internal unsafe static void TimerSetProgress(Timer* self, float percent)
     {
-        ght(*(TimerImpl**)self, percent);
+        TimerImplSetProgress(*(TimerImpl**)self, percent);
     }
 
     internal unsafe static uint TimerGetElapsed(Timer* self)
     {
-        return ghu(*(TimerImpl**)self);
+        return TimerImplGetElapsed(*(TimerImpl**)self);
     }
 
     internal unsafe static void ReleaseUm(std.um* self)
@@ -1205,16 +1206,16 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void GetPath(FW.Graph* graph, FW.Node* pFrom, FW.Node* pTo, std.eh* result)
     {
-        gla(graph, (int)(*(long*)pFrom), (int)(*(long*)pTo), result);
+        GetPath(graph, (int)(*(long*)pFrom), (int)(*(long*)pTo), result);
     }
 
     /// <summary>
     /// Same narrowing of the leading node field as GetPath. The float result is passed back
-    /// unchanged from glj.
+    /// unchanged from GetDistance(FW.Graph*, int, int).
     /// </summary>
     internal unsafe static float GetDistance(FW.Graph* graph, FW.Node* pFrom, FW.Node* pTo)
     {
-        return glj(graph, (int)(*(long*)pFrom), (int)(*(long*)pTo));
+        return GetDistance(graph, (int)(*(long*)pFrom), (int)(*(long*)pTo));
     }
 
     internal unsafe static void* DeletingDestroy(std.el* self, uint flags)
@@ -1239,7 +1240,7 @@ internal partial class Module1
 
     internal unsafe static void* DeletingDestroy(FW.Node* self, uint flags)
     {
-        gkg(self);
+        NodeDestroy(self);
         if ((flags & 1u) != 0)
         {
             delete(self);
@@ -1283,7 +1284,7 @@ internal partial class Module1
 
     internal unsafe static void* DeletingDestroy(FW.Graph* self, uint flags)
     {
-        gkq(self);
+        GraphDestroy(self);
         if ((flags & 1u) != 0)
         {
             delete(self);
