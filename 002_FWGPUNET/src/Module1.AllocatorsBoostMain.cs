@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 internal unsafe partial class Module1
 {
-	internal static unsafe std.ei* Forward(std.ei* _Arg)
+	internal static unsafe std.betweenness_vector* Forward(std.betweenness_vector* _Arg)
 	{
 		return _Arg;
 	}
@@ -13,9 +13,9 @@ internal unsafe partial class Module1
 	/// BetweennessVectorCopyConstruct throws before done is set, the finally passes the slot to the
 	/// two-argument delete. On success, or when _Ptr is null, that call is skipped.
 	/// </summary>
-	internal static unsafe void Construct(std.vo* _Al, std.ei* _Ptr, std.ei* _V0)
+	internal static unsafe void Construct(std.vo* _Al, std.betweenness_vector* _Ptr, std.betweenness_vector* _V0)
 	{
-		std.ei* ptr = _Ptr;
+		std.betweenness_vector* ptr = _Ptr;
 		// Stays false only if construction throws, and that is the case the finally handles.
 		bool done = false;
 		try
@@ -36,18 +36,19 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static unsafe std.ei* Move(std.ei* _Arg)
+	internal static unsafe std.betweenness_vector* Move(std.betweenness_vector* _Arg)
 	{
 		return _Arg;
 	}
 
 	/// <summary>
-	/// Follows the same pattern as Construct for std.ei: BetweennessVectorCopyConstruct copies _V0
-	/// into the slot, and a throw leads to the two-argument delete.
+	/// Follows the same pattern as Construct for std.betweenness_vector:
+	/// BetweennessVectorCopyConstruct copies _V0 into the slot, and a throw leads to the
+	/// two-argument delete.
 	/// </summary>
-	internal static unsafe void ConstructMoved(std.vo* _Al, std.ei* _Ptr, std.ei* _V0)
+	internal static unsafe void ConstructMoved(std.vo* _Al, std.betweenness_vector* _Ptr, std.betweenness_vector* _V0)
 	{
-		std.ei* ptr = _Ptr;
+		std.betweenness_vector* ptr = _Ptr;
 		bool done = false;
 		try
 		{
@@ -88,23 +89,23 @@ internal unsafe partial class Module1
 	{
 	}
 
-	internal static unsafe std._Scalar_ptr_iterator_tag PointerCategory(std.el** A_0, std.el** A_1)
+	internal static unsafe std._Scalar_ptr_iterator_tag PointerCategory(std.int_vector** A_0, std.int_vector** A_1)
 	{
 		std._Scalar_ptr_iterator_tag result = default(std._Scalar_ptr_iterator_tag);
 		return result;
 	}
 
-	internal static unsafe void DestroyRange(std.el** _First, std.el** _Last, std.iv* _Al, std._Scalar_ptr_iterator_tag _Tag)
+	internal static unsafe void DestroyRange(std.int_vector** _First, std.int_vector** _Last, std.iv* _Al, std._Scalar_ptr_iterator_tag _Tag)
 	{
 	}
 
-	internal static unsafe std._Scalar_ptr_iterator_tag PointerCategory(std.em** A_0, std.em** A_1)
+	internal static unsafe std._Scalar_ptr_iterator_tag PointerCategory(std.float_vector** A_0, std.float_vector** A_1)
 	{
 		std._Scalar_ptr_iterator_tag result = default(std._Scalar_ptr_iterator_tag);
 		return result;
 	}
 
-	internal static unsafe void DestroyRange(std.em** _First, std.em** _Last, std.jb* _Al, std._Scalar_ptr_iterator_tag _Tag)
+	internal static unsafe void DestroyRange(std.float_vector** _First, std.float_vector** _Last, std.jb* _Al, std._Scalar_ptr_iterator_tag _Tag)
 	{
 	}
 
@@ -160,10 +161,10 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// std.ei is tagged nonscalar, unlike the pointer and number types, because its elements are
-	/// torn down through BetweennessVectorDestroy.
+	/// std.betweenness_vector is tagged nonscalar, unlike the pointer and number types, because its
+	/// elements are torn down through BetweennessVectorDestroy.
 	/// </summary>
-	internal static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(std.ei* A_0, std.ei* A_1)
+	internal static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(std.betweenness_vector* A_0, std.betweenness_vector* A_1)
 	{
 		std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
 		return result;
@@ -171,9 +172,9 @@ internal unsafe partial class Module1
 
 	/// <summary>
 	/// The nonscalar tag sends CopyBackwardByCategory down the element-by-element path, with the
-	/// same category PointerCategory gives for std.ei.
+	/// same category PointerCategory gives for std.betweenness_vector.
 	/// </summary>
-	internal static unsafe std.ei* CopyBackward(std.ei* _First, std.ei* _Last, std.ei* _Dest, std.vq* _Al)
+	internal static unsafe std.betweenness_vector* CopyBackward(std.betweenness_vector* _First, std.betweenness_vector* _Last, std.betweenness_vector* _Dest, std.vq* _Al)
 	{
 		std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
 		return CopyBackwardByCategory(_First, _Last, _Dest, _Al, 0L, category);
@@ -257,7 +258,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static unsafe std.em* Forward(std.em* _Arg)
+	internal static unsafe std.float_vector* Forward(std.float_vector* _Arg)
 	{
 		return _Arg;
 	}
@@ -302,13 +303,13 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static unsafe std.gs* SetIteratorPointer(std.gs* this_, FW.Node** _Right)
+	internal static unsafe std.node_vector_iterator* SetIteratorPointer(std.node_vector_iterator* this_, FW.Node** _Right)
 	{
 		*(FW.Node***)this_ = _Right;
 		return this_;
 	}
 
-	internal static unsafe FW.Node** GetIteratorPointer(std.gs* this_)
+	internal static unsafe FW.Node** GetIteratorPointer(std.node_vector_iterator* this_)
 	{
 		return *(FW.Node***)this_;
 	}
@@ -356,9 +357,9 @@ internal unsafe partial class Module1
 	/// Constructs through BetweennessVectorCopyConstruct with the same null check and cleanup on
 	/// throw as Construct.
 	/// </summary>
-	internal static unsafe void AllocatorConstruct(std.vo* _Al, std.ei* _Ptr, std.ei* _Val)
+	internal static unsafe void AllocatorConstruct(std.vo* _Al, std.betweenness_vector* _Ptr, std.betweenness_vector* _Val)
 	{
-		std.ei* ptr = _Ptr;
+		std.betweenness_vector* ptr = _Ptr;
 		bool done = false;
 		try
 		{
@@ -470,9 +471,9 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static unsafe void Construct(std.it* _Al, std.el** _Ptr, std.el** _V0)
+	internal static unsafe void Construct(std.it* _Al, std.int_vector** _Ptr, std.int_vector** _V0)
 	{
-		std.el** ptr = _Ptr;
+		std.int_vector** ptr = _Ptr;
 		bool done = false;
 		try
 		{
@@ -491,13 +492,13 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static unsafe void DestroyElement(std.it* _Al, std.el** _Ptr)
+	internal static unsafe void DestroyElement(std.it* _Al, std.int_vector** _Ptr)
 	{
 	}
 
-	internal static unsafe void Construct(std.iz* _Al, std.em** _Ptr, std.em** _V0)
+	internal static unsafe void Construct(std.iz* _Al, std.float_vector** _Ptr, std.float_vector** _V0)
 	{
-		std.em** ptr = _Ptr;
+		std.float_vector** ptr = _Ptr;
 		bool done = false;
 		try
 		{
@@ -516,7 +517,7 @@ internal unsafe partial class Module1
 		}
 	}
 
-	internal static unsafe void DestroyElement(std.iz* _Al, std.em** _Ptr)
+	internal static unsafe void DestroyElement(std.iz* _Al, std.float_vector** _Ptr)
 	{
 	}
 
@@ -602,9 +603,9 @@ internal unsafe partial class Module1
 		return _Arg;
 	}
 
-	internal static unsafe void AllocatorConstructMoved(std.vo* _Al, std.ei* _Ptr, std.ei* _V0)
+	internal static unsafe void AllocatorConstructMoved(std.vo* _Al, std.betweenness_vector* _Ptr, std.betweenness_vector* _V0)
 	{
-		std.ei* ptr = _Ptr;
+		std.betweenness_vector* ptr = _Ptr;
 		bool done = false;
 		try
 		{
@@ -633,12 +634,12 @@ internal unsafe partial class Module1
 		return null;
 	}
 
-	internal static unsafe std.el** NullPointer(std.el** A_0)
+	internal static unsafe std.int_vector** NullPointer(std.int_vector** A_0)
 	{
 		return null;
 	}
 
-	internal static unsafe std.em** NullPointer(std.em** A_0)
+	internal static unsafe std.float_vector** NullPointer(std.float_vector** A_0)
 	{
 		return null;
 	}
@@ -669,12 +670,12 @@ internal unsafe partial class Module1
 	/// <summary>
 	/// Runs the element teardown only; the storage stays allocated and belongs to the caller.
 	/// </summary>
-	internal static unsafe void DestroyEntry(std.vq* _Al, std.ei* _Ptr)
+	internal static unsafe void DestroyEntry(std.vq* _Al, std.betweenness_vector* _Ptr)
 	{
 		BetweennessVectorDestroy(_Ptr);
 	}
 
-	internal static unsafe std.ei* NullPointer(std.ei* A_0)
+	internal static unsafe std.betweenness_vector* NullPointer(std.betweenness_vector* A_0)
 	{
 		return null;
 	}
@@ -791,7 +792,7 @@ internal unsafe partial class Module1
 		return _Node;
 	}
 
-	internal static unsafe void DestroyEntry(std.vo* _Al, std.ei* _Ptr)
+	internal static unsafe void DestroyEntry(std.vo* _Al, std.betweenness_vector* _Ptr)
 	{
 		BetweennessVectorDestroy(_Ptr);
 	}
@@ -816,12 +817,12 @@ internal unsafe partial class Module1
 		return _Arg;
 	}
 
-	internal static unsafe void AllocatorDestroy(std.vo* _Al, std.ei* _Ptr)
+	internal static unsafe void AllocatorDestroy(std.vo* _Al, std.betweenness_vector* _Ptr)
 	{
 		BetweennessVectorDestroy(_Ptr);
 	}
 
-	internal static unsafe std.ei* Unchecked(std.ei* _Arg)
+	internal static unsafe std.betweenness_vector* Unchecked(std.betweenness_vector* _Arg)
 	{
 		return _Arg;
 	}
@@ -831,7 +832,7 @@ internal unsafe partial class Module1
 	/// when bit 0 of flags is set, and returns this_ either way, so the returned pointer must not
 	/// be dereferenced when that bit was set.
 	/// </summary>
-	internal static unsafe void* DeletingDestructor(std.ei* this_, uint flags)
+	internal static unsafe void* DeletingDestructor(std.betweenness_vector* this_, uint flags)
 	{
 		BetweennessVectorDestroy(this_);
 		if ((flags & 1u) != 0u)

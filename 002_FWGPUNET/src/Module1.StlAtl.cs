@@ -198,13 +198,13 @@ internal partial class Module1
     /// <summary>
     /// The end iterator is the head node itself, whose address is read from the tree's first field.
     /// </summary>
-    internal unsafe static std.bu* SetEnd(std.gq* tree, std.bu* result)
+    internal unsafe static std.bu* SetEnd(std.node_set* tree, std.bu* result)
     {
         *(long*)result = *(long*)tree;
         return result;
     }
 
-    internal unsafe static std.bv* SetEnd(std.gq* tree, std.bv* result)
+    internal unsafe static std.bv* SetEnd(std.node_set* tree, std.bv* result)
     {
         *(long*)result = *(long*)tree;
         return result;
@@ -237,15 +237,15 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static std.bv* SetFind(std.gq* tree, std.bv* result, FW.Node** _Keyval)
+    internal unsafe static std.bv* SetFind(std.node_set* tree, std.bv* result, FW.Node** _Keyval)
     {
-        *(std.ia**)result = gce(tree, _Keyval);
+        *(std.tree_node**)result = gce(tree, _Keyval);
         return result;
     }
 
-    internal unsafe static std.ia** TreeLeftmost(std.gq* tree)
+    internal unsafe static std.tree_node** TreeLeftmost(std.node_set* tree)
     {
-        return (std.ia**)(*(long*)tree);
+        return (std.tree_node**)(*(long*)tree);
     }
 
     [return:
@@ -262,9 +262,9 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static std.bu* SetIteratorConstruct(std.bu* self, std.ia* _Pnode, std.ic* _Plist)
+    internal unsafe static std.bu* SetIteratorConstruct(std.bu* self, std.tree_node* _Pnode, std.ic* _Plist)
     {
-        *(std.ia**)self = _Pnode;
+        *(std.tree_node**)self = _Pnode;
         return self;
     }
 
@@ -274,9 +274,9 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static std.bv* SetIteratorConstruct(std.bv* self, std.ia* _Pnode, std.ic* _Plist)
+    internal unsafe static std.bv* SetIteratorConstruct(std.bv* self, std.tree_node* _Pnode, std.ic* _Plist)
     {
-        *(std.ia**)self = _Pnode;
+        *(std.tree_node**)self = _Pnode;
         return self;
     }
 
@@ -287,12 +287,12 @@ internal partial class Module1
         return *(long*)self == *(long*)_Right;
     }
 
-    internal unsafe static std.ia* SetIteratorNode(std.jt* self)
+    internal unsafe static std.tree_node* SetIteratorNode(std.jt* self)
     {
-        return *(std.ia**)self;
+        return *(std.tree_node**)self;
     }
 
-    internal unsafe static std.bx* VectorBegin(std.ei* vector, std.bx* result)
+    internal unsafe static std.betweenness_vector_iterator* VectorBegin(std.betweenness_vector* vector, std.betweenness_vector_iterator* result)
     {
         *(long*)result = *(long*)vector;
         return result;
@@ -302,7 +302,7 @@ internal partial class Module1
     /// The elements are raw pointers, so destroying them needs no work. The NodeBetweenness records
     /// they point to are not freed here.
     /// </summary>
-    internal unsafe static void VectorDestroyRange(std.ei* vector, FW.NodeBetweenness** _First, FW.NodeBetweenness** _Last)
+    internal unsafe static void VectorDestroyRange(std.betweenness_vector* vector, FW.NodeBetweenness** _First, FW.NodeBetweenness** _Last)
     {
     }
 
@@ -337,14 +337,14 @@ internal partial class Module1
         delete(((void*)_Ptr));
     }
 
-    internal unsafe static FW.Node** SetKey(std.gq* tree, std.hc* _Val)
+    internal unsafe static FW.Node** SetKey(std.node_set* tree, std.hc* _Val)
     {
         return (FW.Node**)_Val;
     }
 
-    internal unsafe static std.ia** TreeNodeLeft(std.ia* _Pnode)
+    internal unsafe static std.tree_node** TreeNodeLeft(std.tree_node* _Pnode)
     {
-        return (std.ia**)_Pnode;
+        return (std.tree_node**)_Pnode;
     }
 
     internal unsafe static std.bv* SetIteratorAdvance(std.bv* self)
@@ -353,13 +353,13 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static std.jt* SetIteratorConstruct(std.jt* self, std.ia* _Pnode, std.ic* _Plist)
+    internal unsafe static std.jt* SetIteratorConstruct(std.jt* self, std.tree_node* _Pnode, std.ic* _Plist)
     {
-        *(std.ia**)self = _Pnode;
+        *(std.tree_node**)self = _Pnode;
         return self;
     }
 
-    internal unsafe static ulong VectorMaxSize(std.ei* vector)
+    internal unsafe static ulong VectorMaxSize(std.betweenness_vector* vector)
     {
         return 2305843009213693951u;
     }
@@ -408,7 +408,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static std.bx* VectorIteratorConstruct(std.bx* self, FW.NodeBetweenness** _Parg, std._Container_base0* _Pvector)
+    internal unsafe static std.betweenness_vector_iterator* VectorIteratorConstruct(std.betweenness_vector_iterator* self, FW.NodeBetweenness** _Parg, std._Container_base0* _Pvector)
     {
         *(FW.NodeBetweenness***)self = _Parg;
         return self;
@@ -425,9 +425,9 @@ internal partial class Module1
         delete(((void*)_Ptr));
     }
 
-    internal unsafe static std.ia** TreeRightmost(std.gq* tree)
+    internal unsafe static std.tree_node** TreeRightmost(std.node_set* tree)
     {
-        return (std.ia**)(*(long*)tree + 16L);
+        return (std.tree_node**)(*(long*)tree + 16L);
     }
 
     /// <summary>
@@ -435,9 +435,9 @@ internal partial class Module1
     /// rightmost at offset 16. TreeLeftmost, TreeRoot and TreeRightmost must keep these offsets in
     /// step.
     /// </summary>
-    internal unsafe static std.ia** TreeRoot(std.gq* tree)
+    internal unsafe static std.tree_node** TreeRoot(std.node_set* tree)
     {
-        return (std.ia**)(*(long*)tree + 8L);
+        return (std.tree_node**)(*(long*)tree + 8L);
     }
 
     internal unsafe static std.ly* SelectNodeAllocator(std.ib* source, std.ly* result)
@@ -445,7 +445,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void NodeDeallocate(std.ly* allocator, std.ia* _Ptr, ulong _Count)
+    internal unsafe static void NodeDeallocate(std.ly* allocator, std.tree_node* _Ptr, ulong _Count)
     {
         delete(((void*)_Ptr));
     }
@@ -509,7 +509,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void NodeDeallocate(std.me* allocator, std.ia* _Ptr, ulong count)
+    internal unsafe static void NodeDeallocate(std.me* allocator, std.tree_node* _Ptr, ulong count)
     {
         delete(((void*)_Ptr));
     }
@@ -581,7 +581,7 @@ internal partial class Module1
     /// fits in 64 bits: times 48 it gives 18446744073709551600. Larger counts leave _Ptr null and
     /// reach ThrowBadAlloc(). A zero count returns null with no allocation.
     /// </summary>
-    internal unsafe static std.ia* NodeAllocate(std.ly* _Al, ulong _Count)
+    internal unsafe static std.tree_node* NodeAllocate(std.ly* _Al, ulong _Count)
     {
         void* _Ptr = null;
         if (_Count != 0u)
@@ -596,7 +596,7 @@ internal partial class Module1
             }
         }
 
-        return (std.ia*)_Ptr;
+        return (std.tree_node*)_Ptr;
     }
 
     internal unsafe static ulong CharAllocatorTraitsMaxSize(std.hk* allocator)
@@ -604,7 +604,7 @@ internal partial class Module1
         return ulong.MaxValue;
     }
 
-    internal unsafe static std.ia* NodeAllocate(std.me* _Al, ulong _Count)
+    internal unsafe static std.tree_node* NodeAllocate(std.me* _Al, ulong _Count)
     {
         void* _Ptr = null;
         if (_Count != 0u)
@@ -619,7 +619,7 @@ internal partial class Module1
             }
         }
 
-        return (std.ia*)_Ptr;
+        return (std.tree_node*)_Ptr;
     }
 
     /// <summary>
@@ -678,12 +678,12 @@ internal partial class Module1
         return (FW.Node**)_Val;
     }
 
-    internal unsafe static std.ia** MoveNodePointer(std.ia** _Val)
+    internal unsafe static std.tree_node** MoveNodePointer(std.tree_node** _Val)
     {
         return _Val;
     }
 
-    internal unsafe static void NodePointerDestroy(std.ly* allocator, std.ia** _Ptr)
+    internal unsafe static void NodePointerDestroy(std.ly* allocator, std.tree_node** _Ptr)
     {
     }
 
@@ -705,9 +705,9 @@ internal partial class Module1
         return (FW.NodeBetweenness**)_Ptr;
     }
 
-    internal unsafe static void NodePointerConstruct(std.ly* _Al, std.ia** _Ptr, std.ia** _V0)
+    internal unsafe static void NodePointerConstruct(std.ly* _Al, std.tree_node** _Ptr, std.tree_node** _V0)
     {
-        std.ia** place = _Ptr;
+        std.tree_node** place = _Ptr;
         var _status = false;
         try
         {
@@ -739,7 +739,7 @@ internal partial class Module1
         return (sbyte*)_Ptr;
     }
 
-    internal unsafe static std.ia* NodeAllocate(ulong _Count, std.ia* typeHint)
+    internal unsafe static std.tree_node* NodeAllocate(ulong _Count, std.tree_node* typeHint)
     {
         void* _Ptr = null;
         if (_Count != 0u)
@@ -754,7 +754,7 @@ internal partial class Module1
             }
         }
 
-        return (std.ia*)_Ptr;
+        return (std.tree_node*)_Ptr;
     }
 
     internal unsafe static FW.Node** ForwardNode(FW.Node** _Arg)
@@ -783,7 +783,7 @@ internal partial class Module1
         return tag;
     }
 
-    internal unsafe static FW.NodeBetweenness** UninitializedMove(std.bx _First, std.bx _Last, FW.NodeBetweenness** _Dest,
+    internal unsafe static FW.NodeBetweenness** UninitializedMove(std.betweenness_vector_iterator _First, std.betweenness_vector_iterator _Last, FW.NodeBetweenness** _Dest,
                                                                   std.kb* _Al)
     {
         global::std._Nonscalar_ptr_iterator_tag _Itag = default(global::std._Nonscalar_ptr_iterator_tag);
@@ -841,18 +841,18 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static void NodePointerDestroy(std.me* _Al, std.ia** _Ptr)
+    internal unsafe static void NodePointerDestroy(std.me* _Al, std.tree_node** _Ptr)
     {
     }
 
-    internal unsafe static std.ia** ForwardNodePointer(std.ia** _Arg)
+    internal unsafe static std.tree_node** ForwardNodePointer(std.tree_node** _Arg)
     {
         return _Arg;
     }
 
-    internal unsafe static void NodePointerConstruct(std.me* _Al, std.ia** _Ptr, std.ia** _V0)
+    internal unsafe static void NodePointerConstruct(std.me* _Al, std.tree_node** _Ptr, std.tree_node** _V0)
     {
-        std.ia** place = _Ptr;
+        std.tree_node** place = _Ptr;
         var _status = false;
         try
         {
@@ -868,12 +868,12 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void TreeFreeNode(std.gq* tree, std.ia* _Newnode)
+    internal unsafe static void TreeFreeNode(std.node_set* tree, std.tree_node* _Newnode)
     {
         delete(((void*)_Newnode));
     }
 
-    internal unsafe static void TreeFreeNode(std.hj* tree, std.ia* _Pnode)
+    internal unsafe static void TreeFreeNode(std.hj* tree, std.tree_node* _Pnode)
     {
         delete(((void*)_Pnode));
     }
@@ -900,7 +900,7 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static global::std._Nonscalar_ptr_iterator_tag PointerCategory(std.bx* iterator, FW.NodeBetweenness*** pointer)
+    internal unsafe static global::std._Nonscalar_ptr_iterator_tag PointerCategory(std.betweenness_vector_iterator* iterator, FW.NodeBetweenness*** pointer)
     {
         return default(global::std._Nonscalar_ptr_iterator_tag);
     }
@@ -931,13 +931,13 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static void NodePointerTraitsDestroy(std.me* allocator, std.ia** _Ptr)
+    internal unsafe static void NodePointerTraitsDestroy(std.me* allocator, std.tree_node** _Ptr)
     {
     }
 
-    internal unsafe static void NodePointerTraitsConstruct(std.me* _Al, std.ia** _Ptr, std.ia** _V0)
+    internal unsafe static void NodePointerTraitsConstruct(std.me* _Al, std.tree_node** _Ptr, std.tree_node** _V0)
     {
-        std.ia** place = _Ptr;
+        std.tree_node** place = _Ptr;
         var _status = false;
         try
         {
@@ -957,17 +957,17 @@ internal partial class Module1
     /// Matches the NodeAllocate cap, so a set can never grow past what one 48-byte node allocation
     /// per element allows.
     /// </summary>
-    internal unsafe static ulong SetMaxSize(std.gq* tree)
+    internal unsafe static ulong SetMaxSize(std.node_set* tree)
     {
         return 384307168202282325u;
     }
 
-    internal unsafe static FW.NodeBetweenness** VectorIteratorValue(std.bx* self)
+    internal unsafe static FW.NodeBetweenness** VectorIteratorValue(std.betweenness_vector_iterator* self)
     {
         return *(FW.NodeBetweenness***)self;
     }
 
-    internal unsafe static std.bx* VectorIteratorIncrement(std.bx* self)
+    internal unsafe static std.betweenness_vector_iterator* VectorIteratorIncrement(std.betweenness_vector_iterator* self)
     {
         *(long*)self = *(long*)self + 8L;
         return self;
@@ -975,7 +975,7 @@ internal partial class Module1
 
     [return:
      global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal unsafe static bool VectorIteratorNotEqual(global::std.bx* self, std.bx* _Right)
+    internal unsafe static bool VectorIteratorNotEqual(global::std.betweenness_vector_iterator* self, std.betweenness_vector_iterator* _Right)
     {
         return *(long*)self != *(long*)_Right;
     }
@@ -987,7 +987,7 @@ internal partial class Module1
 
     [return:
      global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal unsafe static bool VectorIteratorEquals(global::std.bx* self, std.bx* _Right)
+    internal unsafe static bool VectorIteratorEquals(global::std.betweenness_vector_iterator* self, std.betweenness_vector_iterator* _Right)
     {
         return *(long*)self == *(long*)_Right;
     }
@@ -997,7 +997,7 @@ internal partial class Module1
         return 384307168202282325u;
     }
 
-    internal unsafe static void VectorIteratorCheck(std.bx* self, std.bx* other)
+    internal unsafe static void VectorIteratorCheck(std.betweenness_vector_iterator* self, std.betweenness_vector_iterator* other)
     {
     }
 
@@ -1006,7 +1006,7 @@ internal partial class Module1
         return 384307168202282325u;
     }
 
-    internal unsafe static std.ia* TreeSelectNode(std.gq* tree, std.ia* _Node, std.hc* value)
+    internal unsafe static std.tree_node* TreeSelectNode(std.node_set* tree, std.tree_node* _Node, std.hc* value)
     {
         return _Node;
     }
@@ -1204,7 +1204,7 @@ internal partial class Module1
     /// The node's leading 64-bit field is narrowed to int before use, which keeps only the low 32
     /// bits. For example, a value of 2^32 + 5 arrives as 5.
     /// </summary>
-    internal unsafe static void GetPath(FW.Graph* graph, FW.Node* pFrom, FW.Node* pTo, std.eh* result)
+    internal unsafe static void GetPath(FW.Graph* graph, FW.Node* pFrom, FW.Node* pTo, std.edge_vector* result)
     {
         GetPath(graph, (int)(*(long*)pFrom), (int)(*(long*)pTo), result);
     }
@@ -1218,7 +1218,7 @@ internal partial class Module1
         return GetDistance(graph, (int)(*(long*)pFrom), (int)(*(long*)pTo));
     }
 
-    internal unsafe static void* DeletingDestroy(std.el* self, uint flags)
+    internal unsafe static void* DeletingDestroy(std.int_vector* self, uint flags)
     {
         gry(self);
         if ((flags & 1u) != 0)
@@ -1228,7 +1228,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void* DeletingDestroy(std.em* self, uint flags)
+    internal unsafe static void* DeletingDestroy(std.float_vector* self, uint flags)
     {
         gsf(self);
         if ((flags & 1u) != 0)
@@ -1292,12 +1292,12 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void VectorDestroy(std.gr* self)
+    internal unsafe static void VectorDestroy(std.node_vector* self)
     {
         gqf(self);
     }
 
-    internal unsafe static std.gs* VectorBegin(std.gr* vector, std.gs* result)
+    internal unsafe static std.node_vector_iterator* VectorBegin(std.node_vector* vector, std.node_vector_iterator* result)
     {
         *(long*)result = *(long*)vector;
         return result;
@@ -1307,23 +1307,23 @@ internal partial class Module1
     /// There is no bounds check. The address is base + _Pos * 8, so _Pos 3 lands 24 bytes past the
     /// first element.
     /// </summary>
-    internal unsafe static FW.Node** VectorAt(std.gr* self, ulong _Pos)
+    internal unsafe static FW.Node** VectorAt(std.node_vector* self, ulong _Pos)
     {
         return (FW.Node**)((long)(_Pos * 8u) + *(long*)self);
     }
 
-    internal unsafe static void VectorDestroy(std.eh* self)
+    internal unsafe static void VectorDestroy(std.edge_vector* self)
     {
         gqo(self);
     }
 
-    internal unsafe static std.gt* VectorBegin(std.eh* vector, std.gt* result)
+    internal unsafe static std.edge_vector_iterator* VectorBegin(std.edge_vector* vector, std.edge_vector_iterator* result)
     {
         *(long*)result = *(long*)vector;
         return result;
     }
 
-    internal unsafe static FW.Edge** VectorAt(std.eh* self, ulong _Pos)
+    internal unsafe static FW.Edge** VectorAt(std.edge_vector* self, ulong _Pos)
     {
         return (FW.Edge**)((long)(_Pos * 8u) + *(long*)self);
     }
@@ -1333,9 +1333,9 @@ internal partial class Module1
         gqw(self);
     }
 
-    internal unsafe static std.el** VectorAt(std.gu* self, ulong _Pos)
+    internal unsafe static std.int_vector** VectorAt(std.gu* self, ulong _Pos)
     {
-        return (std.el**)((long)(_Pos * 8u) + *(long*)self);
+        return (std.int_vector**)((long)(_Pos * 8u) + *(long*)self);
     }
 
     internal unsafe static void VectorDestroy(std.gv* self)
@@ -1343,9 +1343,9 @@ internal partial class Module1
         gre(self);
     }
 
-    internal unsafe static std.em** VectorAt(std.gv* self, ulong _Pos)
+    internal unsafe static std.float_vector** VectorAt(std.gv* self, ulong _Pos)
     {
-        return (std.em**)((long)(_Pos * 8u) + *(long*)self);
+        return (std.float_vector**)((long)(_Pos * 8u) + *(long*)self);
     }
 
     [return:
@@ -1356,18 +1356,18 @@ internal partial class Module1
         return *(long*)self == 0L;
     }
 
-    internal unsafe static void VectorDestroy(std.el* self)
+    internal unsafe static void VectorDestroy(std.int_vector* self)
     {
         gry(self);
     }
 
-    internal unsafe static std.gz* VectorBegin(std.el* vector, std.gz* result)
+    internal unsafe static std.int_vector_iterator* VectorBegin(std.int_vector* vector, std.int_vector_iterator* result)
     {
         *(long*)result = *(long*)vector;
         return result;
     }
 
-    internal unsafe static void VectorDestroy(std.em* self)
+    internal unsafe static void VectorDestroy(std.float_vector* self)
     {
         gsf(self);
     }
@@ -1376,7 +1376,7 @@ internal partial class Module1
     /// The elements are 4-byte floats, so _Pos 3 lands 12 bytes past the first element. No bounds
     /// check is made.
     /// </summary>
-    internal unsafe static float* VectorAt(std.em* self, ulong _Pos)
+    internal unsafe static float* VectorAt(std.float_vector* self, ulong _Pos)
     {
         return (float*)((long)(_Pos * 4u) + *(long*)self);
     }
@@ -1385,13 +1385,13 @@ internal partial class Module1
     /// A default-constructed iterator holds a null pointer and compares equal only to other null
     /// iterators.
     /// </summary>
-    internal unsafe static std.gt* VectorIteratorConstruct(std.gt* self)
+    internal unsafe static std.edge_vector_iterator* VectorIteratorConstruct(std.edge_vector_iterator* self)
     {
         *(long*)self = 0L;
         return self;
     }
 
-    internal unsafe static FW.Edge** VectorIteratorValue(std.gt* self)
+    internal unsafe static FW.Edge** VectorIteratorValue(std.edge_vector_iterator* self)
     {
         return *(FW.Edge***)self;
     }
@@ -1403,13 +1403,13 @@ internal partial class Module1
         return *(long*)self != *(long*)_Right;
     }
 
-    internal unsafe static std.gs* VectorIteratorConstruct(std.gs* self)
+    internal unsafe static std.node_vector_iterator* VectorIteratorConstruct(std.node_vector_iterator* self)
     {
         *(long*)self = 0L;
         return self;
     }
 
-    internal unsafe static FW.Node** VectorIteratorValue(std.gs* self)
+    internal unsafe static FW.Node** VectorIteratorValue(std.node_vector_iterator* self)
     {
         return *(FW.Node***)self;
     }
@@ -1440,13 +1440,13 @@ internal partial class Module1
         return (std.gy*)(*(long*)self + 16L);
     }
 
-    internal unsafe static std.gz* VectorIteratorConstruct(std.gz* self)
+    internal unsafe static std.int_vector_iterator* VectorIteratorConstruct(std.int_vector_iterator* self)
     {
         *(long*)self = 0L;
         return self;
     }
 
-    internal unsafe static int* VectorIteratorValue(std.gz* self)
+    internal unsafe static int* VectorIteratorValue(std.int_vector_iterator* self)
     {
         return *(int**)self;
     }
