@@ -40,7 +40,7 @@ namespace Host
             plugin = plugin ?? GrasshopperHost.DefaultPlugin();
             if (!File.Exists(plugin))
             {
-                Console.Error.WriteLine("no plug-in at " + plugin + " (build 001_UrbanFabricSynthesis first)");
+                Console.Error.WriteLine("no plug-in at " + plugin + " (build UrbanFabricSynthesis first)");
                 return 1;
             }
             var asm = GrasshopperHost.Load(plugin);
@@ -53,12 +53,12 @@ namespace Host
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        // ../001_UrbanFabricSynthesis/bin/Debug/UrbanFabricSynthesis.dll from the host project's folder.
+        // ../UrbanFabricSynthesis/bin/Debug/UrbanFabricSynthesis.dll from the host project's folder.
         public static string DefaultPlugin()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
                 if (File.Exists(Path.Combine(dir.FullName, "Host.csproj")))
-                    return Path.GetFullPath(Path.Combine(dir.FullName, "../001_UrbanFabricSynthesis/bin/Debug/UrbanFabricSynthesis.dll"));
+                    return Path.GetFullPath(Path.Combine(dir.FullName, "../UrbanFabricSynthesis/bin/Debug/UrbanFabricSynthesis.dll"));
             return "UrbanFabricSynthesis.dll";
         }
 
