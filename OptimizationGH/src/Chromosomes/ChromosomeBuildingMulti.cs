@@ -312,7 +312,7 @@ namespace OptimizationGH.Chromosomes
                     GH_Number offid = new GH_Number(GetRandomInteger(0, 3));
                     Params.Insert(0, offid);
 
-                    GH_Number offbuild = new GH_Number((double)0.5);
+                    GH_Number offbuild = new GH_Number(0.5);
                     Params.Insert(1, offbuild);
 
                     GH_Curve curveP = new GH_Curve(); //range between 1 and 0
@@ -413,29 +413,29 @@ namespace OptimizationGH.Chromosomes
                     }
 
                     //Defining the width parameter
-                    double maxD = (double)MaxWidth.Value / length;
+                    double maxD = MaxWidth.Value / length;
                     if (maxD > 1)
                     { maxD = 1; }
-                    double minD = (double)MinWidth.Value / length;
+                    double minD = MinWidth.Value / length;
                     if (minD > 1)
                     { minD = 1; }
-                    GH_Number randD = new GH_Number(GetRandomNumber((double)minD, (double)maxD));
+                    GH_Number randD = new GH_Number(GetRandomNumber(minD, maxD));
                     Params.Insert(2, randD);
 
                     //Defining the depth parameter
-                    double maxW = (double)MaxDepth.Value / area;
+                    double maxW = MaxDepth.Value / area;
                     if (maxW > 1)
                     { maxW = 1; }
-                    double minW = (double)MinDepth.Value / area;
+                    double minW = MinDepth.Value / area;
                     if (minW > 1)
                     { minW = 1; }
-                    GH_Number randW = new GH_Number(GetRandomNumber((double)minW, (double)maxW));
+                    GH_Number randW = new GH_Number(GetRandomNumber(minW, maxW));
                     Params.Insert(3, randW);
 
                     //Defining the height parameter
-                    double minH = (double)3.2;
-                    double maxH = (double)MaxHeight.Value;
-                    GH_Number surH = new GH_Number(GetRandomNumber((double)minH, (double)maxH));
+                    double minH = 3.2;
+                    double maxH = MaxHeight.Value;
+                    GH_Number surH = new GH_Number(GetRandomNumber(minH, maxH));
                     Params.Insert(4, surH);
 
                     GH_Path pathBP = new GH_Path(i, j, 0);
@@ -923,7 +923,7 @@ namespace OptimizationGH.Chromosomes
                 }
                 else if (position == 1)
                 {
-                    parcels[position].Value = (double)0.5;
+                    parcels[position].Value = 0.5;
                 }
                 else if (position == 2)
                 {
@@ -939,7 +939,7 @@ namespace OptimizationGH.Chromosomes
                 {
                     // Height is resampled from 0 up to MaxHeight, so it can fall below the 3.2
                     // used at initialisation.
-                    parcels[position].Value = GetRandomNumber((double)0, MaxHeight.Value);
+                    parcels[position].Value = GetRandomNumber(0.0, MaxHeight.Value);
                 }
 
 
