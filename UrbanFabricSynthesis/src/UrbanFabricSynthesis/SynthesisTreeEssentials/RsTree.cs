@@ -539,7 +539,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         bool CheckQuasiCollinear(Line2D l1, Line2D l2, double epsilonAng, double epsilonDist)
         {
             Line2DIntersection intersectionResult = l1.getLine2DIntersection(l2);
-            Line2DRelation intScore = (Line2DRelation)intersectionResult.Relation;
+            Line2DRelation intScore = intersectionResult.Relation;
 
             double angBetweenLines = Math.Abs(l1.Angle - l2.Angle) * (180 / Math.PI) % 360;
             if (angBetweenLines > 180) { angBetweenLines = Math.Abs(angBetweenLines - 360); }

@@ -374,14 +374,14 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                                 // the new gap is 90, 180, 270 or 360.
                                 if (fittingRegionAngle > 270)
                                 {
-                                    var nAngle = Convert.ToInt16(Math.Ceiling(fittingRegionAngle / (double)90));
+                                    var nAngle = Convert.ToInt16(Math.Ceiling(fittingRegionAngle / 90));
                                     var rand = Rnd.Next(nAngle);
                                     fittingRegionAngle = 90 + rand * 90;
                                 }
 
                                 // The new street runs through the middle of the chosen gap. In the
                                 // example this is 160 / 2 + 200 = 280 degrees from refPnt.
-                                currRotAngle = fittingRegionAngle / (double)2 + angles[fittingIndex];
+                                currRotAngle = fittingRegionAngle / 2 + angles[fittingIndex];
                             }
 
                             if (cont)
