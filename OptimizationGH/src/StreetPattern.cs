@@ -2147,7 +2147,7 @@ namespace OptimizationGH
                         midPt = midPt.Add(sortPt);
                     }
                     // Centroid: sum times 1/n, e.g. (0,0) and (2,0) give (1,0).
-                    double denominator = Convert.ToDouble((1.0 / sortPoints.Count));
+                    double denominator = 1.0 / sortPoints.Count;
                     midPt = midPt.MultiplyD(denominator);
 
                     if (!_refNodes.ContainsKey(midPt))

@@ -2318,7 +2318,7 @@ namespace OptimizationGH
                     }
                     // The centroid is the sum of the points divided by the count, computed here by
                     // multiplying by 1/count.
-                    midPt = midPt.MultiplyD(Convert.ToDouble(1.0 / DoublePts.Count));
+                    midPt = midPt.MultiplyD(1.0 / DoublePts.Count);
 
                     // store previous refNode
                     if (!_refNodes.ContainsKey(midPt))
