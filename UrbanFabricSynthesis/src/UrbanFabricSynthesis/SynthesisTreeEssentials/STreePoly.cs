@@ -45,8 +45,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
         {
             // The signed shoelace area depends on winding direction. Taking the absolute value
             // makes clockwise and counter-clockwise rings give the same area.
-            double area = Math.Abs(GeoAlgorithms2D.PolygonArea(Vertices));
-            return area;
+            return Math.Abs(GeoAlgorithms2D.PolygonArea(Vertices));
         }
 
         public Line2D IntersectsWith(Line2D _line)
@@ -1006,8 +1005,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             {
                 _vertices[i] = new Vector2d(_intPTList[i].X, _intPTList[i].Y);
             }
-            STreePoly _output = new STreePoly(_vertices);
-            return _output;
+            return new STreePoly(_vertices);
         }
 
         private List<IntPoint> FromPolygonToListIntPoint()
