@@ -22,8 +22,7 @@ namespace FW_GPU_NET
 			ScopedHGlobal p2 = new ScopedHGlobal(Marshal.StringToHGlobalAnsi(name));
 			try
 			{
-				var p = p2.c_str();
-				m_name = FW.Module1._strdup(p);
+				m_name = FW.Module1._strdup(p2.c_str());
 				// If ConstructTimer throws, the raw allocation is deleted in the finally. A null
 				// allocation leaves m_pTimer null, which makes WriteOut's read take a null timer.
 				Timer* pMem = (Timer*)global::FW.Module1.@new(8);
@@ -46,7 +45,7 @@ namespace FW_GPU_NET
 			}
 			finally
 			{
-				((IDisposable)p2).Dispose();
+				p2.Dispose();
 			}
 		}
 
