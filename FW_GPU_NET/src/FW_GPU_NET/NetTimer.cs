@@ -19,10 +19,10 @@ namespace FW_GPU_NET
 			disposed = false;
 			// The ANSI copy lives only until _strdup duplicates it. The outer finally frees it
 			// even if timer construction throws.
-			ScopedHGlobal p2 = new ScopedHGlobal(Marshal.StringToHGlobalAnsi(name));
+			ScopedHGlobal ansiName = new ScopedHGlobal(Marshal.StringToHGlobalAnsi(name));
 			try
 			{
-				m_name = FW.Module1._strdup(p2.c_str());
+				m_name = FW.Module1._strdup(ansiName.c_str());
 				// If ConstructTimer throws, the raw allocation is deleted in the finally. A null
 				// allocation leaves m_pTimer null, which makes WriteOut's read take a null timer.
 				Timer* pMem = (Timer*)global::FW.Module1.@new(8);
@@ -45,7 +45,7 @@ namespace FW_GPU_NET
 			}
 			finally
 			{
-				p2.Dispose();
+				ansiName.Dispose();
 			}
 		}
 
@@ -54,8 +54,8 @@ namespace FW_GPU_NET
 			if (m_bPrint)
 			{
 				// Reads the elapsed milliseconds from the native timer.
-				uint b = Module1.read(m_pTimer);
-				Console.WriteLine("### TIMER ### " + m_orgName + " took " + b + " milliseconds");
+				uint milliseconds = Module1.read(m_pTimer);
+				Console.WriteLine("### TIMER ### " + m_orgName + " took " + milliseconds + " milliseconds");
 			}
 		}
 
