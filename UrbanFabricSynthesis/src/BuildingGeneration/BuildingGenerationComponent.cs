@@ -1166,7 +1166,7 @@ namespace BuildingGeneration
 
                     // Height uses the untruncated floor count. With 3.75 floors at 3.2 it is 12,
                     // not 9.6.
-                    GH_Number bHeightVal = new GH_Number((double)nOfFloors * fHeight.Value);
+                    GH_Number bHeightVal = new GH_Number(nOfFloors * fHeight.Value);
                     bHeight.Append(bHeightVal, p);
 
                     c++;

@@ -271,7 +271,7 @@ namespace CityGraphLibrary3
 
                     // BN's length total starts with the origin segment. Segments visited on the
                     // walk are added to it below.
-                    double lengthCounter = (double)lineStart.Length;
+                    double lengthCounter = lineStart.Length;
                     List<int> lineHelper = null;
                     float weightContribuition = 0;
                     float weightToGravity = 0;
@@ -298,7 +298,7 @@ namespace CityGraphLibrary3
                         if (isBW) lock (locking) { result_bw[to] += weightContribuition; }
                         if (isBN)
                         {
-                            lengthCounter += (double)builder.PathsNonVector[to].Length;
+                            lengthCounter += builder.PathsNonVector[to].Length;
                             lineHelper.Add(to);
                         }
                         to = builder.Graph.NextMatrix[from, to];
@@ -568,7 +568,7 @@ namespace CityGraphLibrary3
                          // A broken path stops the length count without marking the pair, so the
                          // pair stays inside the radius mask. The later walk then drops it.
                          if ( builder.Graph.NextMatrix[from, to] == -1 || to == builder.Graph.NextMatrix[from, to] ) break;
-                         currentLength += (double)builder.PathsNonVector[to].Length;
+                         currentLength += builder.PathsNonVector[to].Length;
                          // Segments are added one at a time, and the pair is excluded as soon as
                          // the running total passes the radius. Equal to the radius still counts
                          // as inside.
@@ -600,7 +600,7 @@ namespace CityGraphLibrary3
                     float costDist = builder.Graph.CostDistanceMatrix[from, to];
                     Line lineStart = builder.PathsNonVector[from];
 
-                    double lengthCounter = (double)lineStart.Length;
+                    double lengthCounter = lineStart.Length;
                     List<int> lineHelper = null;
                     float weightContribuition = 0;
                     float weightToGravity = 0;
@@ -622,7 +622,7 @@ namespace CityGraphLibrary3
                         if ( isBW ) lock ( locking ) { result_bw[to] += weightContribuition; }
                         if ( isBN )
                         {
-                            lengthCounter += (double)builder.PathsNonVector[to].Length;
+                            lengthCounter += builder.PathsNonVector[to].Length;
                             lineHelper.Add( to );
                         }
                         to = builder.Graph.NextMatrix[from, to];
@@ -908,7 +908,7 @@ namespace CityGraphLibrary3
                     {
                         var to = f[y + f1];
                         if (from == to) continue;
-                        float weightedContribution = (float)weights[from, to];
+                        float weightedContribution = weights[from, to];
                         bool pathFound = true;
                         while (from != to)
                         {
@@ -1065,7 +1065,7 @@ namespace CityGraphLibrary3
                         var to = f[y + f1];
                         if (from == to) continue;
                         if (notPassedRadius[from, to] == 1) continue;
-                        float weightedContribution = (float)weights[from, to];
+                        float weightedContribution = weights[from, to];
                         bool pathFound = true;
                         while (from != to)
                         {
