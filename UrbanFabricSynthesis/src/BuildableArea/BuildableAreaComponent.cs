@@ -463,8 +463,7 @@ namespace BuildableArea
         private Rhino.Geometry.Vector3d ConstructNormal(Line _line, Vector3d _v)
         {
             Plane offPlane = new Plane(_line.To, _line.UnitTangent, _v);
-            Vector3d vect = offPlane.Normal;
-            return vect;
+            return offPlane.Normal;
         }
 
         /// <summary>

@@ -175,14 +175,12 @@ namespace CityGraphLibrary2
 
         public override CLine ConvertLine(Rhino.Geometry.Line line)
         {
-            CLine item = new CLine(line.From.X, line.From.Y, line.To.X, line.To.Y, line.Length, line.From.Z, line.To.Z);
-            return item;
+            return new CLine(line.From.X, line.From.Y, line.To.X, line.To.Y, line.Length, line.From.Z, line.To.Z);
         }
 
         public override CPoint ConvertPoint(Rhino.Geometry.Point3d point)
         {
-            CPoint item = new CPoint(point.X, point.Y, point.Z);
-            return item;
+            return new CPoint(point.X, point.Y, point.Z);
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace CityGraphLibrary2
             // Converts the flag to "1" when checked and "0" when not, so callers can join the
             // states into a binary mask string.
             int i = Convert.ToInt32(isChecked);
-            string state = i.ToString();
-            return state;
+            return i.ToString();
         }
 
     }

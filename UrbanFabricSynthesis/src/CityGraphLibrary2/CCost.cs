@@ -30,8 +30,7 @@ namespace CityGraphLibrary2
         public override string ToString()
         {
             // Both values are shown with two decimals, for example "L: 12.50 A: 90.00°".
-            string s = "L: " + LineLength.ToString("0.00") + " A: " + LineAngle.ToString("0.00") + "°";
-            return s;
+            return "L: " + LineLength.ToString("0.00") + " A: " + LineAngle.ToString("0.00") + "°";
         }
     }
 }

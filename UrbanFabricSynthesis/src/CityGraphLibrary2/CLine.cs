@@ -435,23 +435,20 @@ namespace CityGraphLibrary2
             var pF = new Rhino.Geometry.Point3d(P.X, P.Y, P.Z);
             // The closest point is limited to the segment ends.
             var pClosest = pP.ClosestPoint(pF, true);
-            CPoint closest = new CPoint(pClosest.X, pClosest.Y, pClosest.Z);
-            return closest;
+            return new CPoint(pClosest.X, pClosest.Y, pClosest.Z);
         }
 
         public double DistanceTo(CPoint point)
         {
             var closest = this.ClosestPointToSegment(point, this.From, this.To);
-            var distance = closest.DistanceTo(point);
-            return distance;
+            return closest.DistanceTo(point);
         }
 
         public double DistanceTo(double x, double y, double z)
         {
             CPoint dest = new CPoint(x, y, z);
             var closest = this.ClosestPointToSegment(dest, this.From, this.To);
-            var distance = closest.DistanceTo(dest);
-            return distance;
+            return closest.DistanceTo(dest);
         }
 
         public CPoint GetCrossPoint(CPoint point)

@@ -99,8 +99,7 @@ namespace CityGraphLibrary2
         /// <returns>Distance to another point</returns>
         public double DistanceTo(CPoint point)
         {
-            var dist = CUtils.Distance(X, Y, Z, point.X, point.Y, point.Z);
-            return dist;
+            return CUtils.Distance(X, Y, Z, point.X, point.Y, point.Z);
         }
     }
 }

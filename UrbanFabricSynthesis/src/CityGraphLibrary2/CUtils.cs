@@ -45,8 +45,7 @@ namespace CityGraphLibrary2
             // returns a signed angle; for example (1,0) to (0,1) gives pi/2.
             double x = vector1.X * vector2.Y - vector2.X * vector1.Y;
             double y = vector1.X * vector2.X + vector1.Y * vector2.Y;
-            double angle = Math.Atan2(x, y);
-            return angle;
+            return Math.Atan2(x, y);
         }
 
         /// <summary>

@@ -42,16 +42,14 @@ namespace CityGraphLibrary3
             // π/2; swapped, it gives −π/2. Z is ignored, and two zero vectors give 0.
             double det = vector1.X * vector2.Y - vector2.X * vector1.Y;
             double dot = vector1.X * vector2.X + vector1.Y * vector2.Y;
-            double ang = Math.Atan2(det, dot);
-            return ang;
+            return Math.Atan2(det, dot);
         }
 
         public static double GetAngleBetweenVectors(Rhino.Geometry.Point3d vector1, Rhino.Geometry.Point3d vector2)
         {
             double det = vector1.X * vector2.Y - vector2.X * vector1.Y;
             double dot = vector1.X * vector2.X + vector1.Y * vector2.Y;
-            double ang = Math.Atan2(det, dot);
-            return ang;
+            return Math.Atan2(det, dot);
         }
                 
         /// <summary>
@@ -91,8 +89,7 @@ namespace CityGraphLibrary3
 
             // VectorAngle returns radians in [0, π], so the result is 0 to 180 degrees rounded to
             // 5 decimals. Z is dropped before measuring.
-            double angle = Math.Abs(Math.Round(Vector3d.VectorAngle(new Vector3d(ax, ay, 0), new Vector3d(bx, by, 0)) * (180.0 / Math.PI), 5));
-            return angle;
+            return Math.Abs(Math.Round(Vector3d.VectorAngle(new Vector3d(ax, ay, 0), new Vector3d(bx, by, 0)) * (180.0 / Math.PI), 5));
 
         }
                        

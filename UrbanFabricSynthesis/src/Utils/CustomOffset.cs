@@ -288,8 +288,7 @@ namespace Utils
             double y3 = k.FromY;
             double y4 = k.ToY;
 
-            double n = Math.Atan2(y2 - y1, x2 - x1) - Math.Atan2(y4 - y3, x4 - x3);
-            return n;
+            return Math.Atan2(y2 - y1, x2 - x1) - Math.Atan2(y4 - y3, x4 - x3);
         }
 
         /// <summary>
