@@ -1933,12 +1933,10 @@ namespace CityGraphLibrary2
             CPoint from = new CPoint(line.FromX, line.FromY, line.FromZ);
             CPoint to = new CPoint(line.ToX, line.ToY, line.ToZ);
 
-            var iD = PathsNonVector.Find(a => 
+            return PathsNonVector.Find(a => 
                 (a.From == from && a.To == to) ||
                 (a.From == to && a.To == from)
             ).ReducedId;
-
-            return iD;
         }
 
         public int FindReducedId(Rhino.Geometry.Point3d point, SEGMENT_TYPE type = SEGMENT_TYPE.No)
