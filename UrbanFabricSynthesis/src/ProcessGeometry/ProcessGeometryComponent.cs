@@ -129,21 +129,21 @@ namespace ProcessGeometry
 
     protected override void SolveInstance(IGH_DataAccess DA)
     {
-      List<Line> ll = new List<Line>();
-      List<Line> ler = new List<Line>();
+      List<Line> streets = new List<Line>();
+      List<Line> obstacles = new List<Line>();
       double max = 10000;
       double step = 0.1;
       bool generatePoints = false;
 
       // If the lines or the max length cannot be read, the solve stops and no outputs are set.
-      if (!DA.GetDataList(0, ll))
+      if (!DA.GetDataList(0, streets))
         return;
       if (!DA.GetData(1, ref max))
         return;
-      DA.GetDataList(2, ler);
+      DA.GetDataList(2, obstacles);
       DA.GetData(3, ref generatePoints);
 
-      CBuilder builder = new CBuilder(ll, ler);
+      CBuilder builder = new CBuilder(streets, obstacles);
 
       DA.GetData(4, ref step);
       // This writes straight into the builder's parameters, so it has to come after the builder is
