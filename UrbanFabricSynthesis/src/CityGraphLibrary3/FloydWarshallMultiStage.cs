@@ -261,10 +261,10 @@ namespace CityGraphLibrary3
             var threadIdxx  = threadIdx.x * ThreadSize;
             var threadIdxy  = threadIdx.y * ThreadSize;
 
-            // The literal 2 equals ThreadSize. Thread x = 3 in grid column 1 gets ltidX = 16·1·2 +
+            // Thread x = 3 in grid column 1 gets ltidX = 16·1·2 +
             // 6 = 38 and covers columns 38 and 39.
-            var ltidY       = blockDim.y * blockIdx.y * 2 + threadIdxy;
-            var ltidX       = blockDim.x * blockIdx.x * 2 + threadIdxx;
+            var ltidY       = blockDim.y * blockIdx.y * ThreadSize + threadIdxy;
+            var ltidX       = blockDim.x * blockIdx.x * ThreadSize + threadIdxx;
 
             // m_ik is filled from the primary block row (rows k, this tile's columns). m_kj is
             // filled from this tile's rows and the primary columns. Only the k→column path entries
@@ -273,8 +273,8 @@ namespace CityGraphLibrary3
             var m_kj = __shared__.Array2D<double>(VirtualBlockSize, VirtualBlockSize);
             var p_ik = __shared__.Array2D<int>   (VirtualBlockSize, VirtualBlockSize);
 
-            var tileIndexI  = BlockSize * block * 2 + threadIdxy;
-            var tileIndexJ  = BlockSize * block * 2 + threadIdxx;
+            var tileIndexI  = BlockSize * block * ThreadSize + threadIdxy;
+            var tileIndexJ  = BlockSize * block * ThreadSize + threadIdxx;
 
             #region - -Load dependent blocks to tilde matrices-
             for (var ci = 0; ci < ThreadSize; ++ci)

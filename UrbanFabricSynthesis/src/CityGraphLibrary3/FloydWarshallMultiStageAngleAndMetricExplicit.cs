@@ -271,10 +271,10 @@ namespace CityGraphLibrary3
 
             var threadIdxx = threadIdx.x * ThreadSize;
             var threadIdxy = threadIdx.y * ThreadSize;
-            // The literal 2 equals ThreadSize. Each of the 16×16 threads covers a 2×2 patch of a
+            // Each of the 16×16 threads covers a 2×2 patch of a
             // 32×32 tile.
-            var ltidY = blockDim.y * blockIdx.y * 2 + threadIdxy;
-            var ltidX = blockDim.x * blockIdx.x * 2 + threadIdxx;
+            var ltidY = blockDim.y * blockIdx.y * ThreadSize + threadIdxy;
+            var ltidX = blockDim.x * blockIdx.x * ThreadSize + threadIdxx;
 
             // ik, mik, aik and pik come from the primary block row (rows k, this tile's columns).
             // kj, mkj and akj come from this tile's rows and the primary columns.
@@ -286,8 +286,8 @@ namespace CityGraphLibrary3
             var akj = __shared__.Array2D<float>(VirtualBlockSize, VirtualBlockSize);
             var pik = __shared__.Array2D<short>(VirtualBlockSize, VirtualBlockSize);
 
-            var tileIndexI = BlockSize * block * 2 + threadIdxy;
-            var tileIndexJ = BlockSize * block * 2 + threadIdxx;
+            var tileIndexI = BlockSize * block * ThreadSize + threadIdxy;
+            var tileIndexJ = BlockSize * block * ThreadSize + threadIdxx;
 
             for (var ci = 0; ci < ThreadSize; ++ci)
             {
