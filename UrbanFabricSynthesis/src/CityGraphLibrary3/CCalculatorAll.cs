@@ -35,12 +35,12 @@ namespace CityGraphLibrary3
             // Each thread handles a 2×2 tile of origin/destination pairs, and a 16×16 block covers
             // 32×32 pairs, so each axis needs ceil(n/32) blocks. For 100 segments that is
             // (99)/32+1 = 4 blocks, or 128 pairs per axis; kernels skip indices past ns or nf.
-            dim3 grid = new dim3((nPaths - 1) / 32 + 1, (nPaths - 1) / 32 + 1, 1);
-            dim3 block = new dim3(16, 16, 1);
+            dim3 grid = new dim3((nPaths - 1) / VirtualBlockSize + 1, (nPaths - 1) / VirtualBlockSize + 1, 1);
+            dim3 block = new dim3(BlockSize, BlockSize, 1);
             // The one-dimensional launch for the closeness finish step uses the same 2-per-thread
             // packing along x only.
-            dim3 grid2 = new dim3((nPaths - 1) / 32 + 1, 1, 1);
-            dim3 block2 = new dim3(16, 1, 1);
+            dim3 grid2 = new dim3((nPaths - 1) / VirtualBlockSize + 1, 1, 1);
+            dim3 block2 = new dim3(BlockSize, 1, 1);
             // Empty placeholders let kernels receive an array argument even when no weighted
             // measure is requested.
             float[] weights = new float[] { };
@@ -345,10 +345,10 @@ namespace CityGraphLibrary3
         {
             Gpu gpu = Gpu.Default;
             int nPaths = builder.PathsNonVector.Count();
-            dim3 grid = new dim3((nPaths - 1) / 32 + 1, (nPaths - 1) / 32 + 1, 1);
-            dim3 block = new dim3(16, 16, 1);
-            dim3 grid2 = new dim3((nPaths - 1) / 32 + 1, 1, 1);
-            dim3 block2 = new dim3(16, 1, 1);
+            dim3 grid = new dim3((nPaths - 1) / VirtualBlockSize + 1, (nPaths - 1) / VirtualBlockSize + 1, 1);
+            dim3 block = new dim3(BlockSize, BlockSize, 1);
+            dim3 grid2 = new dim3((nPaths - 1) / VirtualBlockSize + 1, 1, 1);
+            dim3 block2 = new dim3(BlockSize, 1, 1);
             float[] weights = new float[] { };
             float[] ddf = new float[] { };
 

@@ -30,11 +30,11 @@ namespace CityGraphLibrary3
 
             // Blocks are sized so that 16 threads, each taking two items, cover 32 pairs; for
             // example 100 paths give (99 / 32) + 1 = 4 blocks.
-            var blockCount      = (System.Math.Max(numSteps, System.Math.Max(startInd.Count(), finishInd.Count())) - 1) / 32 + 1;
+            var blockCount      = (System.Math.Max(numSteps, System.Math.Max(startInd.Count(), finishInd.Count())) - 1) / VirtualBlockSize + 1;
             // The 2D launch gives each 16x16 block a 32x32 tile, as the 2D kernels take two rows
             // and two columns per thread.
-            var lp              = new LaunchParam(new dim3(blockCount, blockCount), new dim3(16, 16));
-            var lp1d            = new LaunchParam(new dim3(blockCount), new dim3(16));
+            var lp              = new LaunchParam(new dim3(blockCount, blockCount), new dim3(BlockSize, BlockSize));
+            var lp1d            = new LaunchParam(new dim3(blockCount), new dim3(BlockSize));
 
             float[] oDevice     = new float[0];
             float[] dDevice     = new float[0];
@@ -359,9 +359,9 @@ namespace CityGraphLibrary3
             var gpu = Gpu.Default;
             var numSteps = builder.PathsNonVector.Count();
 
-            var blockCount  = (System.Math.Max(numSteps, System.Math.Max(startInd.Count(), finishInd.Count())) - 1) / 32 + 1;
-            var lp          = new LaunchParam(new dim3(blockCount, blockCount), new dim3(16, 16));
-            var lp1d        = new LaunchParam(new dim3(blockCount), new dim3(16));
+            var blockCount  = (System.Math.Max(numSteps, System.Math.Max(startInd.Count(), finishInd.Count())) - 1) / VirtualBlockSize + 1;
+            var lp          = new LaunchParam(new dim3(blockCount, blockCount), new dim3(BlockSize, BlockSize));
+            var lp1d        = new LaunchParam(new dim3(blockCount), new dim3(BlockSize));
 
             float[] od = new float[0];
             float[] dd = new float[0];
