@@ -2147,8 +2147,8 @@ namespace OptimizationGH
                         midPt = midPt.Add(sortPt);
                     }
                     // Centroid: sum times 1/n, e.g. (0,0) and (2,0) give (1,0).
-                    double denominator = 1.0 / sortPoints.Count;
-                    midPt = midPt.MultiplyD(denominator);
+                    double inverseCount = 1.0 / sortPoints.Count;
+                    midPt = midPt.MultiplyD(inverseCount);
 
                     if (!_refNodes.ContainsKey(midPt))
                     {
