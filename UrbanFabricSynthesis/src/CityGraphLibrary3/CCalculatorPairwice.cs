@@ -546,9 +546,8 @@ namespace CityGraphLibrary3
             // the reverse.
             bool[,] notPassedRadius = new bool[builder.PathsNonVector.Count, builder.PathsNonVector.Count];
             float[] sumCC       = new float[builder.PathsNonVector.Count];
-            int[] countCC       = new int[builder.PathsNonVector.Count];
             float[] sumCW       = new float[builder.PathsNonVector.Count];
-            int[] countCW       = new int[builder.PathsNonVector.Count];
+            int[] pairCount     = new int[builder.PathsNonVector.Count];
             Parallel.For(0, dFinishes, opt, i =>
             {
                 int start   = startInd[i];
@@ -696,31 +695,18 @@ namespace CityGraphLibrary3
                         }
                     }
 
-                    if (isCC)
-                    {
-                        lock (locking)
-                        {
-                            sumCC[start] += cc;
-                            countCC[start]++;
-                            result_cc[start] = sumCC[start] == 0 ? float.PositiveInfinity : (float)System.Math.Pow(countCC[start], 2.5) / sumCC[start];
-                        }
-                    }
-                    // The weighted form raises the origin's pair count to 2.5, as the GPU step 2
+                    // Both closeness forms raise the origin's pair count to 2.5, as the GPU step 2
                     // does.
-                    if (isCW)
+                    lock (locking)
                     {
-                        lock (locking)
-                        {
-                            sumCW[start] += cw;
-                            countCW[start]++;
-                            result_cw[start] = sumCW[start] == 0 ? float.PositiveInfinity : (float)System.Math.Pow(countCW[start], 2.5) / sumCW[start];
-                        }
-                    }
-                    if (isGW)
-                        lock (locking)
-                        {
+                        pairCount[start]++;
+                        if (isCC)
+                            result_cc[start] = (sumCC[start] += cc) == 0 ? float.PositiveInfinity : (float)System.Math.Pow(pairCount[start], 2.5) / sumCC[start];
+                        if (isCW)
+                            result_cw[start] = (sumCW[start] += cw) == 0 ? float.PositiveInfinity : (float)System.Math.Pow(pairCount[start], 2.5) / sumCW[start];
+                        if (isGW)
                             result_gw[start] += (float)gw;
-                        }
+                    }
                 }
             });
 
