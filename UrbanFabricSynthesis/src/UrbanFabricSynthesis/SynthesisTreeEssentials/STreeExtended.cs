@@ -750,15 +750,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             // A degenerate split line returns the region itself, which marks the node as a leaf.
             if (double.IsNaN(split.Length) || split.Length == 0)
             {
-                try
-                {
-                    subRegions = new STreePoly[] { _curSTreeNode.Region };
-                }
-                catch
-                {
-                    subRegions = new STreePoly[1];
-                    subRegions[0] = _curSTreeNode.Region;
-                }
+                subRegions = new STreePoly[1];
+                subRegions[0] = _curSTreeNode.Region;
             }
             else
             {
@@ -842,15 +835,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             STreePoly[] subRegions;
             if (double.IsNaN(split.Length) || split.Length == 0)
             {
-                try
-                {
-                    subRegions = new STreePoly[] { _curSTreeNode.Region };
-                }
-                catch
-                {
-                    subRegions = new STreePoly[1];
-                    subRegions[0] = _curSTreeNode.Region;
-                }
+                subRegions = new STreePoly[1];
+                subRegions[0] = _curSTreeNode.Region;
             }
             else
             {
