@@ -261,8 +261,7 @@ namespace CityGraphLibrary3
             var threadIdxx  = threadIdx.x * ThreadSize;
             var threadIdxy  = threadIdx.y * ThreadSize;
 
-            // Thread x = 3 in grid column 1 gets ltidX = 16·1·2 +
-            // 6 = 38 and covers columns 38 and 39.
+            // Thread x = 3 in grid column 1 gets ltidX = 16·1·2 + 6 = 38 and covers columns 38 and 39.
             var ltidY       = blockDim.y * blockIdx.y * ThreadSize + threadIdxy;
             var ltidX       = blockDim.x * blockIdx.x * ThreadSize + threadIdxx;
 

@@ -271,8 +271,7 @@ namespace CityGraphLibrary3
 
             var threadIdxx = threadIdx.x * ThreadSize;
             var threadIdxy = threadIdx.y * ThreadSize;
-            // Each of the 16×16 threads covers a 2×2 patch of a
-            // 32×32 tile.
+            // Each of the 16×16 threads covers a 2×2 patch of a 32×32 tile.
             var ltidY = blockDim.y * blockIdx.y * ThreadSize + threadIdxy;
             var ltidX = blockDim.x * blockIdx.x * ThreadSize + threadIdxx;
 
