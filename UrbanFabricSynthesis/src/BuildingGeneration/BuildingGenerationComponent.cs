@@ -126,10 +126,9 @@ namespace BuildingGeneration
             if (!DA.GetDataTree(9, out _fHeight)) return;
 
             GH_Structure<GH_Curve> nBlocks = new GH_Structure<GH_Curve>();
-            // The flattened plot input fills the first parameter of BuildTreeStructure and the
-            // block input the second. The result groups plots by the block that contains them, and
-            // indices receives the street-facing edge indices of each plot.
-            nBlocks = BuildTreeStructure(plots.FlattenData(), _blocks.FlattenData(), out indices, out _);
+            // The result groups plots by the block that contains them, and indices receives the
+            // street-facing edge indices of each plot.
+            nBlocks = BuildTreeStructure(_blocks.FlattenData(), plots.FlattenData(), out indices, out _);
             // With no buildable-area input, the plots themselves are the areas. Otherwise each
             // plot is paired with the buildable area lying inside it, and its edge indices are
             // mapped onto that area's edges.
