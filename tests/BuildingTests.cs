@@ -96,4 +96,28 @@ public class BuildingTests
 		Assert.Contains($"{{{type}}}[0] {floors}\n", o);
 		Assert.Contains($"{{0}}[{type}] {gfa}\n", o);
 	}
+
+	// The middle plot of a 3 x 3 block has no street edge: a perimeter block falls back to the whole plot in the
+	// plot's own branch, and a single building, which needs a street edge for its direction, is left out.
+	[Fact]
+	public void AnInteriorPlotKeepsItsBranch()
+	{
+		string definition = string.Join("\n", "component BuildingGenerationComponent", "Blocks = " + Rect(0, 0, 60, 60),
+			"Plots = " + string.Join("; ", Rect(0, 0, 20, 20), Rect(20, 20, 40, 40), Rect(40, 40, 60, 60)), "Depth = 8", "Length = 12", "FAR = 2", "Type = ");
+		string o = Run(definition + "2").Replace("\r", "");
+		Assert.Contains("{1}[0] polyline(20,20,0 40,20,0 40,40,0 20,40,0 20,20,0)", o);
+		Assert.Contains("Floors (N):\n  {0}[0] 3\n  {1}[0] 2\n", o);
+		Assert.Contains("{1}[0] null", Run(definition + "0"));
+	}
+
+	// The area of the first plot has one edge along each of three of its street edges; the second plot has no area.
+	[Fact]
+	public void AreasPairWithTheirPlotsAndKeepSingleMatchingStreetEdges()
+	{
+		string o = Run("component BuildingGenerationComponent", "Blocks = " + Rect(0, 0, 20, 40) + "; " + Rect(100, 0, 120, 40),
+			"Plots = " + Rect(0, 0, 20, 40) + "; " + Rect(100, 0, 120, 40), "Areas = polyline(2,5,0 18,5,0 18,30,0 10,35,0 2,30,0 2,5,0)",
+			"Depth = 8", "Length = 12", "FAR = 1");
+		Assert.Contains("{0}[0] polyline(18,23.5,0 10,23.5,0 10,11.5,0 18,11.5,0 18,23.5,0)", o);
+		Assert.Contains("{1}[0] null", o);
+	}
 }

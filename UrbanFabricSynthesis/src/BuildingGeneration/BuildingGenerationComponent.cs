@@ -181,9 +181,10 @@ namespace BuildingGeneration
                     int[] blIndex = areaIndices[c];
 
                     // An area gets a footprint only if it has a street-edge index array and a
-                    // valid curve. Otherwise a null is appended, so the output keeps one branch
-                    // per area and stays aligned with the floor calculation.
-                    if (blIndex != null && areas.get_DataItem(p0, j) != null && areas.get_DataItem(p0, j).IsValid)
+                    // valid curve, and, unless it is a perimeter block (type 2), a street edge to
+                    // set its direction. Otherwise a null is appended, so the output keeps one
+                    // branch per area and stays aligned with the floor calculation.
+                    if (blIndex != null && (blIndex.Length > 0 || nType.get_DataItem(p0, j).Value == 2) && areas.get_DataItem(p0, j) != null && areas.get_DataItem(p0, j).IsValid)
                     {
                         // The longest street-facing edge sets the reference direction and the
                         // default location of every building type.
@@ -243,7 +244,7 @@ namespace BuildingGeneration
                                     ghBlocks.Append(footPrint[k], p);
                                 }
                             }
-                            else ghBlocks.Append(areas.get_DataItem(p0, j));
+                            else ghBlocks.Append(areas.get_DataItem(p0, j), p);
                         }
                         else
                         {
@@ -1701,7 +1702,7 @@ namespace BuildingGeneration
                         }
                     }
                     if (isInside == false)
-                        nTree.Append(new GH_Curve());
+                        nTree.Append(new GH_Curve(), path);
                 }
             }
             return nTree;
@@ -1757,7 +1758,7 @@ namespace BuildingGeneration
                                     }
                                 }
 
-                                if (value.Count > 1)
+                                if (value.Count > 0)
                                 {
                                     // Get the closest segment
                                     List<double> dist = new List<double>();
