@@ -59,11 +59,15 @@ public class GraphTests
 	public void FloydWarshallGpuPathGivesTheCpuPathsMeasuresAndDistances()
 	{
 		string fwGet = "component FWGetPathsComponent\nBuilder = <ShortestFloydWarshalComponent.Builder>\nOrigin Weights = 1;2;1;1;3;1;1\nDestination Weights = 2;1;1;1;1;1;1\n";
-		string measures = Clicks(72, 10, 30, 70, 90, 130, 230);
+		string measures = Clicks(72, 10, 30, 70, 90, 110, 130, 230);
 		var gpu = Run(Grid + "component ShortestFloydWarshalComponent\nBuilder = <BuildSegmentGraphComponent.Builder>\n" + fwGet + measures);
 		var cpu = Run(Grid + "component ShortestFloydWarshalComponent\nBuilder = <BuildSegmentGraphComponent.Builder>\nclick 40,30\n" + fwGet + "click 50,250\n" + measures);
-		foreach (var m in new[] { "BC", "CC", "CCO", "GW", "BW", "DEG", "Path Lengths" })
-			Assert.Equal(Values(cpu, m).Select(v => Math.Round(double.Parse(v, CultureInfo.InvariantCulture), 4)), Values(gpu, m).Select(v => Math.Round(double.Parse(v, CultureInfo.InvariantCulture), 4)));
+		// Float sums in another order differ in their last digits, so values agree to within 0.0001.
+		foreach (var m in new[] { "BC", "CC", "CCO", "GW", "BW", "CW", "DEG", "Path Lengths" })
+			Assert.Equal(Values(cpu, m).Select(v => double.Parse(v, CultureInfo.InvariantCulture)), Values(gpu, m).Select(v => double.Parse(v, CultureInfo.InvariantCulture)),
+				(a, b) => Math.Abs(a - b) <= 0.0001);
+		// Each origin's weight meets each destination's, in both directions of a pair.
+		Assert.Equal(18.43747, double.Parse(Values(gpu, "BW")[6], CultureInfo.InvariantCulture), 0.0001);
 		Assert.Equal(49, Values(gpu, "Path Lengths").Length);
 		Assert.Contains("{4;6}[0] 40", Out(gpu, "Path Lengths"));
 		Assert.Equal(new[] { "3", "3", "3", "3", "2", "4", "2" }, Values(gpu, "DEG"));
@@ -80,6 +84,17 @@ public class GraphTests
 		Assert.Equal(new[] { "line(0,0,0 0,10,0)", "line(0,10,0 10,10,0)", "line(10,10,0 20,10,0)", "line(20,10,0 20,0,0)" },
 			Out(o, "Paths").Where(s => s.StartsWith("{4;6}")).Select(s => s.Substring(s.IndexOf(' ') + 1)));
 		Assert.Contains("{4;3;0}[1]  L: 10.00 A: 45.00° S: 0.00 C: 2.25", Out(o, "Tags"));
+	}
+
+	// Paired routes on the CPU with only the path and tag outputs ticked, and no weights, as none of them needs any.
+	[Fact]
+	public void PairedCpuRoutesGivePathsAndTagsAlone()
+	{
+		var o = Run(Grid + "component ShortestFloydWarshalComponent\nBuilder = <BuildSegmentGraphComponent.Builder>\nclick 40,30\ncomponent FWGetPathsComponent\nBuilder = <ShortestFloydWarshalComponent.Builder>\n"
+			+ "Origins = pt(0,4,0); pt(20,3,0)\nDestinations = pt(20,6,0); pt(15,10,0)\nPairwise = true\nclick 50,250\n" + Clicks(72, 170, 210));
+		Assert.Equal(new[] { "{4;6}[0] line(0,0,0 0,10,0)", "{4;6}[1] line(0,10,0 10,10,0)", "{4;6}[2] line(10,10,0 20,10,0)", "{4;6}[3] line(20,10,0 20,0,0)",
+			"{6;3}[0] line(10,10,0 20,10,0)", "{6;3}[1] line(20,10,0 20,0,0)" }, Out(o, "Paths"));
+		Assert.Contains("{6;3;0}[0]  L: 10.00 A: 45.00° S: 0.00 C: 1.25", Out(o, "Tags"));
 	}
 
 	[Fact]

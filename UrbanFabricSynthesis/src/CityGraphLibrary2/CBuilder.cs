@@ -978,12 +978,11 @@ namespace CityGraphLibrary2
                 for (var i = 0; i < start.Count(); i++)
                 {
                     startId = start[i];
-                    // Each pass fills row i from column i onward and mirrors it. Together the
-                    // passes fill the symmetric product of destination weight j and origin weight
-                    // i.
-                    Parallel.For(i, endCount, po, j =>
+                    // Each pass fills row i: cell [i, j] holds origin weight i times destination
+                    // weight j.
+                    Parallel.For(0, endCount, po, j =>
                     {
-                        tmpMultiplication[j, i] = tmpMultiplication[i, j] = WeightsDestination[j] * WeightsOrigin[i];
+                        tmpMultiplication[i, j] = WeightsDestination[j] * WeightsOrigin[i];
                     });
                 }
             }
@@ -1155,11 +1154,10 @@ namespace CityGraphLibrary2
                 for (var i = 0; i < start.Count(); i++)
                 {
                     startId = start[i];
-                    // Same symmetric fill of origin and destination weight products as in the GPU
-                    // path.
-                    Parallel.For(i, endCount, po, j =>
+                    // Same fill of origin and destination weight products as in the GPU path.
+                    Parallel.For(0, endCount, po, j =>
                     {
-                        tmpMultiplication[j, i] = tmpMultiplication[i, j] = WeightsDestination[j] * WeightsOrigin[i];
+                        tmpMultiplication[i, j] = WeightsDestination[j] * WeightsOrigin[i];
                     });
                 }
             }
@@ -1351,12 +1349,12 @@ namespace CityGraphLibrary2
                         var alpha = Math.Pow(Math.E, Parameters.Beta * metricDist);
                         partialResults[startId][Measures.index_gw] += (WeightsDestination[j] / alpha);
                     }
-                    // Slot 7 holds the cost sum and slot 9 the pair count. Slot 8 is overwritten
-                    // each time, so it keeps the last destination weight this worker saw.
+                    // Slot 7 holds the cost sum, slot 8 the sum of cost times destination weight and
+                    // slot 9 the pair count.
                     partialResults[startId][7] += d;
                     if (isCW)
                     {
-                        partialResults[startId][8] = WeightsDestination[j];
+                        partialResults[startId][8] += d * WeightsDestination[j];
                     }
                     partialResults[startId][9] += 1;
 
@@ -1376,9 +1374,7 @@ namespace CityGraphLibrary2
                             results[key, 10] += localPartial[key][7];
                             if (isCW)
                             {
-                                // The weighted cost is built from the worker's total cost times
-                                // that last destination weight.
-                                results[key, 11] += localPartial[key][7] * localPartial[key][8];
+                                results[key, 11] += localPartial[key][8];
                             }
                         }
                     }
@@ -1538,7 +1534,7 @@ namespace CityGraphLibrary2
                     bw = WeightsDestination[j] * WeightsOrigin[j] / betterACalc;
                 }
 
-                if (isBC || isBW || isGG)
+                if (isBC || isBW || isGG || isTag || isPath)
                 {
                     List<int> segmentsVector = new List<int>();
 
@@ -1564,7 +1560,7 @@ namespace CityGraphLibrary2
                         {
                             partialResults[tmpId][Measures.index_bw] += bw;
                         }
-                        if (isGG)
+                        if (isGG || isTag || isPath)
                         {
                             segmentsVector.Add(nextId);
                         }
@@ -1586,8 +1582,7 @@ namespace CityGraphLibrary2
                     {
                         partialResults[tmpIdA][Measures.index_bw] += bw;
                     }
-                    // The tree output is built from segmentsVector, which the walk fills only when
-                    // isGG is set.
+                    // The tree outputs are built from the segments that the walk collected.
                     if (isGG || isTag || isPath)
                     {
                         segmentsVector.Add(parentId);
@@ -1664,10 +1659,13 @@ namespace CityGraphLibrary2
                     var alpha = Math.Pow(Math.E, Parameters.Beta * metricDist);
                     partialResults[startId][Measures.index_gw] += (WeightsDestination[j] / alpha);
                 }
-                // Slot 7 holds the cost sum, slot 8 the last destination weight and slot 9 the
-                // pair count. These merge into columns 10, 11 and 9.
+                // Slot 7 holds the cost sum, slot 8 the sum of cost times destination weight and
+                // slot 9 the pair count. These merge into columns 10, 11 and 9.
                 partialResults[startId][7] += d;
-                partialResults[startId][8] = WeightsDestination[j];
+                if (isCW)
+                {
+                    partialResults[startId][8] += d * WeightsDestination[j];
+                }
                 partialResults[startId][9] += 1;
 
                 return partialResults;
@@ -1684,7 +1682,7 @@ namespace CityGraphLibrary2
                         result_bw[key] += (float)localPartial[key][Measures.index_bw];
                         results[key, 9] += localPartial[key][9];
                         results[key, 10] += localPartial[key][7];
-                        results[key, 11] += localPartial[key][7] * localPartial[key][8];
+                        results[key, 11] += localPartial[key][8];
                     }
                 }
             });
