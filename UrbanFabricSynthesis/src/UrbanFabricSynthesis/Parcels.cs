@@ -183,8 +183,9 @@ namespace UrbanFabricSynthesis
                         Rhino.Geometry.Curve boundary;
                         e.CastTo(out boundary);
 
-                        // Each block outline is expected to be a polyline curve.
-                        var blockCurve = (PolylineCurve)boundary;
+                        // Each block outline is read as a polyline, whatever kind of curve holds it.
+                        boundary.TryGetPolyline(out Rhino.Geometry.Polyline blockPolyline);
+                        var blockCurve = new PolylineCurve(blockPolyline);
                         var localNodePoints = new List<Vector2d>();
 
                         // CONVERT TO V2D
