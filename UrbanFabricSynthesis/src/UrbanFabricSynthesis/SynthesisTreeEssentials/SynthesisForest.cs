@@ -183,7 +183,9 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             // initial street segments are given.
             double radius = 1;
 
-            Vector2d initPnt = new Vector2d(center.X + radius * Math.Cos(initAngleD), center.Y - radius * Math.Sin(initAngleD));
+            // The seed runs along initAngleD, as its children do from its end.
+            double initAngleR = GeoAlgorithms2D.DegreeToRadian(initAngleD);
+            Vector2d initPnt = new Vector2d(center.X + radius * Math.Cos(initAngleR), center.Y + radius * Math.Sin(initAngleR));
 
             //create new filaments starting from center with a length of radius and one child and angle of angleD in the first direction
             Line2D initLine = new Line2D(center, initPnt);
@@ -444,6 +446,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
                     foreach (var node in tree.SynthesisTreeNodes)
                     {
                         if (node.Idx == 0) root = node;
+                        // A tree's root has no parent, so it is no one's child.
+                        if (node.Parent == null) continue;
 
                         if (!childrenMap.ContainsKey(node.Parent.Idx))
                         {
