@@ -40,8 +40,8 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
     }
 
     /// <summary>
-    /// Leaf that carries the parcel data; the constructor with arguments leaves Index, Level and
-    /// Parent at their default values.
+    /// Leaf that carries the parcel data; the constructor with arguments sets its Level and leaves
+    /// Index and Parent at their default values.
     /// </summary>
     public class RsTreeLeaf : RsTreeNode
     {
@@ -59,6 +59,7 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
 
         public RsTreeLeaf(int level, int parcelNum, int parcelWidth, int parcelLength)
         {
+            Level = level;
             ParcelNum = parcelNum;
             ParcelWidth = parcelWidth;
             ParcelLength = parcelLength;
