@@ -280,20 +280,20 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
             {
                 Poly2D poly1 = new Poly2D(polygons[0]);
                 Poly2D poly2 = new Poly2D(polygons[1]);
-                if (poly1.Left - poly2.Left <= 0)
+                // Pieces that lie further apart on x than on y are side by side and ordered by
+                // Left; the others lie one above the other and are ordered by Top.
+                bool sideBySide = Math.Abs(poly1.Left - poly2.Left) > Math.Abs(poly1.Top - poly2.Top);
+                if (sideBySide && poly1.Left - poly2.Left <= 0)
                 {
                     polysOrdered[0] = new Polygon(polygons[0]);
                     polysOrdered[1] = new Polygon(polygons[1]);
                 }
-                else
+                else if (sideBySide)
                 {
                     polysOrdered[0] = new Polygon(polygons[1]);
                     polysOrdered[1] = new Polygon(polygons[0]);
                 }
-
-                // This ordering by Top overwrites the ordering by Left above, so the Top
-                // comparison alone decides the final order.
-                if (poly1.Top - poly2.Top <= 0)
+                else if (poly1.Top - poly2.Top <= 0)
                 {
                     polysOrdered[0] = new Polygon(polygons[0]);
                     polysOrdered[1] = new Polygon(polygons[1]);
