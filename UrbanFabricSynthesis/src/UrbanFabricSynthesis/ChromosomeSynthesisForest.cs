@@ -210,15 +210,15 @@ namespace UrbanFabricSynthesis
             }
 
             if (source.Boundary != null) _boundary = new Poly2D(source.Boundary);
-            // The edge list, the synthesis graph and Parameters are shared by reference with the
-            // source. A change to Parameters in Mutate therefore affects both chromosomes.
+            // The edge list and the synthesis graph are shared by reference with the source.
+            // Parameters is copied, as Mutate changes it.
             if (source.InitEdges != null) _initEdges = source.InitEdges;
 
 
             // Geometry
             this._synthesisGeometry = source.SynthesisGeometry;
             // Parameters
-            this.Parameters = source.Parameters;
+            this.Parameters = source.Parameters.Clone();
             this.MinLength = source.MinLength;
             this.Prob2AddChild = source.Prob2AddChild;
 
@@ -513,9 +513,9 @@ namespace UrbanFabricSynthesis
         /// <returns>empty chromosome of same class that calls this method</returns>
         public override IMultiChromosome CreateNew()
         {
-            // The new chromosome receives shared Parameters, boundary and edges, and its
-            // constructor reseeds the static Rnd from Parameters._seed.
-            return new ChromosomeSynthesisForest(Parameters, _boundary, _initEdges, _fitnessValues.Length);
+            // The new chromosome receives a copy of Parameters and shares the boundary and edges,
+            // and its constructor reseeds the static Rnd from Parameters._seed.
+            return new ChromosomeSynthesisForest(Parameters.Clone(), _boundary, _initEdges, _fitnessValues.Length);
         }
         /// <summary>
         /// Returns copy of current object

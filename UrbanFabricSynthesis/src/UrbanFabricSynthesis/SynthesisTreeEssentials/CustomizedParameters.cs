@@ -104,5 +104,13 @@ namespace UrbanFabricSynthesis.SynthesisTreeEssentials
 
             _seed = seed;
         }
+
+        /// <summary>
+        /// A copy that can be changed without changing these parameters.
+        /// </summary>
+        public CustomizedParameters Clone()
+        {
+            return (CustomizedParameters)MemberwiseClone();
+        }
     }
 }
