@@ -694,7 +694,7 @@ namespace CityGraphLibrary3
 
         /// <summary>
         /// Walks Parent backward from B until it reaches A, so the returned list runs from B to A.
-        /// If A is unreachable from B, Parent eventually gives -1 and indexing fails.
+        /// If B is unreachable from A, Parent gives -1 and the list is empty, as GetPath's is.
         /// </summary>
         public List<int> FindPathDijkstra(int[] Parent, int A, int B)
         {
@@ -706,6 +706,7 @@ namespace CityGraphLibrary3
                 var tempParent = Parent[B];
                 while (tempParent != A)
                 {
+                    if (tempParent == -1) return new List<int>();
                     P.Add(tempParent);
                     tempParent = Parent[tempParent];
                 }
