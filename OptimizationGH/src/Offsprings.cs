@@ -211,9 +211,8 @@ namespace OptimizationGH
             RandomGeneration();
             Adapt();
 
-            // The combined population keeps growing with each epoch because it is never cleared
-            // here, Clear included.
-            _allPopulation.AddRange(_parentPopulation);
+            // The combined population is this epoch's parents and offspring.
+            _allPopulation = new List<IMultiChromosome>(_parentPopulation);
             _allPopulation.AddRange(_offspringPopulation);
         }
 
