@@ -37,7 +37,7 @@ namespace FW_GPU_NET
 
 		~Node()
 		{
-			Dispose(true);
+			Dispose(false);
 		}
 
 		void privateDispose()
@@ -181,7 +181,8 @@ namespace FW_GPU_NET
 			}
 			else
 			{
-				privateDisposePhase2();
+				// From the finalizer the edge lists are left alone: the edges may be finalized
+				// after their nodes.
 			}
 		}
 		public void Dispose()
