@@ -271,10 +271,10 @@ namespace OptimizationGH
             for (int currentLine = 1; currentLine < selInds.Count() - 1; currentLine++)
             {
                 int currentIndentifier = int.Parse(selInds[currentLine]);
-                if (!identifierToChromosome.ContainsKey(currentIndentifier))
+                // Dummy identifiers are also in the map, so a dummy is caught by the chromosome
+                // stored under its identifier.
+                if (!identifierToChromosome.ContainsKey(currentIndentifier) || identifierToChromosome[currentIndentifier] == dummyChromosome)
                 {
-                    // Dummy identifiers are also in the map, so this throws only for identifiers
-                    // never issued.
                     throw new Exception("getting dummy chromosome from selector should not happen");
                 }
                 // Clones are returned so the caller cannot alter the stored copies.
